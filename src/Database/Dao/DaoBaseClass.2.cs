@@ -1,0 +1,9 @@
+namespace AlleRel.Database.Dao
+{
+    public class DaoBaseClass
+    {
+        public DaoBaseClass()
+        {            
+        }
+    }
+}

@@ -1,0 +1,275 @@
+using AlleRel.Bussiness;
+using AlleRel.FileUpload;
+using AlleRel.MessageClient;
+using AlleRel.MessageEargs;
+using AlleRel.Transaction.Impl;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Runtime.InteropServices;
+using System.Security.Cryptography;
+using System.Text;
+using System.Windows;
+using System.Windows.Input;
+
+namespace AlleRel.Views.Dialog
+{
+    public partial class LoginDialog : Window
+    {
+        private string userName = string.Empty;
+        private string userPwd = string.Empty;
+        private string strModel = "";
+
+        public LoginDialog()
+        {
+            this.InitializeComponent();
+            MessageProClient.Instance.OnMessageEvent += new EventHandler<EargsMessageReceives>(this.OnServerMessage);
+            this.delCloseFrm = new LoginDialog.DelCloseFrm(this.CloseLoginFrm);
+        }
+
+        private DelCloseFrm delCloseFrm;
+
+        private void CloseLoginFrm()
+        {
+            if (!this.CheckAccess())
+            {
+                this.Dispatcher.Invoke((Delegate)this.delCloseFrm);
+            }
+            else
+            {
+                this.DialogResult = new bool?(true);
+                this.Hide();
+            }
+        }
+
+        private void Button_Login_Click(object sender, RoutedEventArgs e)
+        {
+            this.LoginSto();
+        }
+
+        private void OnServerMessage(object sender, EargsMessageReceives e)
+        {
+            try
+            {
+                string messageKey = e.MessageKey;
+                string Message = e.Message;
+                JObject jObject = (JObject)JsonConvert.DeserializeObject(Message);
+                switch (jObject["ServiceName"].ToString())
+                {
+                    case "AckLogin":
+                        this.processAckLogin(Message);
+                        PacketInfo.Instance.WriteLog("Debug", Message);
+                        break;
+                    case "BusyStatus":
+                        this.BusyStatus(jObject["Result"].ToString());
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        private void BusyStatus(string msg)
+        {
+            if (FtpUploadProcess.Instance.UploadQueryFromButtonClick)
+            {
+                FtpUploadProcess.Instance.UploadQueryFromButtonClick = false;
+                if (MessageBoxResult.Yes == MessageBox.Show("是否在上传完毕后关闭当前计算机？", "图片上传", MessageBoxButton.YesNo))
+                    FtpUploadProcess.Instance.SHUTDOWN_PC = true;
+                else
+                    FtpUploadProcess.Instance.SHUTDOWN_PC = false;
+            }
+            if (!(msg == "busy"))
+                return;
+            FtpUploadProcess.Instance.SYSTEM_BUSY_STATUS = true;
+        }
+
+        private void processAckLogin(string strMsg)
+        {
+            try
+            {
+                JObject jObject = (JObject)JsonConvert.DeserializeObject(strMsg);
+                if (!jObject["Result"].ToString().Contains("success"))
+                {
+                    MessageBox.Show("登录失败");
+                }
+                else
+                {
+                    JToken isUseVC = jObject["isUseVC"];
+                    if (isUseVC != null)
+                        RenbeviaParams.Instance.IsUseVC = Convert.ToInt32(isUseVC.ToString());
+                    JToken ftpUrl = jObject["ftpUrl"];
+                    if (ftpUrl != null)
+                        RenbeviaParams.Instance.FtpPath = ftpUrl.ToString();
+                    JToken ftpUser = jObject["ftpUser"];
+                    if (ftpUser != null)
+                        RenbeviaParams.Instance.FtpUser = ftpUser.ToString();
+                    JToken ftpPwd = jObject["ftpPwd"];
+                    if (ftpPwd != null)
+                        RenbeviaParams.Instance.FtpPwd = ftpPwd.ToString();
+                    JToken currentModel = jObject["currentModel"];
+                    if (currentModel != null)
+                        RenbeviaParams.Instance.currentMode = currentModel.ToString();
+                    JToken stoPattern = jObject["stoPattern"];
+                    if (stoPattern != null)
+                        RenbeviaParams.Instance.stoPattern = stoPattern.ToString();
+                    JToken standWayBill = jObject["standWayBill"];
+                    if (standWayBill != null)
+                        RenbeviaParams.Instance.stoStandWayBill = standWayBill.ToString();
+                    JToken standWeight = jObject["standWeight"];
+                    if (standWeight != null)
+                        RenbeviaParams.Instance.stoStandWeight = (float)Convert.ToDouble(standWeight.ToString());
+                    JToken standDiff = jObject["standDiff"];
+                    if (standDiff != null)
+                        RenbeviaParams.Instance.stoStandDiff = (float)Convert.ToDouble(standDiff.ToString());
+                    JToken isDepWeightCare = jObject["isDepWeightCare"];
+                    if (isDepWeightCare != null)
+                        RenbeviaParams.Instance.IsDepWeightCare = Convert.ToBoolean(isDepWeightCare);
+                    JToken isArrivalWeightCare = jObject["isArrivalWeightCare"];
+                    if (isArrivalWeightCare != null)
+                        RenbeviaParams.Instance.IsArrivalWeightCare = Convert.ToBoolean(isArrivalWeightCare);
+                    JToken depWeightLimit = jObject["depWeightLimit"];
+                    if (depWeightLimit != null)
+                        RenbeviaParams.Instance.DepOverWeight = Convert.ToDouble(depWeightLimit);
+                    JToken arrivalWeightLimit = jObject["arrivalWeightLimit"];
+                    if (arrivalWeightLimit != null)
+                        RenbeviaParams.Instance.ArrivalOverWeight = Convert.ToDouble(arrivalWeightLimit);
+                    JToken randomWeight = jObject["randomWeight"];
+                    if (randomWeight != null)
+                        RenbeviaParams.Instance.reandomWeight = Convert.ToDouble(randomWeight);
+                    this.initFtp();
+                    RenbeviaParams.Instance.isLoginedIn = true;
+                    JToken weight = jObject["weight"];
+                    if (weight != null)
+                        RenbeviaParams.Instance.IsWeight = Convert.ToInt32(weight);
+
+                    this.CloseLoginFrm();
+                }
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("【登录失败】：" + ex.Message);
+            }
+        }
+
+        private void initFtp()
+        {
+            try
+            {
+                PacketInfo.Instance.WriteLog("Debug", "initFtp");
+                if (PacketInfo.Instance.ftpFluentHelper != null)
+                    return;
+                PacketInfo.Instance.WriteLog("Debug", "initFtp null");
+                string ftpPath = RenbeviaParams.Instance.FtpPath;
+                int port = 21;
+                RenbeviaParams.Instance.FtpRemoteDir = "";
+                string address = ftpPath;
+                if (address.Contains("ftp"))
+                    address = address.Substring(address.IndexOf("/") + 2);
+                if (address.Contains(":") && address.IndexOf(":") > 10)
+                {
+                    string portText = address.Substring(address.IndexOf(":") + 1);
+                    if (portText.Contains("/"))
+                        portText = portText.Substring(0, portText.IndexOf("/"));
+                    port = Convert.ToInt32(portText);
+                }
+                if (address.Contains("/") && address.IndexOf("/") < address.Length - 2)
+                {
+                    string remoteDir = address.Substring(address.IndexOf("/"));
+                    RenbeviaParams.Instance.FtpRemoteDir = remoteDir;
+                }
+                if (RenbeviaParams.Instance.FtpRemoteDir.Length > 0)
+                    address = address.Replace(RenbeviaParams.Instance.FtpRemoteDir, "");
+                if (address.Contains(":"))
+                    address = address.Substring(0, address.IndexOf(":"));
+                string host = address.Replace("/", "");
+                RenbeviaParams.Instance.FtpHost = host;
+                PacketInfo.Instance.WriteLog("Debug", host + " port=" + port + " FtpUser=" + RenbeviaParams.Instance.FtpUser);
+                PacketInfo.Instance.ftpFluentHelper = new FtpFluentHelper(host, port, RenbeviaParams.Instance.FtpUser, RenbeviaParams.Instance.FtpPwd);
+            }
+            catch (Exception ex)
+            {
+                PacketInfo.Instance.WriteLog("Debug", ex.ToString());
+            }
+        }
+
+        private void Button_Cancel_Click(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+
+        private void LoginSto()
+        {
+            try
+            {
+                this.userName = this.tbUserName.Text.Trim();
+                this.userPwd = Marshal.PtrToStringBSTR(Marshal.SecureStringToBSTR(this.pswInput.SecurePassword));
+                if (this.userName == string.Empty || this.userPwd == string.Empty)
+                {
+                    MessageBox.Show("用户名和密码不能为空");
+                }
+                else
+                {
+                    RenbeviaParams.Instance.LoginPwd = this.userPwd;
+                    RenbeviaParams.Instance.LoginEmpCode = this.tbUserName.Text.Trim();
+                    PacketInfo.Instance.sendUserPwd(this.userName, this.userPwd);
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        private bool loginLocal()
+        {
+            try
+            {
+                this.userName = this.tbUserName.Text.Trim();
+                this.userPwd = Marshal.PtrToStringBSTR(Marshal.SecureStringToBSTR(this.pswInput.SecurePassword));
+                if (this.userName == string.Empty || this.userPwd == string.Empty)
+                {
+                    MessageBox.Show("用户名和密码不能为空");
+                    return false;
+                }
+                this.userPwd = this.md5(this.userPwd);
+                int role;
+                if (TransactionDatabase.Instance.isUserExist(this.userName, this.userPwd, out role))
+                {
+                    RenbeviaParams.Instance.ClientProgramRole = role;
+                    return true;
+                }
+                MessageBox.Show("离线登录扫描失败，原因肯能为1 用户名密码错误，2从未在线登录过");
+                return false;
+            }
+            catch (Exception ex)
+            {
+            }
+            return true;
+        }
+
+        public string md5(string strVal)
+        {
+            byte[] hash = new MD5CryptoServiceProvider().ComputeHash(Encoding.UTF8.GetBytes(strVal));
+            string str = "";
+            for (int index = 0; index < hash.Length; ++index)
+                str += Convert.ToString(hash[index], 16).PadLeft(2, '0');
+            return str.PadLeft(32, '0');
+        }
+
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key != Key.Return)
+                return;
+            this.Button_Login_Click((object)this, (RoutedEventArgs)null);
+        }
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private delegate void DelCloseFrm();
+    }
+}

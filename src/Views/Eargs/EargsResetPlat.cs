@@ -1,0 +1,11 @@
+using System;
+
+namespace AlleRel.Views.Eargs
+{
+    public class EargsResetPlat : EventArgs
+    {
+        public EargsResetPlat()
+        {
+        }
+    }
+}
