@@ -218,6 +218,7 @@ namespace AlleRel
 
         public MainWindow()
         {
+            InitializeComponent();
 
             WriteLog("Debug", "initcamera");
             // This runs first so that RenbeviaParams.Instance.strPicDir is set before anything

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Collections;
+using AlleRel.Common;
 using AlleRel.Common.Log;
 
 namespace AlleRel
@@ -296,6 +297,74 @@ namespace AlleRel
         /// 人工调秤标志
         /// </summary> 
         public bool AdjustWeight;
+
+
+        public string currentType = "";
+
+        public bool hasLoginOut = false;
+
+        public string LoginID { get; set; }
+
+        public string RealName { get; set; }
+
+        public string Pattern { get; set; }
+
+        public int layer { get; set; }
+
+        /// <summary>
+        /// 组内登陆外IP
+        /// </summary>
+        public string linkLoginUrl { get; set; }
+
+        /// <summary>
+        /// 图片上传Ip
+        /// </summary>
+        public string imageUploadUrl { get; set; }
+
+        /// <summary>
+        /// 安全密钥
+        /// </summary>
+        public string secretKey { get; set; }
+
+        /// <summary>
+        /// 设备编码
+        /// </summary>
+        public string deviceCode { get; set; }
+
+        /// <summary>
+        /// 安全验证头
+        /// </summary>
+        public string fromAppkey { get; set; }
+
+        /// <summary>
+        /// 安全验证头
+        /// </summary>
+        public string fromAppcode { get; set; }
+
+        /// <summary>
+        /// 安全验证头
+        /// </summary>
+        public string toAppKey { get; set; }
+
+        /// <summary>
+        /// 安全验证头
+        /// </summary>
+        public string toAppCode { get; set; }
+
+        /// <summary>
+        /// 是否自动上传图片
+        /// </summary>
+        public int uploadLocal { get; set; }
+
+        /// <summary>
+        /// 出发组码
+        /// </summary>
+        public int opCode { get; set; }
+
+        /// <summary>
+        /// 每层月台数
+        /// </summary>
+        public int eachLayerPlatNum { get; set; }
 
         #endregion      
 

@@ -10,6 +10,8 @@ using System.Text.RegularExpressions;
 using System.Text;
 using System.Threading;
 using AlleRel.FileUpload;
+using System.IO;
+using System.Net.Http;
 
 namespace AlleRel.Bussiness
 {
@@ -500,6 +502,37 @@ namespace AlleRel.Bussiness
             return false;
         }
 
+
+        /// <summary>
+        /// 把图片连同网点编码、工号和目录以表单上传到图片服务器imageUploadUrl，服务器应答成功时返回true
+        /// </summary>
+        public bool uploadImageToServer(string fileName, string orgCode, string workno, string dir)
+        {
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient())
+                using (var form = new MultipartFormDataContent())
+                {
+                    form.Add(new StringContent(orgCode), "orgCode");
+                    form.Add(new StringContent(workno), "workno");
+                    form.Add(new StringContent(dir), "dir");
+                    form.Add(new ByteArrayContent(File.ReadAllBytes(fileName)), "file", Path.GetFileName(fileName));
+                    using (var response = client.PostAsync(RenbeviaParams.Instance.imageUploadUrl, form).Result)
+                    {
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            WriteLog("Error", "uploadImageToServer " + fileName + " refused : " + (int)response.StatusCode);
+                        }
+                        return response.IsSuccessStatusCode;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                WriteLog("Error", "uploadImageToServer " + fileName + " : " + ex.Message);
+                return false;
+            }
+        }
 
         public void ShutDown()
         {

@@ -7,14 +7,12 @@ using AlleRel.Database.Beans;
 using AlleRel.Transaction.Impl;
 using AlleRel.Common.Log;
 using AlleRel.Common.Eargs;
-using AlleRel.Common.Configuration;
 using AlleRel.Common.Threads;
 using AlleRel.FileInterface;
 
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using AlleRel.Common;
-using AlleRel.Transaction.BLL;
 using AlleRel.Common.Config;
 using System.Configuration;
 using System.Windows.Forms;

@@ -10,7 +10,6 @@ using System.Text;
 using AlleRel.Common.Config;
 using System.Configuration;
 using AlleRel.Transaction.Impl;
-using AlleRel.Transaction.BLL;
 using AlleRel.Database.Beans;
 
 namespace AlleRel.HttpClient

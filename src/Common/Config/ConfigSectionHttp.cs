@@ -1,4 +1,3 @@
-using LogisticsBaseCSharp.Common.Log;
 using System.Configuration;
 
 namespace AlleRel.Common.Config

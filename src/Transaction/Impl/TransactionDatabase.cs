@@ -9,6 +9,7 @@ using AlleRel.Database.Beans;
 using AlleRel.Common;
 using AlleRel.Common.Log;
 using AlleRel.Common.Eargs;
+using AlleRel.Transaction;
 
 namespace AlleRel.Transaction.Impl
 {

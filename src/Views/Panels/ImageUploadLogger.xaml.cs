@@ -3,7 +3,6 @@ using AlleRel.Database;
 using AlleRel.Database.Beans;
 using AlleRel.Database.Dao;
 using AlleRel.FileUpload;
-using AlleRel.Server.Http;
 using AlleRel.Transaction;
 using AlleRel.Transaction.Impl;
 using System;
@@ -145,7 +144,7 @@ namespace AlleRel.Views.Panels
             }
             catch (Exception e)
             {
-                Common.Log.Logger.LogError("QueryItem", "【PacketInfoView】： Catch an exception : " + e.Message);
+                AlleRel.Common.Log.Logger.LogError("QueryItem", "【PacketInfoView】： Catch an exception : " + e.Message);
             }
 
         }
@@ -166,19 +165,19 @@ namespace AlleRel.Views.Panels
                 // as a failure.
                 if (count == 1)
                 {
-                    Common.Log.Logger.LogDebug("DeleteItem", "【PacketInfoView】： 删除id为【" + id + "】的包裹信息成功");
+                    AlleRel.Common.Log.Logger.LogDebug("DeleteItem", "【PacketInfoView】： 删除id为【" + id + "】的包裹信息成功");
 
                 }
                 else
                 {
-                    Common.Log.Logger.LogDebug("DeleteItem", "【PacketInfoView】： 删除id为【" + id + "】的包裹信息失败");
+                    AlleRel.Common.Log.Logger.LogDebug("DeleteItem", "【PacketInfoView】： 删除id为【" + id + "】的包裹信息失败");
 
                 }
                 Refresh();
             }
             catch (Exception e)
             {
-                Common.Log.Logger.LogError("DeleteItem", "【PacketInfoView】： Catch an exception : " + e.Message);
+                AlleRel.Common.Log.Logger.LogError("DeleteItem", "【PacketInfoView】： Catch an exception : " + e.Message);
             }
 
         }
@@ -194,7 +193,7 @@ namespace AlleRel.Views.Panels
             }
             catch (Exception ex)
             {
-                Common.Log.Logger.LogError("QueryItem", "【ServerView】： Catch an exception : " + ex.Message);
+                AlleRel.Common.Log.Logger.LogError("QueryItem", "【ServerView】： Catch an exception : " + ex.Message);
             }
         }
 
@@ -207,7 +206,7 @@ namespace AlleRel.Views.Panels
             }
             catch (Exception ex)
             {
-                Common.Log.Logger.LogError("DeleteNewItem", "【ServerView】： Catch an exception : " + ex.Message);
+                AlleRel.Common.Log.Logger.LogError("DeleteNewItem", "【ServerView】： Catch an exception : " + ex.Message);
             }
         }
 
@@ -232,7 +231,7 @@ namespace AlleRel.Views.Panels
             }
             catch (Exception ex)
             {
-                Common.Log.Logger.LogError("BtnUpdateItem_Click", "【ServerView】： Catch an exception : " + ex.Message);
+                AlleRel.Common.Log.Logger.LogError("BtnUpdateItem_Click", "【ServerView】： Catch an exception : " + ex.Message);
             }
         }
 
@@ -260,7 +259,7 @@ namespace AlleRel.Views.Panels
             }
             catch (Exception e)
             {
-                Common.Log.Logger.LogError("CheckAndGetColumnValue", "【ServerView】： Catch an exception : " + e.Message);
+                AlleRel.Common.Log.Logger.LogError("CheckAndGetColumnValue", "【ServerView】： Catch an exception : " + e.Message);
                 result = "NONE";
             }
 
@@ -283,7 +282,7 @@ namespace AlleRel.Views.Panels
             }
             catch (Exception e)
             {
-                Common.Log.Logger.LogError("CheckAndGetColumnValue", "【ServerView】： Catch an exception : " + e.Message);
+                AlleRel.Common.Log.Logger.LogError("CheckAndGetColumnValue", "【ServerView】： Catch an exception : " + e.Message);
                 result = "";
             }
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using AlleRel.Views.Items;
 using WinFormMessBox = System.Windows.Forms.MessageBox;
 using TextBox = System.Windows.Controls.TextBox;
 using AlleRel.Common.Log;

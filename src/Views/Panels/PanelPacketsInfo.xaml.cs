@@ -4,21 +4,14 @@ using System.Data;
 using System.Windows;
 using System.Windows.Controls;
 using AlleRel.Bussiness;
-using AlleRel.Common.Cons;
 using AlleRel.Common.Eargs;
-using AlleRel.Common.JsonProcess;
 using AlleRel.Common.Log;
-using AlleRel.Common.Util;
-using AlleRel.CommuRfid;
 using AlleRel.Database.Beans;
 using AlleRel.Database.Dao;
-using AlleRel.InitTask;
-using AlleRel.Preview;
 using AlleRel.Transaction.Impl;
 using AlleRel.Views.Dialog;
 using System.Collections.ObjectModel;
 using AlleRel.FileUpload;
-using AlleRel.DAL;
 using AlleRel.Database;
 
 namespace AlleRel.Views.Panels

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using AlleRel.Views;
 using AlleRel.Bussiness;
-using AlleRel.InitTask;
 using AlleRel.Transaction.Impl;
 
 namespace AlleRel.Views.Panels

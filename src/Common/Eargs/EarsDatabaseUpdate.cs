@@ -1,0 +1,11 @@
+using System;
+
+namespace AlleRel.Common.Eargs
+{
+    /// <summary>
+    /// 数据库更新事件
+    /// </summary>
+    public class EarsDatabaseUpdate : EventArgs
+    {
+    }
+}
