@@ -83,7 +83,14 @@ namespace AlleRel.Views.Dialog
                     FtpUploadProcess.Instance.SHUTDOWN_PC = false;
             }
             if (!(msg == "busy"))
+            {
+                FtpUploadProcess.Instance.SYSTEM_BUSY_STATUS = false;
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    FtpUploadProcess.Instance.DoFileUpload();
+                });
                 return;
+            }
             FtpUploadProcess.Instance.SYSTEM_BUSY_STATUS = true;
         }
 
