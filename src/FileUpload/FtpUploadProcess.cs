@@ -37,7 +37,7 @@ namespace AlleRel.FileUpload
             }
         }
         private FtpHelper ftphelper = new FtpHelper();
-        protected Views.Dialog.ProgressDialog dialog = null;
+        protected Views.Dialog.ProgressDialog dialog;
         private bool canUpload = true;
         private int closeNumber = 0;
         private BackgroundWorker worker = null;
