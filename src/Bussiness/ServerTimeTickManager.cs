@@ -22,6 +22,14 @@ using System.Windows;
 
 namespace AlleRel.Bussiness
 {
+    public class UserInfo
+    {
+        public String code = "";
+        public String name = "";
+
+    }
+
+
     /// <summary>
     /// @describe:  定时处理
     /// 1，清理过期的图片和日志
@@ -61,6 +69,8 @@ namespace AlleRel.Bussiness
         private bool hasTaskTodo = true;
         private bool autoUploadPic = true;
         private bool firstLoad = true;
+
+        private DateTime dtLastDelTime = DateTime.Now.AddMinutes(-10);
  
         #region 
 
