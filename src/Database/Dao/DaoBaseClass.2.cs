@@ -1,9 +1,0 @@
-namespace AlleRel.Database.Dao
-{
-    public class DaoBaseClass
-    {
-        public DaoBaseClass()
-        {            
-        }
-    }
-}
