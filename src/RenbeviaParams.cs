@@ -386,6 +386,7 @@ namespace AlleRel
                 FtpPath = ConfigHelper.GetConfigString("FtpPath");
                 FtpUser = ConfigHelper.GetConfigString("FtpUser");
                 FtpPwd = ConfigHelper.GetConfigString("FtpPwd");
+                BarCodeRule = ConfigHelper.GetConfigString("BarCodeRule");
                 AutoUploadPic = ConfigHelper.GetConfigBool("AutoUploadPic");
                 LogLevel = ConfigHelper.GetConfigInt("LogLevel");
 

@@ -1,15 +1,20 @@
 using AlleRel.Bussiness;
+using AlleRel.Common;
+using AlleRel.Common.Log;
 using AlleRel.FileUpload;
 using AlleRel.MessageClient;
 using AlleRel.MessageEargs;
 using AlleRel.Transaction.Impl;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using RestSharp;
 using System;
+using System.Collections;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 
 namespace AlleRel.Views.Dialog
@@ -19,6 +24,10 @@ namespace AlleRel.Views.Dialog
         private string userName = string.Empty;
         private string userPwd = string.Empty;
         private string strModel = "";
+        private DateTime dtLastLoginClik = DateTime.Now.AddSeconds(-100);//上次登录点击时间
+        private Hashtable htUser = new Hashtable();
+        //增加身份证验证方式
+        private bool isSelectID = false;
 
         public LoginDialog()
         {
@@ -196,6 +205,199 @@ namespace AlleRel.Views.Dialog
             }
         }
 
+        /// <summary>
+        /// cbuser下拉框,重新加载
+        /// </summary>
+        private void UpdateLabelVisibilty(Control lbl)
+        {
+            if (lbl == null) return;
+            if (!this.CheckAccess())
+            {
+                this.Dispatcher.Invoke(delUpdateLabelVisibilty, lbl);
+            }
+            else
+            {
+                lbl.Visibility = Visibility.Visible;
+                if (lbl.Name == "cbUserName")
+                {
+                    this.cbUserName = lbl as ComboBox;
+                    foreach (String str1 in htUser.Keys)
+                    {
+                        this.cbUserName.Items.Add(str1);
+                    }
+                }
+
+
+            }
+        }
+
+        //更新user下拉框
+        private void updateCbUser()
+        {
+            try
+            {
+                if (htUser.Count > 0)
+                {
+                    UpdateLabelVisibilty(this.lbUser);
+                    UpdateLabelVisibilty(this.cbUserName);
+
+                }
+            }
+            catch (Exception)
+            {
+            }
+            
+        }
+
+        private bool unitLogin(string userCode, string pwd, string type)
+        {
+            bool log = false;
+            string strContent = "{ \"employeeCode\":\"" + userCode.Trim() + "\", \"deviceType\":\"GJT\", \"pdaPassword\":\"" + pwd.Trim() + "\", \"loginType\":\"0\", \"deviceCode\":\"" + RenbeviaParams.Instance.deviceCode + "-" +
+                RenbeviaParams.Instance.layer.ToString() + "-" + RenbeviaParams.Instance.PlatID.ToString() + "\", \"deviceName\":\"" + RenbeviaParams.Instance.deviceCode + "\", \"empType\":\"" + type + "\"}";
+
+            string sys_Man = postDataLink(strContent, "WIRESSAPP_UNIFY_LOGIN");
+
+
+            if (sys_Man.Contains("data"))
+            {
+                JObject jo = ((JObject)JsonConvert.DeserializeObject(sys_Man));
+                JObject data = (JObject)jo["data"];
+                JToken jt = data["id"];
+
+                RenbeviaParams.Instance.LoginID = jt.ToString();
+                RenbeviaParams.Instance.RealName = data["realName"].ToString();
+                log = true;
+
+            }
+            else
+            {
+                MessageBox.Show(sys_Man);
+            }
+            return log;
+        }
+
+        //通过ID号登录
+        private bool unitLoginByID(string userCode, string pwd)
+        {
+
+
+            bool log = false;
+            string strContent = "{ \"idCard\":\"" + userCode.Trim()+ "\"}";
+
+            string sys_Man = postDataLink(strContent, "WIRESSAPP_QUERY_EMPINFO_BY_IDCARD");
+
+
+            if (sys_Man.Contains("data"))
+            {
+                UpdateBtnEnable(this.btnLogin);
+
+                JObject jo = ((JObject)JsonConvert.DeserializeObject(sys_Man));
+                JArray jaData = (JArray)jo["data"];
+                if (jaData.Count==0)
+                {
+                    MessageBox.Show("找不到对应的账号");
+                    return false;
+                }
+                //处理对应的账号
+                for (int i = 0; i < jaData.Count; i++)
+                {
+                    JObject jd = (JObject)jaData[i];
+                    JToken jt = jd["code"];
+                    JToken empName = jd["empName"];
+                    if (jt != null && jt.ToString().StartsWith("LW"))
+                    {
+                        htUser[empName.ToString()] =  jt.ToString();
+                        log = true;
+                    }
+                }
+
+
+
+            }
+            else
+            {
+                MessageBox.Show(sys_Man);
+            }
+            return log;
+        }
+        public string postDataLink(string content, string apiName)
+        {
+            string retValue = "";
+
+            try
+            {
+                string strSecetKey = RenbeviaParams.Instance.secretKey.ToString().Trim().Replace("\r", "");
+                string sContent = content + strSecetKey;
+
+                string from_appkey = RenbeviaParams.Instance.fromAppkey.Trim().Replace("\r", "");
+                string from_code = RenbeviaParams.Instance.fromAppcode.Trim().Replace("\r", "");
+                string to_appkey = RenbeviaParams.Instance.toAppKey.Trim().Replace("\r", "");
+                string to_code = RenbeviaParams.Instance.toAppCode.Trim().Replace("\r", "");
+
+                string strData_digest = Md5AndBase64.encode(sContent);
+
+                RestClient client = new RestClient(RenbeviaParams.Instance.linkLoginUrl);
+                client.Timeout = -1;
+                RestRequest request = new RestRequest(Method.POST);
+                request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
+                request.AddParameter("content", content);
+                request.AddParameter("data_digest", strData_digest);
+                request.AddParameter("api_name", apiName);
+
+                string strLog = "api_name:" + apiName +
+                       "\r\n from_appkey:" + from_appkey +
+                       " from_code:" + from_code +
+                       " to_appkey:" + to_appkey +
+                       " to_appcode:" + to_code +
+                       " cloudScanUrl:" + RenbeviaParams.Instance.linkLoginUrl;
+                Logger.LogDebug("headermsg", "api_name:" + apiName +
+                   " from_appkey:" + from_appkey +
+                   " from_code:" + from_code +
+                   " to_appkey:" + to_appkey +
+                   " to_code" + to_code +
+                   " cloudScanUrl:" + RenbeviaParams.Instance.linkLoginUrl);
+
+                PacketInfo.Instance.WriteLog("Debug", strLog);
+                request.AddParameter("from_appkey", from_appkey);
+                request.AddParameter("from_code", from_code);
+                request.AddParameter("to_appkey", to_appkey);
+                request.AddParameter("to_code", to_code);
+
+                IRestResponse response = client.Execute(request);
+
+                PacketInfo.Instance.WriteLog("Debug", "response:" + response.Content);
+
+                JObject jo = (JObject)JsonConvert.DeserializeObject(response.Content);
+                JToken errorMsg = jo["errorMsg"];
+                JToken successMsg = jo["success"];
+                if (successMsg != null)
+                {
+                    if (successMsg.ToString().ToLower() == "true")
+                    {
+                        retValue = response.Content;
+                    }
+                    else
+                    {
+                        retValue = "失败";
+                        if (errorMsg != null)
+                        {
+                            retValue = errorMsg.ToString();
+                        }
+
+                    }
+                }
+                if (response.ErrorMessage != null && response.ErrorMessage.Contains("无法连接到远程服务器"))
+                {
+                    retValue = "无法连接到远程服务器";
+                }
+            }
+            catch (Exception ex)
+            {
+                retValue = "ex:" + ex.ToString();
+            }
+            return retValue;
+        }
+
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)
         {
             this.Close();
@@ -271,5 +473,61 @@ namespace AlleRel.Views.Dialog
         }
 
         private delegate void DelCloseFrm();
+
+        /// <summary>
+        /// 下拉列表更新委托
+        /// </summary>
+        private DelUpdateLabelVisibilty delUpdateLabelVisibilty;
+        private DelUpdateBtnEnable delUpdateBtnEnable;
+
+        /// <summary>
+        /// user按钮使能项委托
+        /// </summary>
+        private delegate void DelUpdateBtnEnable(Control txb);
+        private delegate void DelUpdateLabelVisibilty(Control txb);
+
+
+        private void UpdateBtnEnable(Control txb)
+        {
+            if (txb == null) return;
+            if (!this.CheckAccess())
+            {
+                this.Dispatcher.Invoke(delUpdateBtnEnable, txb);
+            }
+            else
+            {
+
+                txb.IsEnabled = true;
+            }
+        }
+
+        private void Window_Loaded_1(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void cbLoginWay_Selected(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        private void cbLoginWay_DropDownClosed(object sender, EventArgs e)
+        {
+            if (this.cbLoginWay.SelectedValue != null)
+            {
+                string strLoginway = this.cbLoginWay.SelectedValue.ToString();
+
+              if ( strLoginway.Contains("身份证"))
+                {
+                    this.isSelectID = true;
+
+                }
+                else
+                {
+                  this.isSelectID = false;
+                }
+            
+            }
+        }
     }
 }

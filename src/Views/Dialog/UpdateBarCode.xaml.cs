@@ -133,6 +133,34 @@ namespace AlleRel.Views.Dialog
             }
         }
 
+        /// <summary>
+        /// Accepts exactly 12 characters whose first three are in the configured prefix list;
+        /// digits are not checked here.
+        /// </summary>
+        private bool CheckBarCodeQualaVia(string barCode)
+        {
+            try
+            {
+                //单号格式 长度：12位数
+               
+                if (!(barCode.Length == 12))
+                {
+                    return false;
+                }
+           
+               String strPreThreeNumber = barCode.Substring(0, 3);
+               if (!ArListBarRule.Contains(strPreThreeNumber))
+               {
+                   return false;
+               }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
         private bool CheckBarCodeSTO(string barCode)
         {
             bool result = false;

@@ -2,6 +2,9 @@ using System;
 
 namespace AlleRel.Views.Eargs
 {
+    /// <summary>
+    /// Carries the parcel count raised with the event; the value is read-only after construction.
+    /// </summary>
     public class EargsPacketOn : EventArgs
     {
         private int packetOnNumber;
