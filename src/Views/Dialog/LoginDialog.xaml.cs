@@ -309,6 +309,7 @@ namespace AlleRel.Views.Dialog
                 for (int i = 0; i < jaData.Count; i++)
                 {
                     JObject jd = (JObject)jaData[i];
+                    UserInfo user = new UserInfo();
                     JToken jt = jd["code"];
                     JToken empName = jd["empName"];
                     if (jt != null && jt.ToString().StartsWith("LW"))
