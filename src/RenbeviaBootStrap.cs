@@ -71,6 +71,10 @@ namespace AlleRel
             //文件管理服务
             FileManager.Instance.Init();
 
+            //数据访问层与交易数据库
+            DbManager.Instance.Init();
+            TransactionDatabase.Instance.Init(DbManager.Instance.CameraDbFactory);
+
             //时间戳服务
             ServerTimeTickManager.Instance.Init();
 
