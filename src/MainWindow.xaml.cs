@@ -277,6 +277,7 @@ namespace AlleRel
 
                 ServerTimeTickManager.Instance.OnServerTimeTickEvent += ServerTimeTickEventHandler;
                 MessageProClient.Instance.OnMessageEvent += OnServerMessage;
+                MessageHKProClient.Instance.OnSortMessageEvent += Instance_OnSortMessageEvent;
 
                 //显示首页
                 if (ImageContent != null)

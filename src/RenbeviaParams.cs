@@ -410,6 +410,8 @@ namespace AlleRel
                 this.AdjustWeight = ConfigHelper.GetConfigBool("AdjustWeight");
 
                 this.diskName = ConfigHelper.GetConfigString("DiskName");
+                this.hubCode = ConfigHelper.GetConfigString("hubCode");
+                this.lineCode = ConfigHelper.GetConfigString("lineCode");
             }
             catch (Exception e)
             {

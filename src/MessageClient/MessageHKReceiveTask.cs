@@ -142,7 +142,7 @@ namespace AlleRel.MessageClient
                     byte[] realContent = new byte[frameLength];
                     Array.Copy(contentBuffer, 0, realContent, 0, frameLength);
                     //这里调用的方法是已经确认解包之后的实际数据域的对象信息，然后事件触发分发
-                    MessageProClient.Instance.ReceiveEntireMessage(realContent);
+                    myStation.ReceiveEntireMessage(realContent);
 
                 }
 
