@@ -188,8 +188,7 @@ namespace AlleRel.Bussiness
             double dWeight = 0;
             try
             {
-                dWeight = Convert.ToDouble(strWeight);
-                dWeight *= 1000;
+                dWeight = (double)(Convert.ToDecimal(strWeight) * 1000);
                 bWeight = ToBytes((UInt32)dWeight, 2);
                 return bWeight;
             }
