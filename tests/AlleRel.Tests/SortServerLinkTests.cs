@@ -21,10 +21,10 @@ namespace AlleRel.Tests
     /// </summary>
     public class SortServerLinkTests : IDisposable
     {
-        private readonly TcpListener listener;
+        private TcpListener listener;
         private readonly List<TcpClient> peers = new List<TcpClient>();
 
-        public SortServerLinkTests()
+        private void Start()
         {
             listener = new TcpListener(IPAddress.Loopback, ConfigHelper.GetConfigInt("ScaleClientRemotePort"));
             listener.Start();
@@ -35,11 +35,13 @@ namespace AlleRel.Tests
 
         public void Dispose()
         {
+            if (listener == null) return;
             RenbeviaBootStrap.Instance.ShutDown();
             MessageProClient.Instance.ShutDown();
             MessageHKProClient.Instance.ShutDown();
             MessageProClient.Instance.ManualCloseSocket();
             MessageProClient.Instance.ManualOpenSocket();
+            MessageProClient.Instance.IsNetArrived = false; // the next receive task waits 2 s, not 5, for a tick
             peers.ForEach(p => p.Close());
             listener.Stop();
             Logger.Instance.Init();
@@ -48,13 +50,14 @@ namespace AlleRel.Tests
         [Fact]
         public void LinkConnectsOnTickAndCarriesLoginAckScanAndBusyFrames()
         {
+            Start();
             NetworkStream server = AcceptOnTick().GetStream();
             server.ReadTimeout = 5000;
             Assert.True(MessageProClient.Instance.IsSocketConnect());
 
             PacketInfo.Instance.sendUserPwd("op1", "pw1");
             JObject login = ReadFrame(server);
-            Assert.Equal(new[] { "Login", "op1", "pw1", RenbeviaParams.Instance.PlatID },
+            Assert.Equal(new[] { "Login", "op1", "pw1", ConfigHelper.GetConfigString("PlatID") },
                 new[] { (string)login["ServiceName"], (string)login["UserName"], (string)login["PassWord"], (string)login["platID"] });
 
             var messages = new List<string>();
@@ -79,7 +82,7 @@ namespace AlleRel.Tests
             RenbeviaParams.Instance.LoginEmpCode = "w7";
             PacketInfo.Instance.sendBarCode("BC0001", "1.5");
             JObject scan = ReadFrame(server);
-            Assert.Equal(new[] { "PlatScanned", RenbeviaParams.Instance.PlatID, "BC0001", "1.5", "w7" },
+            Assert.Equal(new[] { "PlatScanned", ConfigHelper.GetConfigString("PlatID"), "BC0001", "1.5", "w7" },
                 new[] { (string)scan["ServiceName"], (string)scan["platId"], (string)scan["barcode"], (string)scan["weight"], (string)scan["workerNumber"] });
 
             FtpUploadProcess.Instance.CheckBusyStatus();
@@ -91,6 +94,7 @@ namespace AlleRel.Tests
         [InlineData(false)]
         public void DroppedLinkRaisesDisconnectAndReconnectsOnLaterTick(bool oversizeFrame)
         {
+            Start();
             int disconnects = 0;
             EventHandler<EargsClientDisconnect> handler = (s, e) => disconnects++;
             MessageProClient.Instance.OnStationDisconnectEvent += handler;
