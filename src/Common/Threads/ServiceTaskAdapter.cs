@@ -38,15 +38,19 @@ namespace AlleRel.Common.Threads
 
         public abstract void SetTaskName(string taskName);
 
+        /// <summary>
+        /// 准备成功（返回0）的任务即视为运行中，直到Run结束
+        /// </summary>
         public int StartTask()
         {
             isCanceled = false;
-            return PreparedTask();
+            int result = PreparedTask();
+            isRunning = result == 0;
+            return result;
         }
 
         public void Run()
         {
-            isRunning = true;
             try
             {
                 while (!isCanceled)
