@@ -130,7 +130,7 @@ namespace AlleRel
         /// <summary>
         /// 用户名
         /// </summary>
-        public string LoginEmpCode { get; set; }
+        public string LoginEmpCode { get; set; } = "";
 
         /// <summary>
         /// 密码
