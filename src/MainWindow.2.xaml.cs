@@ -130,7 +130,6 @@ namespace AlleRel
 
 
         private BlockingCollection<PackageInfo> packageItems = new BlockingCollection<PackageInfo>(10000);
-        private Hashtable htWayBillWeight = new Hashtable();
 
 
         private bool isRunningDWS = false;
@@ -169,9 +168,6 @@ namespace AlleRel
         private Hashtable htBarcodeSaved = new Hashtable();
 
         string strSendedBarCode = "";
-        int layer = 1;
-
-        Hashtable htWeightTime = new Hashtable();
 
         /// <summary>
         /// MainWindow
@@ -290,17 +286,6 @@ namespace AlleRel
             // answer is ignored.
             System.Threading.Thread thread = new Thread(new ThreadStart(showWeightAdjustPrompt));
             thread.Start();
-        }
-
-        private void SystemEvents_SessionEnding(object sender, SessionEndingEventArgs e)
-        {
-            if (!RenbeviaParams.Instance.hasLoginOut)
-            {
-                loginOut();
-            }
-
-            //给出提示，注销无效
-            MessageBox.Show("是否允许系统注销！", "系统提示", MessageBoxButton.YesNo);
         }
 
         private void showWeightAdjustPrompt()
@@ -902,42 +887,6 @@ namespace AlleRel
 
             }
         }
-        private string getPicName(string barcode)
-        {
-            string picName = barcode;
-            try
-            {
-                //此处声明为“0.2”是防止没有此属性报异常，如果有重量则此值更新
-                string weight = "0.2";
-                if (htWayBillWeight.ContainsKey(barcode))
-                {
-                    weight = htWayBillWeight[barcode].ToString();
-                }
-
-                // Ticks since 1970 are counted in 100 ns units; dividing by 1000 gives units of
-                // 0.1 ms, and cutting the last digit below makes it milliseconds since 1970.
-                long ts = (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0)).Ticks;
-                long ts1 = ts / 1000;
-                int platid = Convert.ToInt32(RenbeviaParams.Instance.PlatID);
-                // Plat IDs above eachLayerPlatNum are shifted into the 1..eachLayerPlatNum range;
-                // with 20 per layer, plat 23 is written as 3.
-                if (platid > RenbeviaParams.Instance.eachLayerPlatNum)
-                {
-                    platid -= RenbeviaParams.Instance.eachLayerPlatNum;
-                }
-
-                // The name is barcode_layer-plat_milliseconds_weight, e.g.
-                // 773012345678_1-3_1672800000000_1.25. Any exception, such as a non-numeric
-                // PlatID, leaves just the barcode as the name.
-                picName = picName + "_" + layer.ToString() + "-" + platid.ToString() + "_" + ts1.ToString().Substring(0, ts1.ToString().Length - 1) + "_" + weight;
-
-            }
-            catch (Exception)
-            {
-
-            }
-            return picName;
-        }
 
         #endregion
 
@@ -1471,280 +1420,6 @@ namespace AlleRel
             }
         }
 
-        private void handleSfMsg(string strBarCode, string strSlot, string strWeight, string strMsg, string strModel)
-        {
-            // sf and other replies always count the package, whatever the result.
-            RenbeviaParams.Instance.isStoDepMode = false;
-            UpdateTextBoxContent(TxtBarcode, strBarCode);
-            UpdateTextBoxContent(TxtSolt, strSlot);
-            UpdateTextBoxContent(TxtWeight, strWeight);
-            sortCount++;
-            UpdateTextBoxContent(TxtStatics, sortCount.ToString());
-
-            string strCurModel = strModel;
-
-            UpdateTextBoxContent(TxtMode, strCurModel);
-
-            if (strMsg.Contains("success") || strMsg == "")
-            {
-                UpdateTextBoxContent(TxtStatus, "成功");
-            }
-            else
-            {
-                UpdateTextBoxContent(TxtStatus, strMsg);
-                PlayReceiveErrorVoice();
-            }
-        }
-
-        private void handleBaishiMsg(string strBarCode, string strSlot, string strWeight, string strMsg, string strModel)
-        {
-            RenbeviaParams.Instance.isStoDepMode = false;
-            UpdateTextBoxContent(TxtBarcode, strBarCode);
-            UpdateTextBoxContent(TxtSolt, strSlot);
-            UpdateTextBoxContent(TxtWeight, strWeight);
-            sortCount++;
-            UpdateTextBoxContent(TxtStatics, sortCount.ToString());
-
-            string strCurModel = "百世-";
-            if (strModel.Contains("dep"))
-            {
-                strCurModel += "出港";
-            }
-            if (strModel.Contains("arr"))
-            {
-                strCurModel += "进港";
-            }
-
-            UpdateTextBoxContent(TxtMode, strCurModel);
-
-            // The unbind voice is played only in departure mode; an unbind reply in arrival shows
-            // "失败" with the error voice.
-            if (strModel.Contains("dep") && strMsg.Contains("unbind"))
-            {
-                PlayUnbindErrorVoice();
-                UpdateTextBoxContent(TxtStatus, "格口未绑定，严重错误");
-            }
-            else if (strMsg.Contains("success") || strMsg == "")
-            {
-                UpdateTextBoxContent(TxtStatus, "成功");
-            }
-            else
-            {
-                UpdateTextBoxContent(TxtStatus, "失败");
-                PlayReceiveErrorVoice();
-            }
-        }
-
-        /// <summary>
-        /// Branches are checked in this order: the calibration waybill first, then "unbind" in any
-        /// mode, then the arrival mode, then every other mode, which is treated as departure.
-        /// </summary>
-        private void handleStoMsg(string strBarCode, string strSlot, string strWeight, string fmsg, string strModel,string nextStaCode)
-        {
-
-            Logger.LogDebug("接收到服务端返回 格口", strSlot);
-            RenbeviaParams.Instance.dtLastScanTime = DateTime.Now;
-            m_htBarCodes[strBarCode] = strBarCode;
-
-            string strCurModel = "申通-";
-            if (strModel.Contains("dep"))
-            {
-                strCurModel += "出港";
-            }
-            if (strModel.Contains("arr"))
-            {
-                strCurModel += "进港";
-            }
-
-            
-            UpdateTextBoxContent(TxtMode, strCurModel);
-
-            UpdateTextBoxContent(TxtWeight, strWeight);
-
-            //处理称重校验
-            if (strBarCode == RenbeviaParams.Instance.stoStandWayBill)
-            {
-                double dWeigth = Convert.ToDouble(strWeight);
-                if (dWeigth > 0)
-                {
-                    if (AlleRel.Bussiness.PacketInfo.Instance.isDiffWeightOVer((float)dWeigth))
-                    {
-                        PlayReceiveErrorVoice();
-                        UpdateTextBoxContent(TxtStatus, "校验失败");
-
-                        System.Windows.MessageBox.Show("设备误差较大，请重新标定!");
-                    }
-                    else
-                    {
-                        UpdateTextBoxContent(TxtStatus, "校验成功");
-                        PlayReceiveSuccessVoice();
-                    }
-                }
-            }
-            else if (fmsg.ToString().Trim() == "unbind")
-            {
-                if (m_htBarCodes.ContainsKey(strBarCode))
-                {
-                    m_htBarCodes.Remove(strBarCode);
-                }
-                PlayUnbindErrorVoice();
-                UpdateTextBoxContent(TxtStatus, "格口未绑定，严重错误");
-                UpdateTextBoxContent(TxtSolt, strSlot.ToString());
-
-                // The logs use Barcode, the last code this station read, which may differ from the
-                // strBarCode the server answered for.
-                if (Barcode.Length > 10)
-                {
-                    writrLog("格口 " + strSlot.ToString() + " 未绑定 条码为 " + Barcode);
-                }
-            }
-            else if (strModel == "sto-arrival")
-            {
-                RenbeviaParams.Instance.isStoDepMode = false;
-                if (fmsg.ToString().Trim() == "copy" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
-                {
-                    PlayCopyBarcodeErrorVoice();
-                    UpdateTextBoxContent(TxtStatus, "重复面单，请拦截");
-                    UpdateTextBoxContent(TxtSolt, "");
-
-                    if (Barcode.Length > 10)
-                    {
-                        writrLog("格口 " + strSlot.ToString() + " 重复面单，拦截 条码为 " + Barcode);
-                    }
-                }
-                
-                else
-                {
-                    if (strBarCode != RenbeviaParams.Instance.stoStandWayBill)
-                    {
-                        UpdateTextBoxContent(TxtStatus, "成功");
-                        UpdateTextBoxContent(TxtSolt, strSlot);
-                    }
-
-                    UpdateTextBoxContent(TxtBarcode, strBarCode);
-
-                    if (strBarCode == RenbeviaParams.Instance.stoStandWayBill)
-                    {
-                        double dWeigth = Convert.ToDouble(strWeight);
-                        if (dWeigth > 0)
-                        {
-                            if (AlleRel.Bussiness.PacketInfo.Instance.isDiffWeightOVer((float)dWeigth))
-                            {
-                                UpdateTextBoxContent(TxtStatus, "校验失败");
-                                System.Windows.MessageBox.Show("设备误差较大，请重新标定!");
-                            }
-                            else
-                            {
-                                UpdateTextBoxContent(TxtStatus, "校验成功");
-                            }
-                        }
-                    }
-
-                    // In arrival mode every reply other than "copy" and "unbind" is counted and
-                    // plays the success voice, the calibration waybill included.
-                    sortCount++;
-
-                    UpdateTextBoxContent(TxtStatics, sortCount.ToString());
-                    PlayReceiveSuccessVoice();
-                }
-            }
-            else
-            {
-
-                RenbeviaParams.Instance.isStoDepMode = true;
-                // In departure mode a "copy" reply shows "格口未绑定" with the copy voice, the same
-                // text as an "unbind" reply.
-                if (fmsg.ToString().Trim() == "copy" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
-                {
-                    PlayCopyBarcodeErrorVoice();
-                    UpdateTextBoxContent(TxtStatus, "格口未绑定");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
-
-                    if (Barcode.Length > 10)
-                    {
-                        writrLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 条码为 " + Barcode);
-                    }
-                }
-                else if (fmsg.ToString().Trim() == "unbind" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
-                {
-                    PlayCopyBarcodeErrorVoice();
-                    UpdateTextBoxContent(TxtStatus, "格口未绑定");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
-
-                    if (Barcode.Length > 10)
-                    {
-                        writrLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 " + Barcode);
-                    }
-                }
-                else if (fmsg.ToString().Trim() == "lock" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
-                {
-                    PlayLockErrorVoice();
-                    UpdateTextBoxContent(TxtStatus, "格口锁定，请换件");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
-
-                    if (Barcode.Length > 10)
-                    {
-                        writrLog("格口 " + strSlot.ToString() + " 格口锁定，请换件 条码为 " + Barcode);
-                    }
-                }
-                else if (fmsg.ToString().Trim() == "trashSlot" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
-                {   
-                    PlayReceiveErrorVoice();
-                    UpdateTextBoxContent(TxtStatus, "异常格口，请人工处理");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
-                }
-                else
-                {
-
-                    PlayReceiveSuccessVoice();
-                    UpdateTextBoxContent(TxtStatus, "成功");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
-                    sortCount++;
-
-                    UpdateTextBoxContent(TxtStatics, sortCount.ToString());
-
-                    if (Barcode.Length > 10)
-                    {
-                        writrLog("格口 " + strSlot.ToString() + " 请求成功 条码为 " + Barcode);
-                    }
-                }
-            }
-        }
-
-        /// <summary>
-        /// 分拣模式变更
-        /// </summary>
-        /// <param name="msg"></param>
-        private void processSortModeChange(string msg)
-        {
-            try
-            {
-                Logger.LogDebug("processCurMode", msg);
-                JObject o = (JObject)JsonConvert.DeserializeObject(msg);
-                JToken serviceName = o["Mode"];
-                JToken curType = o["currentType"];
-                JToken pattern = o["pattern"];
-
-                if (null != serviceName)
-                {
-                    RenbeviaParams.Instance.currentMode = serviceName.ToString();
-                    // curType must be present whenever Mode is; if it is missing the ToUpper
-                    // throws after currentMode has already changed, and pattern is then not
-                    // updated.
-                    UpdateTextBoxContent(TxtMode, serviceName.ToString().ToUpper() + "-" + curType.ToString().ToUpper());
-                }
-
-                string curPackageCode = "";
-                if (null != pattern)
-                {
-                    RenbeviaParams.Instance.Pattern = pattern.ToString();
-                }
-            }
-            catch (Exception ex)
-            {
-                writrLog("processSlotMsg exception " + ex.ToString());
-            }
-        }
         #endregion
 
         #region 上传视频
@@ -1849,99 +1524,6 @@ namespace AlleRel
             }
         }
 
-
-        /// <summary>
-        /// The JSON body is built by string concatenation, so a quote in any field breaks the JSON;
-        /// hasLoginOut is set whatever the result, so logout is tried only once.
-        /// </summary>
-        private void loginOut()
-        {
-            string content = "{ \"employeeCode\":\"" + RenbeviaParams.Instance.LoginEmpCode.Trim() + "\", \"employeeId\":\"" + RenbeviaParams.Instance.LoginID + "\", \"deviceType\":\"GJT\", \"deviceCode\":\"" + RenbeviaParams.Instance.deviceCode + "-" + RenbeviaParams.Instance.layer + "-" + RenbeviaParams.Instance.PlatID + "\", \"deviceName\":\"" + RenbeviaParams.Instance.deviceCode + "\"}";
-
-            string rec = postDataLink(content);
-            RenbeviaParams.Instance.hasLoginOut = true;
-            //记录
-            PacketInfo.Instance.WriteLog("Debug", "login out:" + rec);
-        }
-
-        public string postDataLink(string content)
-        {
-            try
-            {
-                string strSecetKey = RenbeviaParams.Instance.secretKey.ToString().Trim();
-                // The digest is taken over content followed by the secret key, and the server
-                // checks it against the same content parameter sent below.
-                string strMd5 = content + strSecetKey;
-                string from_appkey = RenbeviaParams.Instance.fromAppkey.Trim();
-                string from_code = RenbeviaParams.Instance.fromAppcode.Trim();
-                string to_appkey = RenbeviaParams.Instance.toAppKey.Trim();
-                string to_appcode = RenbeviaParams.Instance.toAppCode.Trim();
-
-                //计算数字签名
-                string data_digest = Md5AndBase64.encode(strMd5);
-
-                var client = new RestClient(RenbeviaParams.Instance.linkLoginUrl);
-                // A timeout of -1 waits without limit, so closing the window can hang until the
-                // server answers.
-                client.Timeout = -1;
-                var request = new RestRequest(Method.POST);
-                request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
-                request.AddParameter("Content-Type", "application/x-www-form-urlencoded");
-                request.AddParameter("content", content);
-                request.AddParameter("data_digest", data_digest);
-                request.AddParameter("api_name", "WIRESSAPP_UNIFY_LOGINOUT_V2");
-
-                string debugString = "api_name:" + "WIRESSAPP_UNIFY_LOGINOUT_V2" + "\r\n from_appkey:" + from_appkey +
-            " from_code:" + from_code + " to_appkey:" + to_appkey + " to_appcode:" + to_appcode +
-            " cloudScanUrl:" + RenbeviaParams.Instance.linkLoginUrl + " conetn:" + content;
-                //记录
-                PacketInfo.Instance.WriteLog("Debug", debugString);
-                request.AddParameter("from_appkey", from_appkey);
-                request.AddParameter("from_code", from_code);
-                request.AddParameter("to_appkey", to_appkey);
-                request.AddParameter("to_code", to_appcode);
-                IRestResponse response = client.Execute(request);
-                PacketInfo.Instance.WriteLog("Debug", "response:" + response.Content);
-
-
-                string result = "";
-                // A response that is not a JSON object (empty body, network error) throws here,
-                // and the caller gets the exception text prefixed with "ex:".
-                JObject o = (JObject)JsonConvert.DeserializeObject(response.Content);
-                JToken errorMsg = o["errorMsg"];
-                JToken success = o["success"];
-                if (null != success)
-                {
-                    if (success.ToString().ToLower() == "true")
-                    {
-                        result = "成功";
-                    }
-                    else
-                    {
-                        result = "失败";
-                        if (null != errorMsg)
-                        {
-                            result = errorMsg.ToString();
-                        }
-                    }
-                }
-
-                if (null != response.ErrorMessage)
-                {
-                    // A connection failure overrides any result read from the body.
-                    if (response.ErrorMessage.Contains("无法连接到远程服务器"))
-                    {
-                        result = "无法连接到远程服务器";
-                    }
-                }
-
-                return result;
-            }
-            catch (Exception ex)
-            {
-                return "ex:" + ex.ToString();
-            }
-        }
 
         private void clearAllInfo()
         {
@@ -2647,14 +2229,6 @@ namespace AlleRel
             if (e.Key == System.Windows.Input.Key.Return)
             {
                 button_Click(this, null);
-            }
-        }
-
-        private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
-        {
-            if (!RenbeviaParams.Instance.hasLoginOut)
-            {
-                loginOut();
             }
         }
 

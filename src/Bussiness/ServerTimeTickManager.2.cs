@@ -23,12 +23,6 @@ using AlleRel.Common.Config;
 
 namespace AlleRel.Bussiness
 {
-    public class UserInfo
-    {
-        public String code = "";
-        public String name = "";
-
-    }
 
 
     /// <summary>
@@ -57,8 +51,6 @@ namespace AlleRel.Bussiness
         private static ServerTimeTickManager instance;
 
         private bool hasTaskTodo = true;
-
-        private DateTime dtLastDelTime = DateTime.Now.AddMinutes(-10);
 
         private bool autoUploadPic = true;
         #endregion Private members

@@ -385,35 +385,6 @@ namespace AlleRel.Database
             return result;
         }
 
-        //批量执行带参数的数据库更新操作-事务
-        private int ExecuteUpdateTrans(List<KeyValuePair<string, Dictionary<string, object>>> sqls, int commitSize)
-        {
-            int result = 0;
-            try
-            {
-                using (DbOperator db = pool.CreateDbOperator())
-                {
-                    List<KeyValuePair<string, List<DbParameter>>> commands = new List<KeyValuePair<string, List<DbParameter>>>();
-                    foreach (var sql in sqls)
-                    {
-                        List<DbParameter> paramsList = new List<DbParameter>();
-                        if (sql.Value != null)
-                        {
-                            foreach (var kv in sql.Value)
-                                paramsList.Add(db.CreateDbParameter(kv.Key, Convert.ToString(kv.Value), DbType.String));
-                        }
-                        commands.Add(new KeyValuePair<string, List<DbParameter>>(sql.Key, paramsList));
-                    }
-                    result = db.ExecuteUpdateTrans(commands, commitSize);
-                }
-            }
-            catch (Exception ex)
-            {
-                Logger.LogError(null, ex.Message);
-            }
-            return result;
-        }
-
         #endregion
 
         #region 变量

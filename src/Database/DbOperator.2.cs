@@ -178,63 +178,6 @@ namespace AlleRel.Database
         }
 
 
-        /// <summary>
-        /// 批量执行带参数的数据库更新操作
-        /// </summary>
-        public int ExecuteUpdateTrans(List<KeyValuePair<string, List<DbParameter>>> sqls, int CommitSize = 1000)
-        {
-            int ret = 0;
-            DbTransaction dbTrans = null;
-            DbConnection connection = this.Connection;
-            if (connection == null || connection.State != ConnectionState.Open)
-                return -1;
-
-            //有连接
-            try
-            {
-                using (DbCommand cmd = factory.DbProviderFactory.CreateCommand())   //CreateCommad创建Command
-                {
-                    cmd.Connection = connection;
-                    dbTrans = connection.BeginTransaction();
-                    cmd.Transaction = dbTrans;
-
-                    for (int i = 0; i < sqls.Count; i++)
-                    {
-                        if (sqls[i].Key != null && sqls[i].Key.Trim() != "")
-                        {
-                            cmd.CommandText = sqls[i].Key;
-                            cmd.Parameters.Clear();
-                            if (sqls[i].Value != null)
-                            {
-                                foreach (DbParameter param in sqls[i].Value)
-                                    cmd.Parameters.Add(param);   //参数化查询
-                            }
-                            int n = cmd.ExecuteNonQuery();
-                            if (n > 0) ret += n;
-                        }
-
-                        if ((i + 1) > 0 && ((i + 1) % CommitSize == 0 || i == (sqls.Count - 1)))
-                        {
-                            dbTrans.Commit();
-                            dbTrans = connection.BeginTransaction();
-                        }
-                        ExcelImportHelper.Instance.changeProgress("正在插入数据", i + 1, sqls.Count);
-                    }
-                    affectRows = ret;   //影响行数
-                }
-            }
-            catch (Exception ex)
-            {
-                if (dbTrans != null)
-                {
-                    dbTrans.Rollback();
-                }
-                ret = 0;
-                Logger.LogError("DbOperator.ExecuteUpdate", "Catch an exception : " + ex.Message);
-            }
-            return ret;
-        }
-
 
         /// <summary>
         /// 执行数据库查询返回单一值操作

@@ -109,34 +109,6 @@ namespace AlleRel.Views.Dialog
         }
 
         /// <summary>
-        /// Accepts exactly 12 characters whose first three are in the configured prefix list;
-        /// digits are not checked here.
-        /// </summary>
-        private bool CheckBarCodeQualaVia(string barCode)
-        {
-            try
-            {
-                //单号格式 长度：12位数
-               
-                if (!(barCode.Length == 12))
-                {
-                    return false;
-                }
-           
-               String strPreThreeNumber = barCode.Substring(0, 3);
-               if (!ArListBarRule.Contains(strPreThreeNumber))
-               {
-                   return false;
-               }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
-        /// <summary>
         /// Length must be 12 or 13 and all digits. A 12-digit code passes the first test unless it
         /// starts with one of the listed prefixes, and "900" always passes. Any path that reaches
         /// the end returns false.
