@@ -319,7 +319,7 @@ namespace AlleRel
         /// <summary>
         /// 图片上传Ip
         /// </summary>
-        public string imageUploadUrl { get; set; }
+        public string imageUploadUrl { get; set; } = "";
 
         /// <summary>
         /// 安全密钥

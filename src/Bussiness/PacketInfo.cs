@@ -252,7 +252,7 @@ namespace AlleRel.Bussiness
                 string strContent = PacketInfo.Instance.getHexString(packet);
                 PacketInfo.Instance.writrLog(strContent);
                 AlleRel.Common.Log.Logger.LogDebug("", "send barcode to plc: " + strContent);
-                MessageProClient.Instance.SendContent(packet);
+                MessageHKProClient.Instance.SendContent(packet);
             }
             catch (Exception ex)
             {
@@ -698,7 +698,7 @@ namespace AlleRel.Bussiness
 
                 PacketInfo.Instance.writrLog(strContent);
                 AlleRel.Common.Log.Logger.LogDebug("", "send pack on to plc: " + strContent);
-                MessageProClient.Instance.SendContent(packet);
+                MessageHKProClient.Instance.SendContent(packet);
             }
             catch (Exception)
             {

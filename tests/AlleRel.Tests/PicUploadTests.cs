@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Claims;
 using System.Text;
 using System.Threading;
@@ -83,13 +85,13 @@ namespace AlleRel.Tests
             this.ftp = ftp;
             Directory.CreateDirectory(localDir);
             var p = RenbeviaParams.Instance;
-            saved = new[] { p.FtpUser, p.FtpPwd, p.FtpPath, p.imageUploadUrl };
+            saved = new[] { p.FtpUser, p.FtpPwd, p.FtpPath, p.imageUploadUrl, p.strPicDir };
         }
 
         public void Dispose()
         {
             var p = RenbeviaParams.Instance;
-            p.FtpUser = saved[0]; p.FtpPwd = saved[1]; p.FtpPath = saved[2]; p.imageUploadUrl = saved[3];
+            p.FtpUser = saved[0]; p.FtpPwd = saved[1]; p.FtpPath = saved[2]; p.imageUploadUrl = saved[3]; p.strPicDir = saved[4];
             Directory.Delete(localDir, true);
         }
 
@@ -118,6 +120,36 @@ namespace AlleRel.Tests
             Assert.False(FtpUploadProcess.Instance.uploadNoInfoImg(kept));
             Assert.True(File.Exists(kept));
             Assert.False(File.Exists(Path.Combine(ftp.Root, "refused.jpg")));
+        }
+
+        [Fact]
+        public void UploadPassSendsSmallPicturesByFtpAndDeletesOversizeOnesUnsent()
+        {
+            var p = RenbeviaParams.Instance;
+            p.FtpUser = "pic";
+            p.FtpPwd = "secret";
+            p.FtpPath = "ftp://127.0.0.1:" + ftp.Port + "/";
+            p.strPicDir = localDir + Path.DirectorySeparatorChar;
+            Picture("A1_1_D3_W9.jpg", out byte[] first);
+            Picture("A1_2_D3_W9.jpg", out byte[] second);
+            File.WriteAllBytes(Path.Combine(localDir, "A1_3_D3_W9.jpg"), new byte[5 * 1024 * 1024]);
+            FtpUploadProcess pass = FtpUploadProcess.Instance;
+            pass.SYSTEM_BUSY_STATUS = false;
+            try
+            {
+                // The pass DoFileUpload hands its BackgroundWorker (the dialog around it is WPF).
+                typeof(FtpUploadProcess).GetMethod("workerBackgroudHandler", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(pass, new object[] { null, new DoWorkEventArgs(null) });
+            }
+            finally
+            {
+                pass.SYSTEM_BUSY_STATUS = true;
+            }
+
+            Assert.Equal(first, File.ReadAllBytes(Path.Combine(ftp.Root, "A1_1_D3_W9.jpg")));
+            Assert.Equal(second, File.ReadAllBytes(Path.Combine(ftp.Root, "A1_2_D3_W9.jpg")));
+            Assert.False(File.Exists(Path.Combine(ftp.Root, "A1_3_D3_W9.jpg")));
+            Assert.Empty(Directory.GetFiles(localDir));
         }
 
         [Fact]

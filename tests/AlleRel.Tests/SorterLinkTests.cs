@@ -41,18 +41,18 @@ namespace AlleRel.Tests
                 Assert.True(TestWait.Until(() => controllerListener.Pending() && serverListener.Pending(), 30000));
                 controller = controllerListener.AcceptTcpClient();
                 server = serverListener.AcceptTcpClient();
-                NetworkStream fromController = controller.GetStream(), toServer = server.GetStream();
-                fromController.ReadTimeout = toServer.ReadTimeout = 10000;
+                NetworkStream fromController = controller.GetStream();
+                fromController.ReadTimeout = 10000;
 
                 PacketInfo.Instance.sendBarcodeToPlc(new SortInfo { barcodeList = Known, weight = "2.5" });
-                Read(toServer, 11 + Known.Length);
+                Read(fromController, 11 + Known.Length);
 
                 // Check frames: one for another platform, then two for this one.
                 SendFrame(fromController, CheckFrame(2, "OTHER0000001"));
                 SendFrame(fromController, CheckFrame(1, Known));
                 SendFrame(fromController, CheckFrame(1, Unknown));
-                Assert.Equal(Reply(Known, 0x09, 0xC4), Read(toServer, 11 + Known.Length));
-                Assert.Equal(Reply(Unknown, 0x03, 0xE8), Read(toServer, 11 + Unknown.Length));
+                Assert.Equal(Reply(Known, 0x09, 0xC4), Read(fromController, 11 + Known.Length));
+                Assert.Equal(Reply(Unknown, 0x03, 0xE8), Read(fromController, 11 + Unknown.Length));
                 Assert.True(TestWait.Until(() => { lock (events) return events.Count == 3; }));
                 Assert.Equal("", events[0].MessageKey);
                 Assert.Equal("", events[0].Message.barcodeList);
@@ -81,6 +81,8 @@ namespace AlleRel.Tests
                 Assert.Equal(new byte[] { 0x00, 39 - 2, 0x01, 0x03, 0x02 }.Concat(codes)
                     .Concat(trigger.Skip(14).Take(4)).Concat(new byte[] { 0x00, 0x00, 0x02, 0x03, 0x01, 0x02, 12 })
                     .Concat(Encoding.ASCII.GetBytes(Known)).Concat(new byte[] { 0x0D, 0x0A }), forwarded);
+                // The binary frames go to the controller only, never onto the sorting server's JSON link.
+                Assert.Equal(0, server.Available);
             }
             finally
             {
