@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using AlleRel.Common.Log;
 using AlleRel.Database;
 using AlleRel.Database.Beans;
@@ -214,10 +212,7 @@ namespace AlleRel.Tests
         public void DatabaseDownGivesFailureValues()
         {
             Open();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int closedPort = LoopbackFtpServer.FreePort();
             var down = new DbOperatorFactory();
             down.Init("Server=127.0.0.1;Port=" + closedPort + ";Database=allerel;Uid=allerel;Pwd=allerel;", "MySqlConnector", "down");
             TransactionDatabase.Instance.Init(down);

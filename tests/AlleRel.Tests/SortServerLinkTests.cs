@@ -172,7 +172,7 @@ namespace AlleRel.Tests
             return accept.Result;
         }
 
-        private static byte[] Frame(byte[] body)
+        internal static byte[] Frame(byte[] body)
         {
             byte[] frame = new byte[4 + body.Length];
             BitConverter.GetBytes(IPAddress.HostToNetworkOrder(body.Length)).CopyTo(frame, 0);
@@ -186,7 +186,7 @@ namespace AlleRel.Tests
             return JObject.Parse(Encoding.UTF8.GetString(ReadExactly(stream, length)));
         }
 
-        private static byte[] ReadExactly(NetworkStream stream, int count)
+        internal static byte[] ReadExactly(NetworkStream stream, int count)
         {
             byte[] buffer = new byte[count];
             for (int done = 0; done < count;)

@@ -45,14 +45,14 @@ namespace AlleRel.Tests
                 fromController.ReadTimeout = 10000;
 
                 PacketInfo.Instance.sendBarcodeToPlc(new SortInfo { barcodeList = Known, weight = "2.5" });
-                Read(fromController, 11 + Known.Length);
+                SortServerLinkTests.ReadExactly(fromController, 11 + Known.Length);
 
                 // Check frames: one for another platform, then two for this one.
                 SendFrame(fromController, CheckFrame(2, "OTHER0000001"));
                 SendFrame(fromController, CheckFrame(1, Known));
                 SendFrame(fromController, CheckFrame(1, Unknown));
-                Assert.Equal(Reply(Known, 0x09, 0xC4), Read(fromController, 11 + Known.Length));
-                Assert.Equal(Reply(Unknown, 0x03, 0xE8), Read(fromController, 11 + Unknown.Length));
+                Assert.Equal(Reply(Known, 0x09, 0xC4), SortServerLinkTests.ReadExactly(fromController, 11 + Known.Length));
+                Assert.Equal(Reply(Unknown, 0x03, 0xE8), SortServerLinkTests.ReadExactly(fromController, 11 + Unknown.Length));
                 Assert.True(TestWait.Until(() => { lock (events) return events.Count == 3; }));
                 Assert.Equal("", events[0].MessageKey);
                 Assert.Equal("", events[0].Message.barcodeList);
@@ -73,11 +73,11 @@ namespace AlleRel.Tests
                 // Monitor packets, as MainWindow sends them: codes H01 and L1 from App.config.
                 byte[] codes = { 0x03, (byte)'H', (byte)'0', (byte)'1', 0x02, (byte)'L', (byte)'1', 0x00, 0x01 };
                 PacketInfo.Instance.handleHKTrigerToMonitor(Known, 1, 1);
-                byte[] trigger = Read(fromController, 17 + 5);
+                byte[] trigger = SortServerLinkTests.ReadExactly(fromController, 17 + 5);
                 Assert.Equal(new byte[] { 0x00, 22 - 2, 0x01, 0x03, 0x01 }.Concat(codes), trigger.Take(14));
                 Assert.Equal(new byte[] { 0x00, 0x01, 0x0D, 0x0A }, trigger.Skip(18));
                 PacketInfo.Instance.handlePackoffToMonitor(dropped.barcodeList, Convert.ToInt32(dropped.carID), Convert.ToInt32(dropped.dropSlot));
-                byte[] forwarded = Read(fromController, 22 + 5 + Known.Length);
+                byte[] forwarded = SortServerLinkTests.ReadExactly(fromController, 22 + 5 + Known.Length);
                 Assert.Equal(new byte[] { 0x00, 39 - 2, 0x01, 0x03, 0x02 }.Concat(codes)
                     .Concat(trigger.Skip(14).Take(4)).Concat(new byte[] { 0x00, 0x00, 0x02, 0x03, 0x01, 0x02, 12 })
                     .Concat(Encoding.ASCII.GetBytes(Known)).Concat(new byte[] { 0x0D, 0x0A }), forwarded);
@@ -120,20 +120,7 @@ namespace AlleRel.Tests
         /// <summary>MessageHKReceiveTask's framing: a 4-byte big-endian length, then the body.</summary>
         private static void SendFrame(NetworkStream stream, byte[] body)
         {
-            byte[] length = BitConverter.GetBytes(IPAddress.HostToNetworkOrder(body.Length));
-            stream.Write(length.Concat(body).ToArray(), 0, 4 + body.Length);
-        }
-
-        private static byte[] Read(NetworkStream stream, int count)
-        {
-            byte[] buffer = new byte[count];
-            for (int got = 0; got < count;)
-            {
-                int n = stream.Read(buffer, got, count - got);
-                Assert.True(n > 0);
-                got += n;
-            }
-            return buffer;
+            stream.Write(SortServerLinkTests.Frame(body), 0, 4 + body.Length);
         }
     }
 }
