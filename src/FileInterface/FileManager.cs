@@ -285,7 +285,7 @@ namespace AlleRel.FileInterface
                 }
                 else {
                     // Compares culture-formatted short dates. The archive name is built from the
-                    // same string split on '-' or '/', so it follows the machine's date order.
+                    // same string split on '-', or else on '/', '.' or ' ', so it follows the machine's date order.
                     var lastDateStr = fileInfo.CreationTime.ToString("d");
                     var currentDateStr = DateTime.Now.ToString("d");
                     if (!lastDateStr.Equals(currentDateStr)) {
@@ -294,7 +294,7 @@ namespace AlleRel.FileInterface
                             dateArray = currentDateStr.Split('-');
                         }
                         else {
-                            dateArray = currentDateStr.Split('/');
+                            dateArray = currentDateStr.Split(new char[] { '/', '.', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                         }
                         // The name uses today's date, not the date of the rotated file. If the
                         // archive already exists, the old file is kept and appended to.

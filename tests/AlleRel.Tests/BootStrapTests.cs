@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using AlleRel;
 using AlleRel.Common.Log;
 using AlleRel.Common.Log.Eargs;
 using AlleRel.Common.Threads;
+using AlleRel.FileInterface;
 using Xunit;
 
 namespace AlleRel.Tests
@@ -37,6 +39,30 @@ namespace AlleRel.Tests
                 Logger.Instance.Init();
             }
             Assert.False(ServiceManager.Instance.IsTaskRunning("CurrentTaskPrinterTask"));
+        }
+
+        [Fact]
+        public void LogFileFromAnEarlierDayIsRolledWhenTheDateSeparatorIsADot()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            string errorLog = Path.Combine(Environment.CurrentDirectory, "Log", "log_error.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(errorLog));
+            File.WriteAllText(errorLog, "earlier day" + Environment.NewLine);
+            File.SetCreationTime(errorLog, DateTime.Now.AddDays(-2));
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                FileManager.Instance.Init();
+
+                string marker = "rolled-log-test-" + Guid.NewGuid();
+                FileManager.Instance.WriteLogMessage("Error", marker);
+                Assert.Contains(marker, ReadShared(errorLog));
+            }
+            finally
+            {
+                FileManager.Instance.ShutDown();
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         private static string ReadShared(string path)
