@@ -91,8 +91,7 @@ namespace AlleRel.Views.Panels
                 PacketInfoInfoDataGrid.ItemsSource = null;
             }
 
-            // SetPageInfo reads pagedata.PageCount, so a null result from the query makes it throw
-            // here.
+            // SetPageInfo shows 0 pages when the query returns null.
             SetPageInfo();
         }
 
@@ -328,9 +327,8 @@ namespace AlleRel.Views.Panels
  */
         private void BtnFirstPage_Click(object sender, RoutedEventArgs e)
         {
-            // Dereferences pagedata, so this throws if the last query returned null; with zero
-            // rows the page stays unchanged.
-            if (pagedata.RowCount != 0)
+            // If the last query returned null or zero rows, the page stays unchanged.
+            if (pagedata != null && pagedata.RowCount != 0)
             {
                 currentPage = 1;
                 Refresh();
@@ -360,9 +358,9 @@ namespace AlleRel.Views.Panels
           */
         private void BtnNextPage_Click(object sender, RoutedEventArgs e)
         {
-            // Moves forward only while the current page is below PageCount, so with zero pages the
-            // "last page" message appears.
-            if (currentPage < pagedata.PageCount)
+            // Moves forward only while the current page is below PageCount, so with zero pages or a
+            // null result the "last page" message appears.
+            if (pagedata != null && currentPage < pagedata.PageCount)
             {
                 currentPage++;
                 Refresh();
@@ -380,7 +378,7 @@ namespace AlleRel.Views.Panels
  */
         private void BtnFinalPage_Click(object sender, RoutedEventArgs e)
         {
-            if (pagedata.RowCount != 0)
+            if (pagedata != null && pagedata.RowCount != 0)
             {
                 // Jumps straight to the page count reported by the previous query, which can be
                 // stale if rows changed since.
@@ -396,7 +394,7 @@ namespace AlleRel.Views.Panels
         private void SetPageInfo()
         {
             TxtBoxCurrentPage.Text = currentPage.ToString();
-            TxtBoxTotalPage.Text = pagedata.PageCount.ToString();
+            TxtBoxTotalPage.Text = pagedata != null ? pagedata.PageCount.ToString() : "0";
 
         }
 

@@ -235,7 +235,7 @@ namespace AlleRel.Views.Panels
         //首页
         private void BtnFirstPage_Click(object sender, RoutedEventArgs e)
         {
-            if (pagedata.RowCount != 0)
+            if (pagedata != null && pagedata.RowCount != 0)
             {
                 currentPage = 1;
                 Refresh();
@@ -259,7 +259,7 @@ namespace AlleRel.Views.Panels
         //后页
         private void BtnNextPage_Click(object sender, RoutedEventArgs e)
         {
-            if (currentPage < pagedata.PageCount)
+            if (pagedata != null && currentPage < pagedata.PageCount)
             {
                 currentPage++;
                 Refresh();
@@ -273,7 +273,7 @@ namespace AlleRel.Views.Panels
         //尾页
         private void BtnFinalPage_Click(object sender, RoutedEventArgs e)
         {
-            if (pagedata.RowCount != 0)
+            if (pagedata != null && pagedata.RowCount != 0)
             {
                 currentPage = pagedata.PageCount;
                 Refresh();
@@ -285,7 +285,7 @@ namespace AlleRel.Views.Panels
         private void SetPageInfo()
         {
             this.TxtBoxCurrentPage.Text = currentPage.ToString();
-            this.TxtBoxTotalPage.Text = pagedata.PageCount.ToString();
+            this.TxtBoxTotalPage.Text = pagedata != null ? pagedata.PageCount.ToString() : "0";
         }
 
         private void BtnTruncateItems_Click(object sender, RoutedEventArgs e)
