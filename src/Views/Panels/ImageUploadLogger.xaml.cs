@@ -34,8 +34,8 @@ namespace AlleRel.Views.Panels
 
 
         /// <summary>
-        /// Null until the first Refresh; the page buttons and SetPageInfo read its PageCount and
-        /// RowCount without a null check, so Refresh must run in the constructor first.
+        /// Null until the first Refresh, and after a query that returned null; the page buttons
+        /// and SetPageInfo then act as on an empty table.
         /// </summary>
         private DbPageData pagedata = null;
 
@@ -299,7 +299,7 @@ namespace AlleRel.Views.Panels
         private void BtnFirstPage_Click(object sender, RoutedEventArgs e)
         {
             // Nothing to show, so the page number stays as it is.
-            if (pagedata.RowCount == 0)
+            if (pagedata == null || pagedata.RowCount == 0)
             {
                 return;
             }
@@ -339,7 +339,7 @@ namespace AlleRel.Views.Panels
         {
             // PageCount comes from the last query; rows added since then are only reachable after
             // another refresh.
-            if (currentPage < pagedata.PageCount)
+            if (pagedata != null && currentPage < pagedata.PageCount)
             {
                 currentPage++;
                 Refresh();
@@ -358,11 +358,11 @@ namespace AlleRel.Views.Panels
         /// <param name="e"></param>
         private void BtnFinalPage_Click(object sender, RoutedEventArgs e)
         {
-            if (pagedata.RowCount == 0)
+            if (pagedata == null || pagedata.RowCount == 0)
             {
                 return;
             }
-            // Jumps to the page count from the previous query; when RowCount is 0 the method
+            // Jumps to the page count from the previous query; when there are no rows the method
             // returns early, so page 0 is never requested.
             currentPage = pagedata.PageCount;
             Refresh();
@@ -372,7 +372,7 @@ namespace AlleRel.Views.Panels
         private void SetPageInfo()
         {
             TxtBoxCurrentPage.Text = currentPage.ToString();
-            TxtBoxTotalPage.Text = pagedata.PageCount.ToString();
+            TxtBoxTotalPage.Text = pagedata != null ? pagedata.PageCount.ToString() : "0";
         }
         #endregion
 
@@ -385,8 +385,8 @@ namespace AlleRel.Views.Panels
         {
             string path = RenbeviaParams.Instance.strPicDir;
             DirectoryInfo TheFolder = new DirectoryInfo(path);
-            // Only the top folder is checked, and GetFiles throws when the folder does not exist.
-            FileInfo[] fileInfo = TheFolder.GetFiles();
+            // Only the top folder is checked; a missing folder counts as empty.
+            FileInfo[] fileInfo = TheFolder.Exists ? TheFolder.GetFiles() : new FileInfo[0];
             if (fileInfo.Length != 0)
             {
                 // Any file counts, not only pictures.
