@@ -185,7 +185,7 @@ namespace AlleRel.Views.Dialog
                 string address = ftpPath;
                 if (address.Contains("ftp"))
                     address = address.Substring(address.IndexOf("/") + 2);
-                if (address.Contains(":") && address.IndexOf(":") > 10)
+                if (address.Contains(":") && address.IndexOf(":") > 0)
                 {
                     string portText = address.Substring(address.IndexOf(":") + 1);
                     if (portText.Contains("/"))
