@@ -104,6 +104,10 @@ namespace AlleRel.Views.Dialog
             catch (Exception)
             {
             }
+            finally
+            {
+                this.btnLogin.IsEnabled = true;
+            }
         }
 
         private void OnServerMessage(object sender, EargsMessageReceives e)
