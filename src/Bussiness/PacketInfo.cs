@@ -262,7 +262,7 @@ namespace AlleRel.Bussiness
 
         /// <summary>
         /// Frame is a 4-byte big-endian length prefix followed by the UTF-8 JSON text. Example: a
-        /// 100-character message starts 00 00 00 64. Exceptions are swallowed.
+        /// message of 100 UTF-8 bytes starts 00 00 00 64. Exceptions are swallowed.
         /// </summary>
         public void sendBarCode(string barcode, string weight)
         {
@@ -273,7 +273,7 @@ namespace AlleRel.Bussiness
 
                 string strMsg = "{\"ServiceName\":\"PlatScanned\",\"platId\":\"" + platID + "\",\"barcode\":\"" + barcode + "\","
                                  + "\"weight\":\"" + weight + "\",\"workerNumber\":\"" + workerNumber + "\"}";
-                int iMsgLen = strMsg.Length;
+                int iMsgLen = Encoding.UTF8.GetByteCount(strMsg);
                 byte[] packLen = ToBytes((UInt32)iMsgLen, 4);
                 
                 byte[] packContent = Encoding.UTF8.GetBytes(strMsg);
@@ -298,7 +298,7 @@ namespace AlleRel.Bussiness
         {
             string platID = RenbeviaParams.Instance.PlatID;
             string strMsg = "{\"ServiceName\":\"Login\",\"UserName\":\""+userName+"\",\"PassWord\":\""+password+"\",\"platID\":\"" + platID + "\"}";
-            int iMsgLen = strMsg.Length;
+            int iMsgLen = Encoding.UTF8.GetByteCount(strMsg);
             byte[] packLen = ToBytes((UInt32)iMsgLen, 4);
 
             byte[] packContent = Encoding.UTF8.GetBytes(strMsg);

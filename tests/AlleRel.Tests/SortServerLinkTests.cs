@@ -55,9 +55,10 @@ namespace AlleRel.Tests
             server.ReadTimeout = 5000;
             Assert.True(MessageProClient.Instance.IsSocketConnect());
 
-            PacketInfo.Instance.sendUserPwd("op1", "pw1");
+            // A user name in Chinese: the length prefix counts the UTF-8 bytes the server reads.
+            PacketInfo.Instance.sendUserPwd("张伟", "pw1");
             JObject login = ReadFrame(server);
-            Assert.Equal(new[] { "Login", "op1", "pw1", ConfigHelper.GetConfigString("PlatID") },
+            Assert.Equal(new[] { "Login", "张伟", "pw1", ConfigHelper.GetConfigString("PlatID") },
                 new[] { (string)login["ServiceName"], (string)login["UserName"], (string)login["PassWord"], (string)login["platID"] });
 
             var messages = new List<string>();
@@ -79,10 +80,10 @@ namespace AlleRel.Tests
                 MessageProClient.Instance.OnMessageEvent -= handler;
             }
 
-            RenbeviaParams.Instance.LoginEmpCode = "w7";
+            RenbeviaParams.Instance.LoginEmpCode = "张伟"; // as LoginDialog sets it from the user name
             PacketInfo.Instance.sendBarCode("BC0001", "1.5");
             JObject scan = ReadFrame(server);
-            Assert.Equal(new[] { "PlatScanned", ConfigHelper.GetConfigString("PlatID"), "BC0001", "1.5", "w7" },
+            Assert.Equal(new[] { "PlatScanned", ConfigHelper.GetConfigString("PlatID"), "BC0001", "1.5", "张伟" },
                 new[] { (string)scan["ServiceName"], (string)scan["platId"], (string)scan["barcode"], (string)scan["weight"], (string)scan["workerNumber"] });
 
             FtpUploadProcess.Instance.CheckBusyStatus();
