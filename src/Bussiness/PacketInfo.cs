@@ -770,6 +770,7 @@ namespace AlleRel.Bussiness
                 copyedLen += byPlatId.Length;
                 // Lets handlePackoffToMonitor reuse this serial for the same barcode.
                 htSerialBarcode[barcode] = seriaNum;
+                seriaNum += 1;
                 string strContent = PacketInfo.Instance.getHexString(packet);
                 PacketInfo.Instance.writrLog(strContent);
                 Logger.LogDebug("", "send triger to duan: " + strContent);

@@ -81,6 +81,9 @@ namespace AlleRel.Tests
                 Assert.Equal(new byte[] { 0x00, 39 - 2, 0x01, 0x03, 0x02 }.Concat(codes)
                     .Concat(trigger.Skip(14).Take(4)).Concat(new byte[] { 0x00, 0x00, 0x02, 0x03, 0x01, 0x02, 12 })
                     .Concat(Encoding.ASCII.GetBytes(Known)).Concat(new byte[] { 0x0D, 0x0A }), forwarded);
+                // The next barcode's trigger carries the next serial.
+                PacketInfo.Instance.handleHKTrigerToMonitor(Unknown, 1, 1);
+                Assert.NotEqual(trigger.Skip(14).Take(4), SortServerLinkTests.ReadExactly(fromController, 17 + 5).Skip(14).Take(4));
                 // The binary frames go to the controller only, never onto the sorting server's JSON link.
                 Assert.Equal(0, server.Available);
             }
