@@ -54,9 +54,9 @@ namespace AlleRel.Bussiness
             {
                 uploadThead.Abort();
 
-                // Polls every 100 ms until the abort completes. Any exception, such as the thread
-                // never having been created, ends the wait silently.
-                while (uploadThead.ThreadState != ThreadState.Aborted)
+                // Polls every 100 ms until the thread has ended, by the abort or before it. Any
+                // exception, such as the thread never having been created, ends the wait silently.
+                while (uploadThead.IsAlive)
                 {
                     Thread.Sleep(100);
                 }
