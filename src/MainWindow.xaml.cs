@@ -183,7 +183,7 @@ namespace AlleRel
         /// <summary>
         /// ProcessPackage fills this queue and ProcessImage drains it.
         /// </summary>
-        private Queue<RawImage> imageCacheQueue = new Queue<RawImage>();
+        private ConcurrentQueue<RawImage> imageCacheQueue = new ConcurrentQueue<RawImage>();
         private static int num = 0;
 
         string m_strMode = "arrive";
@@ -786,7 +786,7 @@ namespace AlleRel
                             // Both ProcessPackage and the submit button write that property.
                             String pkey = this.Barcode;
                             Logger.LogError("出队列之前图片数量 " + imageCacheQueue.Count, "ProcessImage");
-                            var e = imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out RawImage e);
                             Logger.LogError("出队列之后图片数量 " + imageCacheQueue.Count, "ProcessImage");
                             Logger.LogError("出队列之后对应的条码 " + pkey, "ProcessImage");
 
@@ -841,7 +841,7 @@ namespace AlleRel
                         // (about every 15 ms), which keeps the backlog bounded.
                         if (imageCacheQueue.Count > 15)
                         {
-                            imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out _);
                         }
 
                     }
