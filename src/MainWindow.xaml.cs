@@ -805,8 +805,9 @@ namespace AlleRel
                                 {
                                     // Each photo is converted, resized and saved before it is
                                     // shown, so the display always reads the saved file.
-                                    bmp = (Bitmap)CreateImage(e);
-                                    bmp = ResizeBitmap(ref bmp);
+                                    Bitmap full = (Bitmap)CreateImage(e);
+                                    bmp = ResizeBitmap(ref full);
+                                    full.Dispose();
                                     bmp.Save(this.CurrentFilePath);
                                     UpdateImageContent(ImageContent, CurrentFilePath);
 
