@@ -237,6 +237,7 @@ namespace AlleRel
             {
                 MessageBox.Show("应用已启动");
                 this.Close();
+                return;
             }
             Guid guid = Guid.NewGuid();
             String strGuid = guid.ToString();
