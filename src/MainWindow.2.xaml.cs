@@ -174,7 +174,7 @@ namespace AlleRel
         /// </summary>
         public MainWindow()
         {
-            
+            InitializeComponent();
 
             initImgDir();
 
