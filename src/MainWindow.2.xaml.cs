@@ -183,6 +183,7 @@ namespace AlleRel
             {
                 MessageBox.Show("应用已启动");
                 Close();
+                return;
             }
 
             string uuid = Guid.NewGuid().ToString();
