@@ -1494,12 +1494,12 @@ namespace AlleRel
             try
             {
                 // The flag only stops the loops at their next check; the package thread may be
-                // blocked in Take, so it is aborted and waited for until it reports Aborted.
+                // blocked in Take, so it is aborted and waited for until it has ended.
                 isRunningDWS = false;
                 if (processPackageThread != null)
                 {
                     processPackageThread.Abort();
-                    while (processPackageThread.ThreadState != System.Threading.ThreadState.Aborted)
+                    while (processPackageThread.IsAlive)
                     {
                         Thread.Sleep(100);
                     }
