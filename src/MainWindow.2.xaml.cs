@@ -134,7 +134,7 @@ namespace AlleRel
 
         private bool isRunningDWS = false;
 
-        private Queue<System.Drawing.Image> imageCacheQueue = new Queue<System.Drawing.Image>();
+        private ConcurrentQueue<System.Drawing.Image> imageCacheQueue = new ConcurrentQueue<System.Drawing.Image>();
 
         public delegate void SafeImageHandler(System.Drawing.Image imageContent);
 
@@ -818,7 +818,7 @@ namespace AlleRel
                             // can rename an earlier photo.
                             string barCodeTemp = Barcode;
                             Logger.LogError("出队列之前图片数量 " + imageCacheQueue.Count, "ProcessImage");
-                            System.Drawing.Image img = imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out System.Drawing.Image img);
                             Logger.LogError("出队列之后图片数量 " + imageCacheQueue.Count, "ProcessImage");
                             Logger.LogError("出队列之后对应的条码 " + barCodeTemp, "ProcessImage");
                             // Only barcodes longer than 10 characters that have not yet been saved
@@ -872,7 +872,7 @@ namespace AlleRel
                         // pass so the queue cannot grow without bound while saving falls behind.
                         if (imageCacheQueue.Count > 15)
                         {
-                            System.Drawing.Image image = imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out System.Drawing.Image image);
                             image.Dispose();
                         }
                     }
@@ -1097,9 +1097,8 @@ namespace AlleRel
                                     if (!m_arListImg.Contains(code))
                                     {
                                         m_arListImg.Add(code);
-                                        // imageCacheQueue is a plain Queue shared with
-                                        // ProcessImage on another thread, without any lock around
-                                        // it.
+                                        // imageCacheQueue is a ConcurrentQueue shared with
+                                        // ProcessImage on another thread.
                                         imageCacheQueue.Enqueue(info.OriginalImage);
                                     }
                                 }
