@@ -840,6 +840,7 @@ namespace AlleRel
                                         continue;
                                     }
                                     bitmap.Save(CurrentFilePath);
+                                    bitmap.Dispose();
                                    
 
                                     
