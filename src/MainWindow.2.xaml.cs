@@ -851,10 +851,7 @@ namespace AlleRel
                                         img = null;
                                     }
 
-                                    // This records Barcode as read now, which may differ from
-                                    // barCodeTemp if another package arrived while the photo was
-                                    // being saved.
-                                    htBarcodeSaved[Barcode] = Barcode;
+                                    htBarcodeSaved[barCodeTemp] = barCodeTemp;
                                 }
                                 catch (Exception ex)
                                 {
