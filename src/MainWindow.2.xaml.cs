@@ -1040,8 +1040,6 @@ namespace AlleRel
                             {
                                 string code = AppendString(ref info.CodeList);
 
-                                lastcode = strBarCode;
-
                                 // Barcode is set before the weight check, so a departure read
                                 // skipped for low weight still changes Barcode, which ProcessImage
                                 // and the status logs then see.
@@ -1073,6 +1071,7 @@ namespace AlleRel
                                     Logger.LogError("BarcodeInfoCallBack ", ex.ToString());
                                 }
 
+                                lastcode = strBarCode;
                                 num++;
                                 strSendedBarCode = Barcode;
 
