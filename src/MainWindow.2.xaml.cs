@@ -1361,8 +1361,8 @@ namespace AlleRel
 
                 if (null != isNeedVideo && isNeedVideo.ToString() != "0" && RenbeviaParams.Instance.IsUseVC > 0)
                 {
-                    // The upload path is built from the bare barcode, while ProcessImage saves
-                    // photos under the longer name from getPicName.
+                    // The upload path is built from the bare barcode; uploadImg finds the photo
+                    // ProcessImage saved under the longer name from getPicName.
                     string strpic = RenbeviaParams.Instance.strPicDir + barcode.ToString() + ".jpg";
                     HandleUploadImgThread(strpic);
                 }
@@ -1451,7 +1451,9 @@ namespace AlleRel
             {
                 Thread.Sleep(1500);
 
-                isSucc = FtpUploadProcess.Instance.uploadNoInfoImg(strPicPath);
+                // getPicName's name starts with the barcode and an underscore.
+                string[] savedPics = Directory.GetFiles(System.IO.Path.GetDirectoryName(strPicPath), System.IO.Path.GetFileNameWithoutExtension(strPicPath) + "_*.jpg");
+                isSucc = FtpUploadProcess.Instance.uploadNoInfoImg(savedPics.Length > 0 ? savedPics[0] : strPicPath);
                 uploadCount++;
             }
             return isSucc;
