@@ -134,7 +134,7 @@ namespace AlleRel
 
         private bool isRunningDWS = false;
 
-        private Queue<System.Drawing.Image> imageCacheQueue = new Queue<System.Drawing.Image>();
+        private ConcurrentQueue<System.Drawing.Image> imageCacheQueue = new ConcurrentQueue<System.Drawing.Image>();
 
         public delegate void SafeImageHandler(System.Drawing.Image imageContent);
 
@@ -174,7 +174,7 @@ namespace AlleRel
         /// </summary>
         public MainWindow()
         {
-            
+            InitializeComponent();
 
             initImgDir();
 
@@ -183,6 +183,7 @@ namespace AlleRel
             {
                 MessageBox.Show("应用已启动");
                 Close();
+                return;
             }
 
             string uuid = Guid.NewGuid().ToString();
@@ -817,7 +818,7 @@ namespace AlleRel
                             // can rename an earlier photo.
                             string barCodeTemp = Barcode;
                             Logger.LogError("出队列之前图片数量 " + imageCacheQueue.Count, "ProcessImage");
-                            System.Drawing.Image img = imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out System.Drawing.Image img);
                             Logger.LogError("出队列之后图片数量 " + imageCacheQueue.Count, "ProcessImage");
                             Logger.LogError("出队列之后对应的条码 " + barCodeTemp, "ProcessImage");
                             // Only barcodes longer than 10 characters that have not yet been saved
@@ -839,6 +840,7 @@ namespace AlleRel
                                         continue;
                                     }
                                     bitmap.Save(CurrentFilePath);
+                                    bitmap.Dispose();
                                    
 
                                     
@@ -849,10 +851,7 @@ namespace AlleRel
                                         img = null;
                                     }
 
-                                    // This records Barcode as read now, which may differ from
-                                    // barCodeTemp if another package arrived while the photo was
-                                    // being saved.
-                                    htBarcodeSaved[Barcode] = Barcode;
+                                    htBarcodeSaved[barCodeTemp] = barCodeTemp;
                                 }
                                 catch (Exception ex)
                                 {
@@ -871,7 +870,7 @@ namespace AlleRel
                         // pass so the queue cannot grow without bound while saving falls behind.
                         if (imageCacheQueue.Count > 15)
                         {
-                            System.Drawing.Image image = imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out System.Drawing.Image image);
                             image.Dispose();
                         }
                     }
@@ -1041,8 +1040,6 @@ namespace AlleRel
                             {
                                 string code = AppendString(ref info.CodeList);
 
-                                lastcode = strBarCode;
-
                                 // Barcode is set before the weight check, so a departure read
                                 // skipped for low weight still changes Barcode, which ProcessImage
                                 // and the status logs then see.
@@ -1074,6 +1071,7 @@ namespace AlleRel
                                     Logger.LogError("BarcodeInfoCallBack ", ex.ToString());
                                 }
 
+                                lastcode = strBarCode;
                                 num++;
                                 strSendedBarCode = Barcode;
 
@@ -1096,9 +1094,8 @@ namespace AlleRel
                                     if (!m_arListImg.Contains(code))
                                     {
                                         m_arListImg.Add(code);
-                                        // imageCacheQueue is a plain Queue shared with
-                                        // ProcessImage on another thread, without any lock around
-                                        // it.
+                                        // imageCacheQueue is a ConcurrentQueue shared with
+                                        // ProcessImage on another thread.
                                         imageCacheQueue.Enqueue(info.OriginalImage);
                                     }
                                 }
@@ -1364,8 +1361,8 @@ namespace AlleRel
 
                 if (null != isNeedVideo && isNeedVideo.ToString() != "0" && RenbeviaParams.Instance.IsUseVC > 0)
                 {
-                    // The upload path is built from the bare barcode, while ProcessImage saves
-                    // photos under the longer name from getPicName.
+                    // The upload path is built from the bare barcode; uploadImg finds the photo
+                    // ProcessImage saved under the longer name from getPicName.
                     string strpic = RenbeviaParams.Instance.strPicDir + barcode.ToString() + ".jpg";
                     HandleUploadImgThread(strpic);
                 }
@@ -1454,7 +1451,9 @@ namespace AlleRel
             {
                 Thread.Sleep(1500);
 
-                isSucc = FtpUploadProcess.Instance.uploadNoInfoImg(strPicPath);
+                // getPicName's name starts with the barcode and an underscore.
+                string[] savedPics = Directory.GetFiles(System.IO.Path.GetDirectoryName(strPicPath), System.IO.Path.GetFileNameWithoutExtension(strPicPath) + "_*.jpg");
+                isSucc = FtpUploadProcess.Instance.uploadNoInfoImg(savedPics.Length > 0 ? savedPics[0] : strPicPath);
                 uploadCount++;
             }
             return isSucc;
@@ -1493,12 +1492,12 @@ namespace AlleRel
             try
             {
                 // The flag only stops the loops at their next check; the package thread may be
-                // blocked in Take, so it is aborted and waited for until it reports Aborted.
+                // blocked in Take, so it is aborted and waited for until it has ended.
                 isRunningDWS = false;
                 if (processPackageThread != null)
                 {
                     processPackageThread.Abort();
-                    while (processPackageThread.ThreadState != System.Threading.ThreadState.Aborted)
+                    while (processPackageThread.IsAlive)
                     {
                         Thread.Sleep(100);
                     }

@@ -183,7 +183,7 @@ namespace AlleRel
         /// <summary>
         /// ProcessPackage fills this queue and ProcessImage drains it.
         /// </summary>
-        private Queue<RawImage> imageCacheQueue = new Queue<RawImage>();
+        private ConcurrentQueue<RawImage> imageCacheQueue = new ConcurrentQueue<RawImage>();
         private static int num = 0;
 
         string m_strMode = "arrive";
@@ -237,6 +237,7 @@ namespace AlleRel
             {
                 MessageBox.Show("应用已启动");
                 this.Close();
+                return;
             }
             Guid guid = Guid.NewGuid();
             String strGuid = guid.ToString();
@@ -786,7 +787,7 @@ namespace AlleRel
                             // Both ProcessPackage and the submit button write that property.
                             String pkey = this.Barcode;
                             Logger.LogError("出队列之前图片数量 " + imageCacheQueue.Count, "ProcessImage");
-                            var e = imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out RawImage e);
                             Logger.LogError("出队列之后图片数量 " + imageCacheQueue.Count, "ProcessImage");
                             Logger.LogError("出队列之后对应的条码 " + pkey, "ProcessImage");
 
@@ -805,8 +806,9 @@ namespace AlleRel
                                 {
                                     // Each photo is converted, resized and saved before it is
                                     // shown, so the display always reads the saved file.
-                                    bmp = (Bitmap)CreateImage(e);
-                                    bmp = ResizeBitmap(ref bmp);
+                                    Bitmap full = (Bitmap)CreateImage(e);
+                                    bmp = ResizeBitmap(ref full);
+                                    full.Dispose();
                                     bmp.Save(this.CurrentFilePath);
                                     UpdateImageContent(ImageContent, CurrentFilePath);
 
@@ -841,7 +843,7 @@ namespace AlleRel
                         // (about every 15 ms), which keeps the backlog bounded.
                         if (imageCacheQueue.Count > 15)
                         {
-                            imageCacheQueue.Dequeue();
+                            imageCacheQueue.TryDequeue(out _);
                         }
 
                     }
