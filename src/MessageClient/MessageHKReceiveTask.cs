@@ -78,6 +78,12 @@ namespace AlleRel.MessageClient
                 {
                     // Receive returns 0 when the peer has closed the connection.
                     int recv = clientSocket.Receive(contentLengthBuffer, 4, SocketFlags.None);
+                    // A header split across segments is read on until its 4 bytes are in.
+                    while (recv > 0 && recv < 4)
+                    {
+                        int more = clientSocket.Receive(contentLengthBuffer, recv, 4 - recv, SocketFlags.None);
+                        recv = more < 1 ? 0 : recv + more;
+                    }
                     //SCK断开时进入下列处理过程：
                     if (recv < 1)
                     {

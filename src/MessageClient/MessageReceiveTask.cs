@@ -78,6 +78,12 @@ namespace AlleRel.MessageClient
                 {
                     // A return of 0 means the peer closed the connection.
                     int recv = clientSocket.Receive(contentLengthBuffer, 4, SocketFlags.None);
+                    // A header split across segments is read on until its 4 bytes are in.
+                    while (recv > 0 && recv < 4)
+                    {
+                        int more = clientSocket.Receive(contentLengthBuffer, recv, 4 - recv, SocketFlags.None);
+                        recv = more < 1 ? 0 : recv + more;
+                    }
                     //SCK断开时进入下列处理过程：
                     if (recv < 1)
                     {
@@ -92,8 +98,7 @@ namespace AlleRel.MessageClient
                     //用4个字节表示一个整数
                     if (recv == 4)
                     {
-                        // Big-endian length: bytes 00 00 00 0A give 10. A partial read of 1 to 3
-                        // bytes leaves frameLength unchanged.
+                        // Big-endian length: bytes 00 00 00 0A give 10.
                         frameLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(contentLengthBuffer, 0));
                     }
                     //长度域超出数据域容量时，数据流已无法继续解析，断开连接等待重连

@@ -73,6 +73,16 @@ namespace AlleRel.Tests
                 server.Write(body, body.Length / 2, body.Length - body.Length / 2);
                 Assert.True(TestWait.Until(() => { lock (messages) return messages.Count > 0; }));
                 lock (messages) Assert.Equal(new[] { ack }, messages);
+
+                // A header in two segments, the next frame right behind it: both arrive, in order.
+                string busy = "{\"ServiceName\":\"BusyStatus\",\"Result\":\"idle\"}";
+                byte[] split = Frame(Encoding.UTF8.GetBytes(busy));
+                server.Write(split, 0, 2);
+                System.Threading.Thread.Sleep(200);
+                server.Write(split, 2, split.Length - 2);
+                server.Write(Frame(body), 0, 4 + body.Length);
+                Assert.True(TestWait.Until(() => { lock (messages) return messages.Count > 2; }));
+                lock (messages) Assert.Equal(new[] { ack, busy, ack }, messages);
             }
             finally
             {

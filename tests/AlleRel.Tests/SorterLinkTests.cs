@@ -61,10 +61,13 @@ namespace AlleRel.Tests
                 Assert.True(events[1].Message.checkResult);
                 Assert.Equal(Unknown, events[2].Message.barcodeList);
 
-                // Pack-off frame: car 0x0102, platform 1, slot 0x0203.
+                // Pack-off frame: car 0x0102, platform 1, slot 0x0203; its header in two segments.
                 byte[] packOff = new byte[] { 0x00, 0x00, 0x08, 0x01, 0x02, 0x01, 0x02, 0x03, (byte)Known.Length }
                     .Concat(Encoding.ASCII.GetBytes(Known)).ToArray();
-                SendFrame(fromController, packOff);
+                byte[] packOffFrame = SortServerLinkTests.Frame(packOff);
+                fromController.Write(packOffFrame, 0, 2);
+                System.Threading.Thread.Sleep(200);
+                fromController.Write(packOffFrame, 2, packOffFrame.Length - 2);
                 Assert.True(TestWait.Until(() => { lock (events) return events.Count == 4; }));
                 SortInfo dropped = events[3].Message;
                 Assert.Equal("PackOff", events[3].MessageKey);
