@@ -89,8 +89,13 @@ namespace AlleRel.MessageClient
                 while (!isReceiveFinished)
                 {
                     // A single Receive call can return fewer than 4 bytes; such a short read is
-                    // not retried, and the frame is then skipped.
+                    // read on until the header is whole.
                     int readSize = client.Receive(frameHeader, MessageProClient.FRAME_LENGTH, SocketFlags.None);
+                    while (readSize > 0 && readSize < MessageProClient.FRAME_LENGTH)
+                    {
+                        int more = client.Receive(frameHeader, readSize, MessageProClient.FRAME_LENGTH - readSize, SocketFlags.None);
+                        readSize = more < 1 ? 0 : readSize + more;
+                    }
 
                     //说明对方断开连接，主动关闭连接，打印错误信息
                     if (readSize < 1)
