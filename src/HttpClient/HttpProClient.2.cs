@@ -209,11 +209,11 @@ namespace AlleRel.HttpClient
 
             try
             {
+                // Set whether or not a live socket is closed, which makes the timer stop
+                // reconnecting until ManualOpenSocket clears it.
+                manualClosed = true;
                 if (IsSocketConnect())
                 {
-                    // Set only when a live socket is closed, which makes the timer stop
-                    // reconnecting until ManualOpenSocket clears it.
-                    manualClosed = true;
                     clientSocket.Close();
                     Logger.LogInfo("CloseWebAccessClientHttp", "【HttpClient】： HttpClient manually closed successfully.");
                 }

@@ -197,11 +197,11 @@ namespace AlleRel.HttpClient
       {
          try
          {
+            // The flag is set whether or not a connected socket existed. clientSocket is nulled
+            // in finally either way.
+            manualClosed = true;
             if (IsSocketConnect())
             {
-               // The flag is set only when a connected socket existed. clientSocket is nulled in
-               // finally either way.
-               manualClosed = true;
                clientSocket.Close();
                Logger.LogInfo("CloseWebAccessClientHttp", "【HttpClient】： HttpClient manually closed successfully.");
             }

@@ -216,16 +216,16 @@ namespace AlleRel.MessageClient
         
         /// <summary>
         /// manualClosed stops the timer from reconnecting until ManualOpenSocket is called. It is
-        /// set only when a connected socket was closed, but the field is cleared to null in every
-        /// case.
+        /// set, and the field is cleared to null, in every case, whether or not a socket was
+        /// connected.
         /// </summary>
         public void ManualCloseSocket()
         {
             try
             {
+                manualClosed = true;
                 if (IsSocketConnect())
                 {
-                    manualClosed = true;
                     clientSocket.Close();
                     Logger.LogInfo("CloseWebAccessClientSocket", "【MessageClient】： Socket manually closed successfully.");
                 }

@@ -242,12 +242,11 @@ namespace AlleRel.MessageClient
         {
             try
             {
-                // Only a connected socket is closed and flagged, so calling this while
-                // disconnected leaves reconnection enabled.
+                // Flagged in every case, so calling this while disconnected stops reconnection
+                // too; only a connected socket is closed.
+                manualClosed = true;//说明是手动断开连接
                 if (IsSocketConnect())
                 {
-                    manualClosed = true;//说明是手动断开连接
-
                     clientSocket.Close();
 
                     Logger.LogInfo("CloseWebAccessClientSocket", "【MessageClient】： Socket manually closed successfully.");

@@ -239,13 +239,13 @@ namespace AlleRel.MessageClient
         /// </summary>
         public void ManualCloseSocket()
         {
-            // manualClosed is set only if a connected socket was closed. Calling this while
-            // disconnected nulls the field but leaves reconnection active.
+            // manualClosed is set whether or not a socket was connected, so calling this while
+            // disconnected also stops reconnection. The field is nulled in every case.
             try
             {
+                manualClosed = true;
                 if (IsSocketConnect())
                 {
-                    manualClosed = true;
                     clientSocket.Close();
                     Logger.LogInfo("CloseWebAccessClientSocket", "【MessageClient】： Socket manually closed successfully.");
                 }

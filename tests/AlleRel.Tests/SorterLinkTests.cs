@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using AlleRel;
 using AlleRel.Bussiness;
@@ -95,6 +96,43 @@ namespace AlleRel.Tests
                 MessageProClient.Instance.ShutDown();
                 controller?.Close();
                 server?.Close();
+                controllerListener.Stop();
+                serverListener.Stop();
+                Logger.Instance.Init();
+            }
+        }
+
+        [Fact]
+        public void ManualCloseWhileDisconnectedKeepsBothLinksClosedOnTicks()
+        {
+            var controllerListener = new TcpListener(IPAddress.Loopback, 9200);
+            var serverListener = new TcpListener(IPAddress.Loopback, 9100);
+            controllerListener.Start();
+            serverListener.Start();
+            MessageHKProClient.Instance.ShutDown();
+            MessageProClient.Instance.ShutDown();
+            try
+            {
+                RenbeviaBootStrap.Instance.Init();
+                // Drop any link an earlier test left, then close manually while disconnected.
+                MessageHKProClient.Instance.ManualCloseSocket();
+                MessageProClient.Instance.ManualCloseSocket();
+                MessageHKProClient.Instance.ManualOpenSocket();
+                MessageProClient.Instance.ManualOpenSocket();
+                MessageHKProClient.Instance.ManualCloseSocket();
+                MessageProClient.Instance.ManualCloseSocket();
+                typeof(ServerTimeTickManager).GetMethod("DoTriggerTimeTickEvent", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(ServerTimeTickManager.Instance, new object[] { null });
+                Assert.False(MessageHKProClient.Instance.IsSocketConnect());
+                Assert.False(MessageProClient.Instance.IsSocketConnect());
+            }
+            finally
+            {
+                MessageHKProClient.Instance.ManualOpenSocket();
+                MessageProClient.Instance.ManualOpenSocket();
+                RenbeviaBootStrap.Instance.ShutDown();
+                MessageHKProClient.Instance.ShutDown();
+                MessageProClient.Instance.ShutDown();
                 controllerListener.Stop();
                 serverListener.Stop();
                 Logger.Instance.Init();
