@@ -57,9 +57,9 @@ namespace AlleRel.HttpClient
         {
             myStation = _station;
             ConfigSectionOpOrg opOrgs = (ConfigSectionOpOrg)ConfigurationManager.GetSection("OpOrgs");
-            // The method name is appended straight onto the configured server address, so the
-            // configured value must already end in whatever separator the server expects.
-            strServerAddr = opOrgs.OpOrg.SerVerIP + strMethodName;
+            // Each request appends its method name straight onto the configured server address, so
+            // the configured value must already end in whatever separator the server expects.
+            strServerAddr = opOrgs.OpOrg.SerVerIP;
             strOpOrgId = opOrgs.OpOrg.OpOrgId;
             strOpCode = opOrgs.OpOrg.OpOrgCode;
         }
@@ -122,7 +122,7 @@ namespace AlleRel.HttpClient
                     "\"version\":0}";
 
                 //发送请求，获取json格式的返回信息
-                string postRes = HttpUtil.Instance.SendPost(strServerAddr + "\\" + strMethodUserInfo, strFrame);
+                string postRes = HttpUtil.Instance.SendPost(strServerAddr + strMethodUserInfo, strFrame);
 
                 //移除正确码头部000186
                 string userInfoJson = postRes.Substring(6);
@@ -194,7 +194,7 @@ namespace AlleRel.HttpClient
                     "\"version\":0}";
 
                 //发送请求，获取json格式的返回信息
-                string postRes = HttpUtil.Instance.SendPost(strServerAddr + "\\" + strMethodUserInfo, strFrame);
+                string postRes = HttpUtil.Instance.SendPost(strServerAddr + strMethodUserInfo, strFrame);
 
                 //移除正确码头部000186
                 string userInfoJson = postRes.Substring(6);
@@ -327,7 +327,7 @@ namespace AlleRel.HttpClient
                 string strFrame = strFrameHeaders + sendRecords + strFrameTails;
 
                 //发送请求，获取json格式的返回信息
-                string postRes = HttpUtil.Instance.SendPost(strServerAddr + "\\" + strMethodName, strFrame);
+                string postRes = HttpUtil.Instance.SendPost(strServerAddr + strMethodName, strFrame);
 
                 //移除正确码头部000186
                 string submitJson = postRes.Substring(6);
@@ -487,7 +487,7 @@ namespace AlleRel.HttpClient
                 string strFrame = strFrameHeaders + sendRecords + strFrameTails;
 
                 //发送请求，获取json格式的返回信息
-                string postRes = HttpUtil.Instance.SendPost(strServerAddr + "\\" + strMethodName, strFrame);
+                string postRes = HttpUtil.Instance.SendPost(strServerAddr + strMethodName, strFrame);
 
                 //移除正确码头部000186
                 string submitJson = postRes.Substring(6);
@@ -636,7 +636,7 @@ namespace AlleRel.HttpClient
                 string strFrame = strFrameHeaders + sendRecords + strFrameTails;
 
                 //发送请求，获取json格式的返回信息
-                string postRes = HttpUtil.Instance.SendPost(strServerAddr + "\\" + strMethodName, strFrame);
+                string postRes = HttpUtil.Instance.SendPost(strServerAddr + strMethodName, strFrame);
 
                 //移除正确码头部000186
                 string submitJson = postRes.Substring(6);

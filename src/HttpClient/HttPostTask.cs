@@ -52,7 +52,7 @@ namespace AlleRel.HttpClient
 			myStation = _station;
 
 			var configSection = (ConfigSectionOpOrg)ConfigurationManager.GetSection( "OpOrgs" );
-			strServerAddr = configSection.OpOrg.SerVerIP + strMethodName;
+			strServerAddr = configSection.OpOrg.SerVerIP;
 			strOpOrgId = configSection.OpOrg.OpOrgId;
 			strOpCode = configSection.OpOrg.OpOrgCode;
 		}
@@ -84,7 +84,7 @@ namespace AlleRel.HttpClient
 					+ "\",\"trace\":\"012345\",\"mty\":\"0857\",\"opOrgCode\":\"" + opOrgCode + "\",\"deviceType\":\"PDA\",\"opTerminal\":\"" + opOrgID + "\""
 					+ ",\"downType\":\"" + "NEXT_STOP" + "\",\"version\":0}";
 
-				JObject UserInfo = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + "\\" + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
+				JObject UserInfo = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
 
 				if ( UserInfo == null )
 				{
@@ -136,7 +136,7 @@ namespace AlleRel.HttpClient
 
 				// The reply is expected to carry six characters ahead of the JSON. Substring(6)
 				// throws on a shorter reply.
-				JObject UserInfo = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + "\\" + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
+				JObject UserInfo = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
 
 				if ( UserInfo == null )
 				{
@@ -222,7 +222,7 @@ namespace AlleRel.HttpClient
 
 				sendMsg = sendMsg.Trim( ',' );
 				sendMsg = sendMsgHead + sendMsg + sendMsgTail;
-				string recvJson = HttpUtil.Instance.SendPost( strServerAddr + "\\" + strMethodName, sendMsg ).Substring( 6 );
+				string recvJson = HttpUtil.Instance.SendPost( strServerAddr + strMethodName, sendMsg ).Substring( 6 );
 				// A reply reporting the scanner as not logged in clears the login flag, even
 				// before the reply is parsed.
 				if ( recvJson.Contains( "巴枪未登录" ) )
@@ -335,7 +335,7 @@ namespace AlleRel.HttpClient
 
 				sendMsg = sendMsg.Trim( ',' );
 				sendMsg = sendMsgHead + sendMsg + sendMsgTail;
-				string recvJson = HttpUtil.Instance.SendPost( strServerAddr + "\\" + strMethodName, sendMsg ).Substring( 6 );
+				string recvJson = HttpUtil.Instance.SendPost( strServerAddr + strMethodName, sendMsg ).Substring( 6 );
 
 				JObject JsonPackageResponse = (JObject)JsonConvert.DeserializeObject( recvJson );
 				if ( JsonPackageResponse == null )
@@ -434,7 +434,7 @@ namespace AlleRel.HttpClient
 
 				sendMsg = sendMsg.Trim( ',' );
 				sendMsg = sendMsgHead + sendMsg + sendMsgTail;
-				string recvJson = HttpUtil.Instance.SendPost( strServerAddr + "\\" + strMethodName, sendMsg ).Substring( 6 );
+				string recvJson = HttpUtil.Instance.SendPost( strServerAddr + strMethodName, sendMsg ).Substring( 6 );
 
 				JObject JsonPackageResponse = (JObject)JsonConvert.DeserializeObject( recvJson );
 				if ( JsonPackageResponse == null )
