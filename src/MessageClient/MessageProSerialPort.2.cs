@@ -120,9 +120,13 @@ namespace AlleRel.MessageClient
                     this.isSerialOpened = true;
                 }
                 byte[] buf = new byte[SERIAL_BUFFER_SIZE];
-                // Read may return fewer than 12 bytes; the unfilled tail stays zero and decodes to
-                // NUL characters in the weight string.
-                serialPort.Read(buf, 0, SERIAL_BUFFER_SIZE);
+                // Read may return fewer than 12 bytes; it reads on until the whole frame is in, so
+                // no zero tail decodes to NUL characters in the weight string.
+                int count = 0;
+                while (count < SERIAL_BUFFER_SIZE)
+                {
+                    count += serialPort.Read(buf, count, SERIAL_BUFFER_SIZE - count);
+                }
                 
 
                 System.Text.ASCIIEncoding asciiEncoding = new System.Text.ASCIIEncoding();
@@ -180,9 +184,8 @@ namespace AlleRel.MessageClient
             {
                 try
                 {
-                    // The buffer is used only for the empty check; the line actually written is
-                    // always "E".
-                    serialPort.WriteLine("E");
+                    // The caller's buffer is written as one line.
+                    serialPort.WriteLine(serialPort.Encoding.GetString(sendBuffer));
                     retValue = 0; //发送成功
                 }
                 catch (Exception e)

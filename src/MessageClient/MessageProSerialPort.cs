@@ -154,10 +154,14 @@ namespace AlleRel.MessageClient
                     isSerialOpened = true;
                 }
 
-                // Read may return fewer than 12 bytes. Unfilled positions stay 0 and decode as NUL
-                // characters in the weight text.
+                // Read may return fewer than 12 bytes, so it reads on until the whole reading is
+                // in and no position is left as a NUL character in the weight text.
                 byte[]  recStr = new byte[SERIAL_BUFFER_SIZE];
-                serialPort.Read(recStr,0, SERIAL_BUFFER_SIZE);
+                int count = 0;
+                while (count < SERIAL_BUFFER_SIZE)
+                {
+                    count += serialPort.Read(recStr, count, SERIAL_BUFFER_SIZE - count);
+                }
                 // ASCII decoding turns any byte above 127 into '?'.
                 string weight = new ASCIIEncoding().GetString(recStr);
                 EargsMessageReceives args = new EargsMessageReceives(MESSAGE_KEY,weight);
@@ -205,7 +209,7 @@ namespace AlleRel.MessageClient
             }
             try
             {
-                serialPort.WriteLine("E");
+                serialPort.WriteLine(serialPort.Encoding.GetString(sendBuffer));
                 return 0;
             }
             catch (Exception)
