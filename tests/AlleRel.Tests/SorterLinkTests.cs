@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using AlleRel;
 using AlleRel.Bussiness;
@@ -61,10 +62,13 @@ namespace AlleRel.Tests
                 Assert.True(events[1].Message.checkResult);
                 Assert.Equal(Unknown, events[2].Message.barcodeList);
 
-                // Pack-off frame: car 0x0102, platform 1, slot 0x0203.
+                // Pack-off frame: car 0x0102, platform 1, slot 0x0203; its header in two segments.
                 byte[] packOff = new byte[] { 0x00, 0x00, 0x08, 0x01, 0x02, 0x01, 0x02, 0x03, (byte)Known.Length }
                     .Concat(Encoding.ASCII.GetBytes(Known)).ToArray();
-                SendFrame(fromController, packOff);
+                byte[] packOffFrame = SortServerLinkTests.Frame(packOff);
+                fromController.Write(packOffFrame, 0, 2);
+                System.Threading.Thread.Sleep(200);
+                fromController.Write(packOffFrame, 2, packOffFrame.Length - 2);
                 Assert.True(TestWait.Until(() => { lock (events) return events.Count == 4; }));
                 SortInfo dropped = events[3].Message;
                 Assert.Equal("PackOff", events[3].MessageKey);
@@ -95,6 +99,43 @@ namespace AlleRel.Tests
                 MessageProClient.Instance.ShutDown();
                 controller?.Close();
                 server?.Close();
+                controllerListener.Stop();
+                serverListener.Stop();
+                Logger.Instance.Init();
+            }
+        }
+
+        [Fact]
+        public void ManualCloseWhileDisconnectedKeepsBothLinksClosedOnTicks()
+        {
+            var controllerListener = new TcpListener(IPAddress.Loopback, 9200);
+            var serverListener = new TcpListener(IPAddress.Loopback, 9100);
+            controllerListener.Start();
+            serverListener.Start();
+            MessageHKProClient.Instance.ShutDown();
+            MessageProClient.Instance.ShutDown();
+            try
+            {
+                RenbeviaBootStrap.Instance.Init();
+                // Drop any link an earlier test left, then close manually while disconnected.
+                MessageHKProClient.Instance.ManualCloseSocket();
+                MessageProClient.Instance.ManualCloseSocket();
+                MessageHKProClient.Instance.ManualOpenSocket();
+                MessageProClient.Instance.ManualOpenSocket();
+                MessageHKProClient.Instance.ManualCloseSocket();
+                MessageProClient.Instance.ManualCloseSocket();
+                typeof(ServerTimeTickManager).GetMethod("DoTriggerTimeTickEvent", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(ServerTimeTickManager.Instance, new object[] { null });
+                Assert.False(MessageHKProClient.Instance.IsSocketConnect());
+                Assert.False(MessageProClient.Instance.IsSocketConnect());
+            }
+            finally
+            {
+                MessageHKProClient.Instance.ManualOpenSocket();
+                MessageProClient.Instance.ManualOpenSocket();
+                RenbeviaBootStrap.Instance.ShutDown();
+                MessageHKProClient.Instance.ShutDown();
+                MessageProClient.Instance.ShutDown();
                 controllerListener.Stop();
                 serverListener.Stop();
                 Logger.Instance.Init();
