@@ -81,9 +81,10 @@ namespace AlleRel.Database
             DbPageData data = new DbPageData(rowCount, pageSize);
             data.CurrentPage = currentPage;
             string sql = "select * from " + databaseName;
-            sql += CreateConditionString(maps, null, null, null);
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            sql += CreateConditionString(maps, null, null, null, parameters);
             sql += " limit " + (currentPage - 1) * pageSize + "," + pageSize;
-            data.QueryDataTable = QueryDataTable(sql);
+            data.QueryDataTable = QueryDataTable(sql, parameters);
             return data;
         }
 
@@ -247,7 +248,8 @@ namespace AlleRel.Database
             try
             {
                 string sql = "select count(*) from " + databaseName;
-                sql += CreateConditionString(maps, dateColunm, beginTime, endTime);
+                Dictionary<string, object> parameters = new Dictionary<string, object>();
+                sql += CreateConditionString(maps, dateColunm, beginTime, endTime, parameters);
 
 
                 using (DbOperator db = pool.CreateDbOperator())
@@ -260,6 +262,8 @@ namespace AlleRel.Database
                         if (endTime != null && !endTime.Equals(""))
                             paramsList.Add(db.CreateDbParameter(DbManager.PARAMETER_OCCUPY_PREFIX + "endTime", endTime, DbType.String));
                     }
+                    foreach (var kv in parameters)
+                        paramsList.Add(db.CreateDbParameter(kv.Key, Convert.ToString(kv.Value), DbType.String));
                     count = Convert.ToInt32(db.ExecuteScalar(sql, paramsList));
                 }
             }
@@ -272,9 +276,9 @@ namespace AlleRel.Database
             return count;
         }
 
-        //创建条件字符串
+        //创建条件字符串：maps 的键为列名连同比较符（如 "barcode="），值作为参数收入 parameters
         private string CreateConditionString(Dictionary<string, object> maps, string dateColunm, string beginTime,
-            string endTime)
+            string endTime, Dictionary<string, object> parameters)
         {
             string sqlCondition = " where";
             if (maps != null && maps.Count > 0)
@@ -283,7 +287,11 @@ namespace AlleRel.Database
                 foreach (var key in maps.Keys)
                 {
                     if (maps[key] != null && !maps[key].Equals(""))
-                        sqlCondition += " " + key + maps[key] + " and";
+                    {
+                        string paramName = DbManager.PARAMETER_OCCUPY_PREFIX + "c" + parameters.Count;
+                        sqlCondition += " " + key + paramName + " and";
+                        parameters.Add(paramName, maps[key]);
+                    }
                 }
                 if (dateColunm == null || dateColunm.Equals(""))
                 {
@@ -301,7 +309,7 @@ namespace AlleRel.Database
                 {
                     sqlCondition += " " + dateColunm + "<=" + DbManager.PARAMETER_OCCUPY_PREFIX + "endTime and";
                 }
-                sqlCondition = sqlCondition.TrimEnd().TrimEnd("and".ToCharArray());
+                sqlCondition = sqlCondition.TrimEnd().TrimEnd("and".ToCharArray()).TrimEnd("where".ToCharArray());
             }
             if ((maps == null || maps.Count == 0) && (dateColunm == null || dateColunm.Equals("")))
             {
@@ -314,14 +322,17 @@ namespace AlleRel.Database
 
 
         //查询基本方法 -- 返回DataTable
-        private DataTable QueryDataTable(string sql)
+        private DataTable QueryDataTable(string sql, Dictionary<string, object> values)
         {
             DataTable table = null;
             try
             {
                 using (DbOperator db = pool.CreateDbOperator())
                 {
-                    db.ExecuteQuery(sql);
+                    List<DbParameter> paramsList = new List<DbParameter>();
+                    foreach (var kv in values)
+                        paramsList.Add(db.CreateDbParameter(kv.Key, Convert.ToString(kv.Value), DbType.String));
+                    db.ExecuteQuery(sql, paramsList);
                     DbDataReader reader = db.Reader;
                     if (reader.HasRows)
                     {

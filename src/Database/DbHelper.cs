@@ -76,11 +76,12 @@ namespace AlleRel.Database
             page.CurrentPage = currentPage;
 
             string str = "select * from " + databaseName;
+            Dictionary<string, object> values = new Dictionary<string, object>();
 
-            str += CreateConditionString(maps, null, null, null);
+            str += CreateConditionString(maps, null, null, null, values);
 
             str = str + " limit " + (currentPage - 1) * pageSize + "," + pageSize;
-            page.QueryDataTable = QueryDataTable(str);
+            page.QueryDataTable = QueryDataTable(str, values);
             return page;
         }
 
@@ -254,13 +255,18 @@ namespace AlleRel.Database
             try
             {
                 string sql = "select count(*) from " + databaseName;
+                Dictionary<string, object> values = new Dictionary<string, object>();
 
-
-                sql += CreateConditionString(maps, dateColunm, beginTime, endTime);
+                sql += CreateConditionString(maps, dateColunm, beginTime, endTime, values);
 
                 using (DbOperator dbOperator = pool.CreateDbOperator())
                 {
-                    count = Convert.ToInt32(dbOperator.ExecuteScalar(sql));
+                    List<DbParameter> paramsList = new List<DbParameter>();
+                    foreach (KeyValuePair<string, object> pair in values)
+                    {
+                        paramsList.Add(dbOperator.CreateDbParameter(pair.Key, Convert.ToString(pair.Value), DbType.String));
+                    }
+                    count = Convert.ToInt32(dbOperator.ExecuteScalar(sql, paramsList));
                 }
             }
             catch (Exception ex)
@@ -276,12 +282,13 @@ namespace AlleRel.Database
         /// <summary>
         /// 按照传入的条件构建查询字符串
         /// </summary>
-        /// <param name="maps"></param>
+        /// <param name="maps">列名连同比较符（如 "barcode="）与其值</param>
         /// <param name="dateColunm"></param>
         /// <param name="beginTime"></param>
         /// <param name="endTime"></param>
+        /// <param name="values">收集条件值的参数名称与参数值</param>
         /// <returns></returns>
-        private string CreateConditionString(Dictionary<string, object> maps, string dateColunm, string beginTime, string endTime)
+        private string CreateConditionString(Dictionary<string, object> maps, string dateColunm, string beginTime, string endTime, Dictionary<string, object> values)
         {
             string sql = " where";
 
@@ -292,7 +299,9 @@ namespace AlleRel.Database
                 {
                     if (maps[key] != null && (!maps[key].Equals("")))
                     {
-                        sql += " " + key + maps[key] + " and";
+                        string paramName = DbManager.PARAMETER_OCCUPY_PREFIX + "c" + values.Count;
+                        sql += " " + key + paramName + " and";
+                        values.Add(paramName, maps[key]);
                     }
                 }
                 if (dateColunm == null || "".Equals(dateColunm))
@@ -312,7 +321,7 @@ namespace AlleRel.Database
                 {
                     sql += " " + dateColunm + "<='" + EscapeValue(endTime) + "' and";
                 }
-                sql = sql.TrimEnd(new char[0]).TrimEnd("and".ToCharArray());
+                sql = sql.TrimEnd(new char[0]).TrimEnd("and".ToCharArray()).TrimEnd("where".ToCharArray());
             }
 
             if (maps == null || maps.Count == 0)
@@ -347,8 +356,9 @@ namespace AlleRel.Database
         /// 执行查询并返回查询的DataTable
         /// </summary>
         /// <param name="sql"></param>
+        /// <param name="values">参数名称与参数值</param>
         /// <returns></returns>
-        private DataTable QueryDataTable(string sql)
+        private DataTable QueryDataTable(string sql, Dictionary<string, object> values)
         {
 
             DataTable dt = null;
@@ -357,7 +367,12 @@ namespace AlleRel.Database
                 //注意using只能回收本地管理的(非托管)资源，也只会对释放实现了IDisposable接口的对象生效！
                 using (DbOperator dbOperator = pool.CreateDbOperator())
                 {
-                    dbOperator.ExecuteQuery(sql);
+                    List<DbParameter> paramsList = new List<DbParameter>();
+                    foreach (KeyValuePair<string, object> pair in values)
+                    {
+                        paramsList.Add(dbOperator.CreateDbParameter(pair.Key, Convert.ToString(pair.Value), DbType.String));
+                    }
+                    dbOperator.ExecuteQuery(sql, paramsList);
                     DbDataReader reader = dbOperator.Reader;
                     if (reader.HasRows)
                     {

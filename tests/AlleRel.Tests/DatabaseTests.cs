@@ -43,7 +43,7 @@ namespace AlleRel.Tests
 
         private static Dictionary<string, object> ByBarcode(string barcode)
         {
-            return new Dictionary<string, object> { { "barcode", "='" + barcode + "'" } };
+            return new Dictionary<string, object> { { "barcode=", barcode } };
         }
 
         private static DbHelper Helper { get { return DbManager.Instance.CameraDbHelper; } }
@@ -171,7 +171,7 @@ namespace AlleRel.Tests
         public void RecordsPanelPagesFiltersUpdatesAndDeletes()
         {
             Open();
-            string barcode = NewBarcode(), fixedCode = NewBarcode();
+            string barcode = NewBarcode(), fixedCode = NewBarcode(), oddCode = "O'" + NewBarcode() + "\\";
             try
             {
                 Record(barcode);
@@ -185,12 +185,17 @@ namespace AlleRel.Tests
                 Assert.Equal(1, page.QueryDataTable.Rows[0]["retryCount"]);
                 Assert.Single(DaoPacketInfo.GetPacketInfoByPage(2, 2, ByBarcode(barcode)).QueryDataTable.Rows);
                 var maps = ByBarcode(barcode);
-                maps.Add("retryCount", "='0'");
+                maps.Add("retryCount=", "0");
                 Assert.Equal(2, DaoPacketInfo.GetPacketInfoByPage(25, 1, maps).RowCount);
-                maps["retryCount"] = ">'0'";
+                maps.Remove("retryCount=");
+                maps.Add("retryCount>", "0");
                 Assert.Equal(1, DaoPacketInfo.GetPacketInfoByPage(25, 1, maps).RowCount);
                 Assert.True(DaoPacketInfo.GetPacketInfoByPage(25, 1, null).RowCount >= 3);
                 Assert.True(DaoPacketInfo.GetPacketInfoByPage(25, 1, new Dictionary<string, object>()).RowCount >= 3);
+                Assert.True(Helper.GetCount(DaoPacketInfo.DATABASE_TABLE_NAME, null, "recordDate", "", "") >= 3);
+                // A typed barcode is matched as it is, quote and backslash included.
+                Record(oddCode);
+                Assert.Equal(1, DaoPacketInfo.GetPacketInfoByPage(25, 1, ByBarcode(oddCode)).RowCount);
 
                 // UpdateBarCode's edit and the panel's delete, by the row's id.
                 string id = page.QueryDataTable.Rows[1]["id"].ToString();
@@ -205,6 +210,7 @@ namespace AlleRel.Tests
             {
                 Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", barcode);
                 Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", fixedCode);
+                Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", oddCode);
             }
         }
 

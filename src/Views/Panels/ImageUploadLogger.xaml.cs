@@ -124,20 +124,19 @@ namespace AlleRel.Views.Panels
                 string uploadFlag = ComBoxUpload.SelectedIndex.ToString();
                 if (!barcode.Equals(""))
                 {
-                    // The value is stored as a ready SQL fragment with its operator; doubling
-                    // single quotes keeps a quote in a barcode from ending the literal.
-                    maps.Add("barcode", "='" + barcode.Replace("'", "''") + "'");
+                    // The key holds the column with its operator; the value is bound as a
+                    // parameter, so a quote in a barcode is matched as typed.
+                    maps.Add("barcode=", barcode);
                 }
 
                 if (uploadFlag == "1")
                 {
-                    // Not retried means retryCount equals 0, retried means greater than 0; both
-                    // compare against a quoted literal.
-                    maps.Add("retryCount", "='0'");
+                    // Not retried means retryCount equals 0, retried means greater than 0.
+                    maps.Add("retryCount=", "0");
                 }
                 if (uploadFlag == "2")
                 {
-                    maps.Add("retryCount", ">'0'");
+                    maps.Add("retryCount>", "0");
                 }
 
                 Refresh();

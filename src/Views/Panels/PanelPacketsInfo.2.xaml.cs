@@ -127,21 +127,20 @@ namespace AlleRel.Views.Panels
                 String uploadflag = ComBoxUpload.SelectedIndex.ToString();
                 if (!barcode.Equals(""))
                 {
-                    // Each value is a comparison fragment appended after the column name; single
-                    // quotes are doubled so a barcode such as O'1 becomes O''1 inside the literal.
-                    maps.Add("barcode", "='" + barcode.Replace("'", "''") + "'");
+                    // Each key is the column with its comparison; the value is bound as a
+                    // parameter, so a barcode such as O'1 is matched as typed.
+                    maps.Add("barcode=", barcode);
                 }
                 //查询已上传的
                 if (uploadflag == "1")
                 {
-                    // Uploaded means retryCount is zero; the value is compared as a quoted
-                    // literal.
-                    maps.Add("retryCount", "='0'");
+                    // Uploaded means retryCount is zero.
+                    maps.Add("retryCount=", "0");
                 }
                 //查询未上传的
                 if (uploadflag == "2")
                 {
-                    maps.Add("retryCount", ">'0'");
+                    maps.Add("retryCount>", "0");
                 }
 
                 Refresh();

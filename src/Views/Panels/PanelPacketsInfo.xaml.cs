@@ -92,15 +92,15 @@ namespace AlleRel.Views.Panels
 
                 if (!txtBarcode.Equals(""))
                 {
-                    maps.Add("barcode", "='" + txtBarcode.Replace("'", "''") + "'");
+                    maps.Add("barcode=", txtBarcode);
                 }
                 if (uploadFlag == "1")
                 {
-                    maps.Add("retryCount", "='0'");
+                    maps.Add("retryCount=", "0");
                 }
                 else if (uploadFlag == "2")
                 {
-                    maps.Add("retryCount", ">'0'");
+                    maps.Add("retryCount>", "0");
                 }
 
                 Refresh();
