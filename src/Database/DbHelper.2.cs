@@ -98,14 +98,14 @@ namespace AlleRel.Database
             string sql = "insert into " + datebaseName + "(";
             foreach (var key in maps.Keys)
             {
-                if (key != null && !key.Equals(""))
+                if (key != null && !key.Equals("") && maps[key] != null && !maps[key].Equals(""))
                     sql += key + ",";
             }
             sql = sql.Trim().TrimEnd(",".ToCharArray());
             sql += ") values(";
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             int index = 0;
-            foreach (string value in maps.Values)
+            foreach (object value in maps.Values)
             {
                 if (value != null && !value.Equals(""))
                 {

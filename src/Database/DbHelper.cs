@@ -99,7 +99,7 @@ namespace AlleRel.Database
 
                 foreach (string key in maps.Keys)
                 {
-                    if (key != null && !"".Equals(key))
+                    if (key != null && !"".Equals(key) && maps[key] != null && !"".Equals(maps[key]))
                     {
                         sql += key + ",";
                     }
@@ -108,7 +108,7 @@ namespace AlleRel.Database
 
                 sql += ") values(";
                 Dictionary<string, object> values = new Dictionary<string, object>();
-                foreach (string value in maps.Values)
+                foreach (object value in maps.Values)
                 {
                     if (value != null && !"".Equals(value))
                     {

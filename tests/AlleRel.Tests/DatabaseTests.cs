@@ -149,7 +149,8 @@ namespace AlleRel.Tests
             {
                 Helper.AddData(DbManager.TABLE_BILL_INFO, new Dictionary<string, object> { { "billcode", bill }, { "province", province }, { "city", city }, { "area", area + "区" } });
                 Helper.AddData(DbManager.TABLE_SORT_PLAN, new Dictionary<string, object> { { "province", province }, { "city", city }, { "area", area }, { "slot", "7" } });
-                Helper.AddData(DbManager.TABLE_SORT_PLAN, new Dictionary<string, object> { { "province", province }, { "city", city }, { "slot", "9" } });
+                // An empty value is left to the column's default; the slot may be given as a number.
+                Assert.Equal(1, Helper.AddData(DbManager.TABLE_SORT_PLAN, new Dictionary<string, object> { { "province", province }, { "city", city }, { "area", "" }, { "slot", 9 } }));
 
                 string p, c, a;
                 Assert.Equal(1, TransactionDatabase.Instance.getAddrByCode(bill, out p, out c, out a));
