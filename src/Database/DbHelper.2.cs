@@ -391,6 +391,7 @@ namespace AlleRel.Database
             }
             catch (Exception ex)
             {
+                result = -1;
                 Logger.LogError(null, ex.Message);
             }
             return result;

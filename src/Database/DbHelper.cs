@@ -463,6 +463,7 @@ namespace AlleRel.Database
             }
             catch (Exception ex)
             {
+                ret = -1;
                 Logger.LogError(null, ex.Message);
             }
 
@@ -493,6 +494,7 @@ namespace AlleRel.Database
             }
             catch (Exception ex)
             {
+                result = -1;
                 Logger.LogError(null, ex.Message);
             }
             return result;

@@ -158,7 +158,8 @@ namespace AlleRel.Database
                         if ((i + 1) > 0 && ((i + 1) % CommitSize == 0 || i == (sqls.Count - 1)))
                         {
                             dbTrans.Commit();
-                            dbTrans = connection.BeginTransaction();
+                            dbTrans = i == (sqls.Count - 1) ? null : connection.BeginTransaction();
+                            cmd.Transaction = dbTrans;
                         }
                         ExcelImportHelper.Instance.changeProgress("正在插入数据", i + 1, sqls.Count);
                     }
@@ -171,7 +172,7 @@ namespace AlleRel.Database
                 {
                     dbTrans.Rollback();
                 }
-                ret = 0;
+                ret = -1;
                 Logger.LogError("DbOperator.ExecuteUpdate", "Catch an exception : " + ex.Message);
             }
             return ret;
@@ -283,6 +284,7 @@ namespace AlleRel.Database
                     _reader.Close();
                 }
                 _reader = null;
+                this.reader = null;
             }
         }
 

@@ -206,7 +206,8 @@ namespace AlleRel.Database
                             if ((i + 1) % CommitSize == 0 || i == sqls.Count - 1)//如果是最后一行或者是预设的条数，就提交事务
                             {
                                 transaction.Commit();
-                                transaction = conn.BeginTransaction();
+                                transaction = i == sqls.Count - 1 ? null : conn.BeginTransaction();
+                                cmd.Transaction = transaction;
                             }
                         }
 
@@ -222,7 +223,7 @@ namespace AlleRel.Database
                 {
                     transaction.Rollback();//回滚事务
                 }
-                ret = 0;
+                ret = -1;
                 Logger.LogError("DbOperator.ExecuteUpdate", "Catch an exception : " + ex.Message);
 
             }
@@ -268,7 +269,8 @@ namespace AlleRel.Database
                         if ((i + 1) > 0 && ((i + 1) % CommitSize == 0 || i == (sqls.Count - 1)))
                         {
                             dbTrans.Commit();
-                            dbTrans = connection.BeginTransaction();
+                            dbTrans = i == (sqls.Count - 1) ? null : connection.BeginTransaction();
+                            cmd.Transaction = dbTrans;
                         }
                         ExcelImportHelper.Instance.changeProgress("正在插入数据", i + 1, sqls.Count);
                     }
@@ -281,7 +283,7 @@ namespace AlleRel.Database
                 {
                     dbTrans.Rollback();
                 }
-                ret = 0;
+                ret = -1;
                 Logger.LogError("DbOperator.ExecuteUpdate", "Catch an exception : " + ex.Message);
             }
             return ret;
@@ -407,6 +409,7 @@ namespace AlleRel.Database
                     rd.Close();
                 }
                 rd = null;
+                this.reader = null;
             }
         }
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
@@ -216,6 +217,37 @@ namespace AlleRel.Tests
         }
 
         [Fact]
+        public void BatchImportCommitsEveryChunkAndFailuresShow()
+        {
+            Open();
+            string barcode = NewBarcode();
+            var row = new Dictionary<string, object> { { "barcode", barcode }, { "weight", "1" } };
+            try
+            {
+                // Three statements, committed one by one; the connection then takes further commands.
+                Assert.Equal(3, Helper.BatchAddData(DaoPacketInfo.DATABASE_TABLE_NAME, new List<Dictionary<string, object>> { row, row, row }, 1, 1));
+                using (DbOperator op = DbManager.Instance.CameraDbFactory.CreateDbOperator())
+                {
+                    var update = new KeyValuePair<string, List<DbParameter>>("update tb_packet_info set weight='2' where barcode=?b", new List<DbParameter> { op.CreateDbParameter("?b", barcode, DbType.String) });
+                    Assert.Equal(3, op.ExecuteUpdateTrans(new List<KeyValuePair<string, List<DbParameter>>> { update }, 1));
+                    Assert.Equal(1, Convert.ToInt32(op.ExecuteScalar("select 1")));
+                    // A failed query leaves no reader of an earlier one.
+                    op.ExecuteQuery("select 1");
+                    op.Reader.Close();
+                    op.ExecuteQuery("select * from tb_no_such_table");
+                    Assert.Null(op.Reader);
+                }
+                // A row the table refuses fails the import.
+                row["barcode"] = barcode + new string('0', 40);
+                Assert.Equal(-1, Helper.BatchAddData(DaoPacketInfo.DATABASE_TABLE_NAME, new List<Dictionary<string, object>> { row }));
+            }
+            finally
+            {
+                Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", barcode);
+            }
+        }
+
+        [Fact]
         public void DatabaseDownGivesFailureValues()
         {
             Open();
@@ -239,6 +271,7 @@ namespace AlleRel.Tests
                 Assert.Equal(0, page.RowCount);
                 Assert.Null(page.QueryDataTable);
                 Assert.Equal(-1, helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "id", "1"));
+                Assert.Equal(-1, helper.BatchAddData(DaoPacketInfo.DATABASE_TABLE_NAME, new List<Dictionary<string, object>> { new Dictionary<string, object> { { "barcode", "1" } } }));
             }
             finally
             {
