@@ -311,8 +311,7 @@ namespace AlleRel.Transaction.Impl
                     {
                         List<DbParameter> cityParameterList = new List<DbParameter>();
                         cityParameterList.Add(DbOperator.CreateDbParameter("?city", strCity ?? "", DbType.String, 120));
-                        // This query filters on city = ?city but then requires an empty plan city,
-                        // so it can only succeed when strCity itself is empty.
+                        // The city's plan row without an area gives the fallback slot.
                         queryString_area = "select province,city,area,slot from tb_sort_plan where city =?city";
                         DbOperator.ExecuteQuery(queryString_area, cityParameterList);//执行查询
                         arearReader = DbOperator.Reader;
@@ -328,9 +327,9 @@ namespace AlleRel.Transaction.Impl
                             while (arearReader.Read())
                             {
                                 String strprovincePlan = (String)arearReader[0].ToString();
-                                String strcityPlan = (String)arearReader[1].ToString();
+                                String strareaPlan = (String)arearReader[2].ToString();
 
-                                if (strprovincePlan.StartsWith(strProvince) && (strcityPlan == string.Empty || strcityPlan == ""))
+                                if (strprovincePlan.StartsWith(strProvince) && (strareaPlan == string.Empty || strareaPlan == ""))
                                 {
                                     nSlotTarget = Convert.ToInt32(arearReader[3].ToString());
                                     bFindTarget = true;
