@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
@@ -43,7 +44,7 @@ namespace AlleRel.Tests
 
         private static Dictionary<string, object> ByBarcode(string barcode)
         {
-            return new Dictionary<string, object> { { "barcode", "='" + barcode + "'" } };
+            return new Dictionary<string, object> { { "barcode=", barcode } };
         }
 
         private static DbHelper Helper { get { return DbManager.Instance.CameraDbHelper; } }
@@ -149,7 +150,8 @@ namespace AlleRel.Tests
             {
                 Helper.AddData(DbManager.TABLE_BILL_INFO, new Dictionary<string, object> { { "billcode", bill }, { "province", province }, { "city", city }, { "area", area + "区" } });
                 Helper.AddData(DbManager.TABLE_SORT_PLAN, new Dictionary<string, object> { { "province", province }, { "city", city }, { "area", area }, { "slot", "7" } });
-                Helper.AddData(DbManager.TABLE_SORT_PLAN, new Dictionary<string, object> { { "province", province }, { "city", city }, { "slot", "9" } });
+                // An empty value is left to the column's default; the slot may be given as a number.
+                Assert.Equal(1, Helper.AddData(DbManager.TABLE_SORT_PLAN, new Dictionary<string, object> { { "province", province }, { "city", city }, { "area", "" }, { "slot", 9 } }));
 
                 string p, c, a;
                 Assert.Equal(1, TransactionDatabase.Instance.getAddrByCode(bill, out p, out c, out a));
@@ -171,7 +173,7 @@ namespace AlleRel.Tests
         public void RecordsPanelPagesFiltersUpdatesAndDeletes()
         {
             Open();
-            string barcode = NewBarcode(), fixedCode = NewBarcode();
+            string barcode = NewBarcode(), fixedCode = NewBarcode(), oddCode = "O'" + NewBarcode() + "\\";
             try
             {
                 Record(barcode);
@@ -185,12 +187,17 @@ namespace AlleRel.Tests
                 Assert.Equal(1, page.QueryDataTable.Rows[0]["retryCount"]);
                 Assert.Single(DaoPacketInfo.GetPacketInfoByPage(2, 2, ByBarcode(barcode)).QueryDataTable.Rows);
                 var maps = ByBarcode(barcode);
-                maps.Add("retryCount", "='0'");
+                maps.Add("retryCount=", "0");
                 Assert.Equal(2, DaoPacketInfo.GetPacketInfoByPage(25, 1, maps).RowCount);
-                maps["retryCount"] = ">'0'";
+                maps.Remove("retryCount=");
+                maps.Add("retryCount>", "0");
                 Assert.Equal(1, DaoPacketInfo.GetPacketInfoByPage(25, 1, maps).RowCount);
                 Assert.True(DaoPacketInfo.GetPacketInfoByPage(25, 1, null).RowCount >= 3);
                 Assert.True(DaoPacketInfo.GetPacketInfoByPage(25, 1, new Dictionary<string, object>()).RowCount >= 3);
+                Assert.True(Helper.GetCount(DaoPacketInfo.DATABASE_TABLE_NAME, null, "recordDate", "", "") >= 3);
+                // A typed barcode is matched as it is, quote and backslash included.
+                Record(oddCode);
+                Assert.Equal(1, DaoPacketInfo.GetPacketInfoByPage(25, 1, ByBarcode(oddCode)).RowCount);
 
                 // UpdateBarCode's edit and the panel's delete, by the row's id.
                 string id = page.QueryDataTable.Rows[1]["id"].ToString();
@@ -205,6 +212,38 @@ namespace AlleRel.Tests
             {
                 Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", barcode);
                 Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", fixedCode);
+                Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", oddCode);
+            }
+        }
+
+        [Fact]
+        public void BatchImportCommitsEveryChunkAndFailuresShow()
+        {
+            Open();
+            string barcode = NewBarcode();
+            var row = new Dictionary<string, object> { { "barcode", barcode }, { "weight", "1" } };
+            try
+            {
+                // Three statements, committed one by one; the connection then takes further commands.
+                Assert.Equal(3, Helper.BatchAddData(DaoPacketInfo.DATABASE_TABLE_NAME, new List<Dictionary<string, object>> { row, row, row }, 1, 1));
+                using (DbOperator op = DbManager.Instance.CameraDbFactory.CreateDbOperator())
+                {
+                    var update = new KeyValuePair<string, List<DbParameter>>("update tb_packet_info set weight='2' where barcode=?b", new List<DbParameter> { op.CreateDbParameter("?b", barcode, DbType.String) });
+                    Assert.Equal(3, op.ExecuteUpdateTrans(new List<KeyValuePair<string, List<DbParameter>>> { update }, 1));
+                    Assert.Equal(1, Convert.ToInt32(op.ExecuteScalar("select 1")));
+                    // A failed query leaves no reader of an earlier one.
+                    op.ExecuteQuery("select 1");
+                    op.Reader.Close();
+                    op.ExecuteQuery("select * from tb_no_such_table");
+                    Assert.Null(op.Reader);
+                }
+                // A row the table refuses fails the import.
+                row["barcode"] = barcode + new string('0', 40);
+                Assert.Equal(-1, Helper.BatchAddData(DaoPacketInfo.DATABASE_TABLE_NAME, new List<Dictionary<string, object>> { row }));
+            }
+            finally
+            {
+                Helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "barcode", barcode);
             }
         }
 
@@ -232,6 +271,7 @@ namespace AlleRel.Tests
                 Assert.Equal(0, page.RowCount);
                 Assert.Null(page.QueryDataTable);
                 Assert.Equal(-1, helper.DeleteData(DaoPacketInfo.DATABASE_TABLE_NAME, "id", "1"));
+                Assert.Equal(-1, helper.BatchAddData(DaoPacketInfo.DATABASE_TABLE_NAME, new List<Dictionary<string, object>> { new Dictionary<string, object> { { "barcode", "1" } } }));
             }
             finally
             {
