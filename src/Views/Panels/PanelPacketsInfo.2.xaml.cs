@@ -77,7 +77,7 @@ namespace AlleRel.Views.Panels
 
         private void Refresh()
         {
-            // maps holds SQL fragments keyed by column; null means no filter. pageSize 25 with 60
+            // maps holds values keyed by column and operator; null means no filter. pageSize 25 with 60
             // matching rows gives 3 pages.
             pagedata = DaoPacketInfo.GetPacketInfoByPage(pageSize, currentPage, maps);
 
