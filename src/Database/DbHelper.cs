@@ -261,12 +261,7 @@ namespace AlleRel.Database
 
                 using (DbOperator dbOperator = pool.CreateDbOperator())
                 {
-                    List<DbParameter> paramsList = new List<DbParameter>();
-                    foreach (KeyValuePair<string, object> pair in values)
-                    {
-                        paramsList.Add(dbOperator.CreateDbParameter(pair.Key, Convert.ToString(pair.Value), DbType.String));
-                    }
-                    count = Convert.ToInt32(dbOperator.ExecuteScalar(sql, paramsList));
+                    count = Convert.ToInt32(dbOperator.ExecuteScalar(sql, CreateParameters(dbOperator, values)));
                 }
             }
             catch (Exception ex)
@@ -367,12 +362,7 @@ namespace AlleRel.Database
                 //注意using只能回收本地管理的(非托管)资源，也只会对释放实现了IDisposable接口的对象生效！
                 using (DbOperator dbOperator = pool.CreateDbOperator())
                 {
-                    List<DbParameter> paramsList = new List<DbParameter>();
-                    foreach (KeyValuePair<string, object> pair in values)
-                    {
-                        paramsList.Add(dbOperator.CreateDbParameter(pair.Key, Convert.ToString(pair.Value), DbType.String));
-                    }
-                    dbOperator.ExecuteQuery(sql, paramsList);
+                    dbOperator.ExecuteQuery(sql, CreateParameters(dbOperator, values));
                     DbDataReader reader = dbOperator.Reader;
                     if (reader.HasRows)
                     {
@@ -428,12 +418,7 @@ namespace AlleRel.Database
             {
                 using (DbOperator dbOperator = pool.CreateDbOperator())
                 {
-                    List<DbParameter> paramsList = new List<DbParameter>();
-                    foreach (KeyValuePair<string, object> pair in values)
-                    {
-                        paramsList.Add(dbOperator.CreateDbParameter(pair.Key, Convert.ToString(pair.Value), DbType.String));
-                    }
-                    ret = dbOperator.ExecuteUpdate(sql, paramsList);
+                    ret = dbOperator.ExecuteUpdate(sql, CreateParameters(dbOperator, values));
                 }
             }
             catch (Exception ex)
@@ -443,6 +428,22 @@ namespace AlleRel.Database
             }
 
             return ret;
+        }
+
+        /// <summary>
+        /// 把参数名称与参数值转为字符串类型的SQL参数
+        /// </summary>
+        /// <param name="dbOperator"></param>
+        /// <param name="values">参数名称与参数值</param>
+        /// <returns></returns>
+        private static List<DbParameter> CreateParameters(DbOperator dbOperator, Dictionary<string, object> values)
+        {
+            List<DbParameter> paramsList = new List<DbParameter>();
+            foreach (KeyValuePair<string, object> pair in values)
+            {
+                paramsList.Add(dbOperator.CreateDbParameter(pair.Key, Convert.ToString(pair.Value), DbType.String));
+            }
+            return paramsList;
         }
 
         /// <summary>
@@ -481,12 +482,7 @@ namespace AlleRel.Database
                     List<KeyValuePair<string, List<DbParameter>>> commands = new List<KeyValuePair<string, List<DbParameter>>>();
                     foreach (var sql in sqls)
                     {
-                        List<DbParameter> paramsList = new List<DbParameter>();
-                        if (sql.Value != null)
-                        {
-                            foreach (var kv in sql.Value)
-                                paramsList.Add(db.CreateDbParameter(kv.Key, Convert.ToString(kv.Value), DbType.String));
-                        }
+                        List<DbParameter> paramsList = sql.Value != null ? CreateParameters(db, sql.Value) : new List<DbParameter>();
                         commands.Add(new KeyValuePair<string, List<DbParameter>>(sql.Key, paramsList));
                     }
                     result = db.ExecuteUpdateTrans(commands, commitSize);
