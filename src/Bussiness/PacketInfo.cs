@@ -273,10 +273,8 @@ namespace AlleRel.Bussiness
 
                 string strMsg = "{\"ServiceName\":\"PlatScanned\",\"platId\":\"" + platID + "\",\"barcode\":\"" + barcode + "\","
                                  + "\"weight\":\"" + weight + "\",\"workerNumber\":\"" + workerNumber + "\"}";
-                int iMsgLen = Encoding.UTF8.GetByteCount(strMsg);
-                byte[] packLen = ToBytes((UInt32)iMsgLen, 4);
-                
                 byte[] packContent = Encoding.UTF8.GetBytes(strMsg);
+                byte[] packLen = ToBytes((UInt32)packContent.Length, 4);
                 byte[] messageBytes = packLen.Concat(packContent).ToArray();
                 AlleRel.Common.Log.Logger.LogDebug("sendBarCode", strMsg);
                 MessageProClient.Instance.SendContent(messageBytes);
@@ -298,10 +296,8 @@ namespace AlleRel.Bussiness
         {
             string platID = RenbeviaParams.Instance.PlatID;
             string strMsg = "{\"ServiceName\":\"Login\",\"UserName\":\""+userName+"\",\"PassWord\":\""+password+"\",\"platID\":\"" + platID + "\"}";
-            int iMsgLen = Encoding.UTF8.GetByteCount(strMsg);
-            byte[] packLen = ToBytes((UInt32)iMsgLen, 4);
-
             byte[] packContent = Encoding.UTF8.GetBytes(strMsg);
+            byte[] packLen = ToBytes((UInt32)packContent.Length, 4);
             byte[] messageBytes = packLen.Concat(packContent).ToArray();
             MessageProClient.Instance.SendContent(messageBytes);
         }
