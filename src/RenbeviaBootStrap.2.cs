@@ -47,7 +47,7 @@ namespace AlleRel
             clearLogFile();
             // Settings are loaded before the print task and clients start, because their Init
             // calls depend on the values read here.
-            ReadConfguration();
+            ReadConfiguration();
             StartWorkThreads();
             InitServerInstances();
             InitServerTimeTickHandler();
@@ -154,7 +154,7 @@ namespace AlleRel
         }
 
         // 读取app配置文件参数
-        private void ReadConfguration()
+        private void ReadConfiguration()
         {
             try
             {
@@ -163,7 +163,7 @@ namespace AlleRel
                     RenbeviaParams.Instance.ReadConfiguration();
 
                     
-                    DbManager.Instance.ReadConfguration();
+                    DbManager.Instance.ReadConfiguration();
                     TransactionDatabase.Instance.ReadConfiguration();
                     ServerTimeTickManager.Instance.ReadConfiguration();
                  

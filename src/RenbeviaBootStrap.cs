@@ -49,7 +49,7 @@ namespace AlleRel
             //清理过期或过大的日志文件
             clearLogFile();
             //先读取配置文件，初始化参数
-            ReadConfguration();
+            ReadConfiguration();
             //启动工作线程
             StartWorkThreads();
             //服务器实例
@@ -157,13 +157,13 @@ namespace AlleRel
             }
         }
 
-        private void ReadConfguration()
+        private void ReadConfiguration()
         {
             try
             {
                 Logger.Instance.ReadConfiguration();
                 RenbeviaParams.Instance.ReadConfiguration();
-                DbManager.Instance.ReadConfguration();
+                DbManager.Instance.ReadConfiguration();
                 TransactionDatabase.Instance.ReadConfiguration();
                 ServerTimeTickManager.Instance.ReadConfiguration();
                 MessageProClient.Instance.ReadConfiguration();

@@ -65,9 +65,9 @@ namespace AlleRel.Database
 
 
         //读取配置文件
-        public void ReadConfguration()
+        public void ReadConfiguration()
         {
-            string fname = "DbManager.ReadConfguration";
+            string fname = "DbManager.ReadConfiguration";
             try
             {
                 ConfigSectionDatabase config = (ConfigSectionDatabase)ConfigurationManager.GetSection("Database");

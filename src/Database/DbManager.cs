@@ -62,9 +62,9 @@ namespace AlleRel.Database
 
         }
 
-        public void ReadConfguration()
+        public void ReadConfiguration()
         {
-            string pos = "DbManager.ReadConfguration";
+            string pos = "DbManager.ReadConfiguration";
             try
             {
                 ConfigSectionDatabase configSectionDatabase =

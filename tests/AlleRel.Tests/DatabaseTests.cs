@@ -28,7 +28,7 @@ namespace AlleRel.Tests
         private static void Open()
         {
             AsOnStation();
-            DbManager.Instance.ReadConfguration();
+            DbManager.Instance.ReadConfiguration();
             DbManager.Instance.Init();
             TransactionDatabase.Instance.Init(DbManager.Instance.CameraDbFactory);
         }
