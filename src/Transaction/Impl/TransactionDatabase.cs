@@ -323,11 +323,11 @@ namespace AlleRel.Transaction.Impl
                     {
                         while (reader.Read())
                         {
-                            string strCol1 = reader[0].ToString();
+                            string strPlanCity = reader[0].ToString();
                             // Containment in either direction counts as the same city, so a plan
                             // city with or without a suffix still matches. The first such row
                             // wins.
-                            if (strCol1.Contains(strCity) || strCity.Contains(strCol1))
+                            if (strPlanCity.Contains(strCity) || strCity.Contains(strPlanCity))
                             {
                                 // A slot value that is not an integer throws, and the catch turns
                                 // it into 0.
@@ -357,11 +357,11 @@ namespace AlleRel.Transaction.Impl
                         {
                             while (reader.Read())
                             {
-                                string strCol3 = reader[0].ToString();
-                                string strCol4 = reader[2].ToString();
-                                if (strCol3.StartsWith(strProvince))
+                                string strPlanProvince = reader[0].ToString();
+                                string strPlanArea = reader[2].ToString();
+                                if (strPlanProvince.StartsWith(strProvince))
                                 {
-                                    if (strCol4 == string.Empty || strCol4 == "")
+                                    if (strPlanArea == string.Empty || strPlanArea == "")
                                     {
                                         result = Convert.ToInt32(reader[3].ToString());
                                         bFlag = true;
@@ -473,8 +473,8 @@ namespace AlleRel.Transaction.Impl
         /// <returns></returns>
         public List<BeanPacketInfo> GetUploadPackInfo(int timespan)
         {
-            List<BeanPacketInfo> mReulst = new List<BeanPacketInfo>();
-            mReulst.Clear();
+            List<BeanPacketInfo> mResult = new List<BeanPacketInfo>();
+            mResult.Clear();
 
             using (DbOperator mDbOper = this.cameraDbFactory.CreateDbOperator())
             {
@@ -506,7 +506,7 @@ namespace AlleRel.Transaction.Impl
                             mBeanPacketInfo.recordDate = reader[4].ToString();
                             mBeanPacketInfo.guid = reader[6].ToString();
                             mBeanPacketInfo.nextStaCode = reader[8].ToString();
-                            mReulst.Add(mBeanPacketInfo);
+                            mResult.Add(mBeanPacketInfo);
                         }
                     }
                 }
@@ -517,7 +517,7 @@ namespace AlleRel.Transaction.Impl
                 }
             }
 
-            return mReulst;
+            return mResult;
         }
 
         /// <summary>
