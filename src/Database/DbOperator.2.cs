@@ -220,7 +220,7 @@ namespace AlleRel.Database
         /// </summary>
         public DbParameter CreateDbParameter(string name, object value, DbType type, int size = 0)
         {
-            DbParameter arg = DoCreateDbPamameter();
+            DbParameter arg = DoCreateDbParameter();
             arg.ParameterName = name;
             arg.Value = value;
             arg.DbType = type;
@@ -299,7 +299,7 @@ namespace AlleRel.Database
 
 
         //创建数据库操作参数
-        private DbParameter DoCreateDbPamameter()
+        private DbParameter DoCreateDbParameter()
         {
             return factory.DbProviderFactory.CreateParameter();
         }

@@ -339,7 +339,7 @@ namespace AlleRel.Database
         /// <returns></returns> 
         public DbParameter CreateDbParameter(string name, object value, DbType type, int size = 0)
         {
-            DbParameter p = DoCreateDbPamameter();
+            DbParameter p = DoCreateDbParameter();
             p.ParameterName = name;
             p.Value = value;
             p.DbType = type;
@@ -430,7 +430,7 @@ namespace AlleRel.Database
         /// 创建一个参数
         /// </summary>
         /// <returns></returns>
-        private DbParameter DoCreateDbPamameter()
+        private DbParameter DoCreateDbParameter()
         {
             DbParameter p = factory.DbProviderFactory.CreateParameter();
 

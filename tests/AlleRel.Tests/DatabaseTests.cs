@@ -201,10 +201,10 @@ namespace AlleRel.Tests
 
                 // UpdateBarCode's edit and the panel's delete, by the row's id.
                 string id = page.QueryDataTable.Rows[1]["id"].ToString();
-                Assert.Equal(1, DaoPacketInfo.UpdatePacketInfoInfoById(id, fixedCode));
+                Assert.Equal(1, DaoPacketInfo.UpdatePacketInfoById(id, fixedCode));
                 var row = DaoPacketInfo.GetPacketInfoByPage(25, 1, ByBarcode(fixedCode)).QueryDataTable.Rows[0];
                 Assert.Equal((id, fixedCode + ".jpg"), (row["id"].ToString(), row["picPath"].ToString()));
-                Assert.Equal(1, DaoPacketInfo.DeletePacketInfoInfoById(id));
+                Assert.Equal(1, DaoPacketInfo.DeletePacketInfoById(id));
                 Assert.Equal(0, DaoPacketInfo.GetPacketInfoByPage(25, 1, ByBarcode(fixedCode)).RowCount);
                 Assert.Equal(2, DaoPacketInfo.GetPacketInfoByPage(25, 1, ByBarcode(barcode)).RowCount);
             }

@@ -26,7 +26,7 @@ namespace AlleRel.Database.Dao
         public const String COLUMN_UPLOAD_INFO = "uploadInfo";
         public const String COLUMN_UUID = "uuid";
         public const String COLUMN_RETRY_COUNT = "retryCount";
-        public const String COLUMN_SACN_TYPE = "scanType";
+        public const String COLUMN_SCAN_TYPE = "scanType";
         public const String COLUMN_UPLOAD_IMG = "uploadImg";
         public const String COLUMN_SITE_CODE = "nextStaCode";  //下一站点编码
 
@@ -50,7 +50,7 @@ namespace AlleRel.Database.Dao
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static int DeletePacketInfoInfoById(string value)
+        public static int DeletePacketInfoById(string value)
         {
             return DbManager.Instance.CameraDbHelper.DeleteData(DATABASE_TABLE_NAME, COLUMN_ID, value);
         }
@@ -61,7 +61,7 @@ namespace AlleRel.Database.Dao
         /// <param name="idVal"></param>
         /// <param name="barCode"></param>
         /// <returns></returns>
-        public static int UpdatePacketInfoInfoById(string idVal, string barCode)
+        public static int UpdatePacketInfoById(string idVal, string barCode)
         {
             Dictionary<string, object> maps = new Dictionary<string, object>();
             maps.Add(COLUMN_BARCODE, barCode);

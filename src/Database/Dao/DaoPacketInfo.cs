@@ -45,7 +45,7 @@ namespace AlleRel.Database.Dao
         /// <summary>
         /// 扫描类型
         /// </summary>
-        public const string COLUMN_SACN_TYPE = "scanType";
+        public const string COLUMN_SCAN_TYPE = "scanType";
         /// <summary>
         /// 图片上传状态
         /// </summary>
@@ -76,7 +76,7 @@ namespace AlleRel.Database.Dao
         /// </summary>
         /// <param name="value">id</param>
         /// <returns></returns>
-        public static int DeletePacketInfoInfoById(String value)
+        public static int DeletePacketInfoById(String value)
         {
             return DbManager.Instance.CameraDbHelper.DeleteData(DATABASE_TABLE_NAME, COLUMN_ID, value);
         }
@@ -87,7 +87,7 @@ namespace AlleRel.Database.Dao
         /// <param name="idVal"></param>
         /// <param name="barCode"></param>
         /// <returns></returns>
-        public static int UpdatePacketInfoInfoById(String idVal, String barCode)
+        public static int UpdatePacketInfoById(String idVal, String barCode)
         {
             Dictionary<string, object> maps = new Dictionary<string, object>();
             maps.Add(DaoPacketInfo.COLUMN_BARCODE, barCode);

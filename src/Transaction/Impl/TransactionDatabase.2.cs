@@ -569,7 +569,7 @@ namespace AlleRel.Transaction.Impl
             }
         }
 
-        public int TruncatePackaetInfoTable()
+        public int TruncatePacketInfoTable()
         {
             List<System.Data.Common.DbParameter> parameterList = new List<System.Data.Common.DbParameter>();
             int result = 0;
@@ -578,8 +578,8 @@ namespace AlleRel.Transaction.Impl
                 try
                 {
                     // Empties the whole packet table and raises no update event.
-                    string truncatePackaetInfoTable = string.Format("truncate  {0} ", new object[] { "tb_packet_info" });
-                    result = DbOperator.ExecuteUpdate(truncatePackaetInfoTable, null);
+                    string truncatePacketInfoTable = string.Format("truncate  {0} ", new object[] { "tb_packet_info" });
+                    result = DbOperator.ExecuteUpdate(truncatePacketInfoTable, null);
                    
                 }
                 catch (Exception ex)

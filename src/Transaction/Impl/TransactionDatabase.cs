@@ -630,7 +630,7 @@ namespace AlleRel.Transaction.Impl
                 return iResult;
             }
         }
-        public int TruncatePackaetInfoTable()
+        public int TruncatePacketInfoTable()
         {
             List<DbParameter> pList = new List<DbParameter>();
             int iResult = 0;

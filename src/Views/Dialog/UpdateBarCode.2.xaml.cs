@@ -59,7 +59,7 @@ namespace AlleRel.Views.Dialog
                 // Only a return value of exactly 1 is logged as success; any other count,
                 // including 0 when no row matched, is logged as a failure and nothing is shown to
                 // the user.
-                int ret = DaoPacketInfo.UpdatePacketInfoInfoById(product_id, barCode);
+                int ret = DaoPacketInfo.UpdatePacketInfoById(product_id, barCode);
                 if (ret == 1)
                 {
                     Logger.LogDebug("DoUpdateItem", "【PacketInfoView】： 补码id为【" + product_id + "】的包裹信息成功");

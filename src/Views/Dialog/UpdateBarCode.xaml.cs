@@ -59,7 +59,7 @@ namespace AlleRel.Views.Dialog
 
                 // The row is matched by package id and only the barcode is written; the weight box
                 // is not saved here.
-                int iResult = DaoPacketInfo.UpdatePacketInfoInfoById(strID, strBarCode);
+                int iResult = DaoPacketInfo.UpdatePacketInfoById(strID, strBarCode);
                 // One affected row counts as success; any other count, including 0 when no id
                 // matched, is logged as failure. Exceptions are only logged.
                 if (iResult == 1)

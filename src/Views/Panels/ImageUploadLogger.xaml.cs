@@ -158,7 +158,7 @@ namespace AlleRel.Views.Panels
                 string id = selectedItem.Row["id"].ToString();
                 string barcode = selectedItem.Row["barcode"].ToString();
              
-                int count = DaoPacketInfo.DeletePacketInfoInfoById(id);
+                int count = DaoPacketInfo.DeletePacketInfoById(id);
 
                 // Only exactly one deleted row counts as success; zero or several rows are logged
                 // as a failure.
@@ -377,7 +377,7 @@ namespace AlleRel.Views.Panels
 
         private void BtnTruncateItems_Click(object sender, RoutedEventArgs e)
         {
-            TransactionDatabase.Instance.TruncatePackaetInfoTable();
+            TransactionDatabase.Instance.TruncatePacketInfoTable();
         }
 
         private void BtnUploadItems_Click(object sender, RoutedEventArgs e)

@@ -166,7 +166,7 @@ namespace AlleRel.Views.Panels
 
                 // The result is expected to be the number of rows removed, so 1 means the single
                 // id row was deleted.
-                int flag = DaoPacketInfo.DeletePacketInfoInfoById(tableId);
+                int flag = DaoPacketInfo.DeletePacketInfoById(tableId);
 
                 if (flag == 1)
                 {
@@ -401,7 +401,7 @@ namespace AlleRel.Views.Panels
         {
             // Clears the table through the transaction singleton; the grid refreshes only if that
             // raises OnDatabaseUpdate.
-            TransactionDatabase.Instance.TruncatePackaetInfoTable();
+            TransactionDatabase.Instance.TruncatePacketInfoTable();
         }
 
         private void BtnUploadItems_Click(object sender, RoutedEventArgs e)

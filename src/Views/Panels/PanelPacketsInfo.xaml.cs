@@ -117,7 +117,7 @@ namespace AlleRel.Views.Panels
             {           
                 DataRowView selectedItem = (DataRowView)PacketInfoInfoDataGrid.SelectedItem;
                 string id = selectedItem.Row["id"].ToString();
-                if (DaoPacketInfo.DeletePacketInfoInfoById(id) == 1)
+                if (DaoPacketInfo.DeletePacketInfoById(id) == 1)
                 {
                     Logger.LogDebug("DeleteItem", "【PacketInfoView】： 删除id为【" + id + "】的包裹信息成功");
                 }
@@ -290,7 +290,7 @@ namespace AlleRel.Views.Panels
 
         private void BtnTruncateItems_Click(object sender, RoutedEventArgs e)
         {
-           TransactionDatabase.Instance.TruncatePackaetInfoTable();
+           TransactionDatabase.Instance.TruncatePacketInfoTable();
         }
 
         private void BtnUploadItems_Click(object sender, RoutedEventArgs e)
