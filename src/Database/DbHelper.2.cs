@@ -71,16 +71,16 @@ namespace AlleRel.Database
         /// <summary>
         /// 获取分页数据
         /// </summary>
-        public DbPageData GetDataPage(string databaseName, int pageSize, int currentPage, Dictionary<string, object> maps)
+        public DbPageData GetDataPage(string tableName, int pageSize, int currentPage, Dictionary<string, object> maps)
         {
             if (currentPage <= 0 || pageSize < 0)
             {
                 return null;
             }
-            int rowCount = GetCount(databaseName, maps, null, null, null);
+            int rowCount = GetCount(tableName, maps, null, null, null);
             DbPageData data = new DbPageData(rowCount, pageSize);
             data.CurrentPage = currentPage;
-            string sql = "select * from " + databaseName;
+            string sql = "select * from " + tableName;
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             sql += CreateConditionString(maps, null, null, null, parameters);
             sql += " limit " + (currentPage - 1) * pageSize + "," + pageSize;
@@ -92,10 +92,10 @@ namespace AlleRel.Database
         /// <summary>
         /// 添加数据
         /// </summary>
-        public int AddData(string datebaseName, Dictionary<string, object> maps)
+        public int AddData(string tableName, Dictionary<string, object> maps)
         {
             if (maps == null || maps.Count == 0) return 0;
-            string sql = "insert into " + datebaseName + "(";
+            string sql = "insert into " + tableName + "(";
             foreach (var key in maps.Keys)
             {
                 if (key != null && !key.Equals("") && maps[key] != null && !maps[key].Equals(""))
@@ -123,9 +123,9 @@ namespace AlleRel.Database
         /// <summary>
         /// 批量添加数据
         /// </summary>
-        /// <param name="datebaseName"></param>
+        /// <param name="tableName"></param>
         /// <param name="list"></param>
-        public int BatchAddData(string datebaseName, List<Dictionary<string, object>> list, int batchSize = 500, int commitSize = 1000)
+        public int BatchAddData(string tableName, List<Dictionary<string, object>> list, int batchSize = 500, int commitSize = 1000)
         {
             int affectRows = 0;
             List<KeyValuePair<string, Dictionary<string, object>>> sqlList = new List<KeyValuePair<string, Dictionary<string, object>>>();
@@ -161,7 +161,7 @@ namespace AlleRel.Database
                     if ((i + 1) > 0 && ((i + 1) % batchSize == 0 || i == (list.Count - 1)))
                     {
                         string insertSql = "insert into {0}({1}) values{2}";
-                        insertSql = string.Format(insertSql, datebaseName, key.TrimEnd(','), value.TrimEnd(','));
+                        insertSql = string.Format(insertSql, tableName, key.TrimEnd(','), value.TrimEnd(','));
                         sqlList.Add(new KeyValuePair<string, Dictionary<string, object>>(insertSql, parameters));
                         value = "";
                         parameters = new Dictionary<string, object>();
@@ -179,10 +179,10 @@ namespace AlleRel.Database
         /// <summary>
         /// 更新数据
         /// </summary>
-        public int UpdateData(string databaseName, Dictionary<string, object> maps, string condition,
+        public int UpdateData(string tableName, Dictionary<string, object> maps, string condition,
             string value)
         {
-            string sql = "update " + databaseName + " set";
+            string sql = "update " + tableName + " set";
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             int index = 0;
             if (maps != null && maps.Count != 0)
@@ -210,9 +210,9 @@ namespace AlleRel.Database
         /// <summary>
         /// 删除数据
         /// </summary>
-        public int DeleteData(string databaseName, string condition, string value)
+        public int DeleteData(string tableName, string condition, string value)
         {
-            string sql = "delete from " + databaseName;
+            string sql = "delete from " + tableName;
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             if (condition != null && !condition.Equals(""))
             {
@@ -227,12 +227,12 @@ namespace AlleRel.Database
         /// <summary>
         /// 截断表
         /// </summary>
-        /// <param name="databaseName"></param>
+        /// <param name="tableName"></param>
         /// <returns></returns>
-        public int TruncateTable(string databaseName)
+        public int TruncateTable(string tableName)
         {
             int ret;
-            string sql = "truncate " + databaseName;
+            string sql = "truncate " + tableName;
             ret = ExecuteUpdate(sql);
 
             return ret;
@@ -241,21 +241,21 @@ namespace AlleRel.Database
         /// <summary>
         /// 查找返回单个值
         /// </summary>
-        public int GetCount(string databaseName, Dictionary<string, object> maps, string dateColunm, string beginTime,
+        public int GetCount(string tableName, Dictionary<string, object> maps, string dateColumn, string beginTime,
             string endTime)
         {
             int count = 0;
             try
             {
-                string sql = "select count(*) from " + databaseName;
+                string sql = "select count(*) from " + tableName;
                 Dictionary<string, object> parameters = new Dictionary<string, object>();
-                sql += CreateConditionString(maps, dateColunm, beginTime, endTime, parameters);
+                sql += CreateConditionString(maps, dateColumn, beginTime, endTime, parameters);
 
 
                 using (DbOperator db = pool.CreateDbOperator())
                 {
                     List<DbParameter> paramsList = new List<DbParameter>();
-                    if (dateColunm != null && !dateColunm.Equals(""))
+                    if (dateColumn != null && !dateColumn.Equals(""))
                     {
                         if (beginTime != null && !beginTime.Equals(""))
                             paramsList.Add(db.CreateDbParameter(DbManager.PARAMETER_OCCUPY_PREFIX + "beginTime", beginTime, DbType.String));
@@ -277,7 +277,7 @@ namespace AlleRel.Database
         }
 
         //创建条件字符串：maps 的键为列名连同比较符（如 "barcode="），值作为参数收入 parameters
-        private string CreateConditionString(Dictionary<string, object> maps, string dateColunm, string beginTime,
+        private string CreateConditionString(Dictionary<string, object> maps, string dateColumn, string beginTime,
             string endTime, Dictionary<string, object> parameters)
         {
             string sqlCondition = " where";
@@ -293,25 +293,25 @@ namespace AlleRel.Database
                         parameters.Add(paramName, maps[key]);
                     }
                 }
-                if (dateColunm == null || dateColunm.Equals(""))
+                if (dateColumn == null || dateColumn.Equals(""))
                 {
                     sqlCondition = sqlCondition.TrimEnd().TrimEnd("and".ToCharArray());
                 }
             }
             //时间转化
-            if (dateColunm != null && !dateColunm.Equals(""))
+            if (dateColumn != null && !dateColumn.Equals(""))
             {
                 if (beginTime != null && !beginTime.Equals(""))
                 {
-                    sqlCondition += " " + dateColunm + ">=" + DbManager.PARAMETER_OCCUPY_PREFIX + "beginTime and";
+                    sqlCondition += " " + dateColumn + ">=" + DbManager.PARAMETER_OCCUPY_PREFIX + "beginTime and";
                 }
                 if (endTime != null && !endTime.Equals(""))
                 {
-                    sqlCondition += " " + dateColunm + "<=" + DbManager.PARAMETER_OCCUPY_PREFIX + "endTime and";
+                    sqlCondition += " " + dateColumn + "<=" + DbManager.PARAMETER_OCCUPY_PREFIX + "endTime and";
                 }
                 sqlCondition = sqlCondition.TrimEnd().TrimEnd("and".ToCharArray()).TrimEnd("where".ToCharArray());
             }
-            if ((maps == null || maps.Count == 0) && (dateColunm == null || dateColunm.Equals("")))
+            if ((maps == null || maps.Count == 0) && (dateColumn == null || dateColumn.Equals("")))
             {
                 sqlCondition = sqlCondition.TrimEnd().TrimEnd("where".ToCharArray());
             }

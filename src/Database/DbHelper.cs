@@ -65,37 +65,37 @@ namespace AlleRel.Database
         /// <param name="maps">查询条件</param>
         /// <param name="currentPage"></param>
         /// <returns></returns>
-        public DbPageData GetDataPage(string databaseName, int pageSize, int currentPage, Dictionary<string, object> maps)
+        public DbPageData GetDataPage(string tableName, int pageSize, int currentPage, Dictionary<string, object> maps)
         {
             if (currentPage <= 0 || pageSize < 0)
             {
                 return null;
             }
 
-            DbPageData page = new DbPageData(GetCount(databaseName, maps, null, null, null), pageSize);
+            DbPageData page = new DbPageData(GetCount(tableName, maps, null, null, null), pageSize);
             page.CurrentPage = currentPage;
 
-            string str = "select * from " + databaseName;
+            string sql = "select * from " + tableName;
             Dictionary<string, object> values = new Dictionary<string, object>();
 
-            str += CreateConditionString(maps, null, null, null, values);
+            sql += CreateConditionString(maps, null, null, null, values);
 
-            str = str + " limit " + (currentPage - 1) * pageSize + "," + pageSize;
-            page.QueryDataTable = QueryDataTable(str, values);
+            sql = sql + " limit " + (currentPage - 1) * pageSize + "," + pageSize;
+            page.QueryDataTable = QueryDataTable(sql, values);
             return page;
         }
 
         /// <summary>
         /// 增条目
         /// </summary>
-        /// <param name="datebaseName">表名</param>
+        /// <param name="tableName">表名</param>
         /// <param name="maps">数据</param>
         /// <returns></returns>
-        public int AddData(string datebaseName, Dictionary<string, object> maps)
+        public int AddData(string tableName, Dictionary<string, object> maps)
         {
             if (maps != null && maps.Count != 0)
             {
-                string sql = "insert into " + datebaseName + "(";
+                string sql = "insert into " + tableName + "(";
 
                 foreach (string key in maps.Keys)
                 {
@@ -127,9 +127,9 @@ namespace AlleRel.Database
         /// <summary>
         /// 批量增条目
         /// </summary>
-        /// <param name="datebaseName"></param>
+        /// <param name="tableName"></param>
         /// <param name="list"></param>
-        public int BatchAddData(string datebaseName, List<Dictionary<string, object>> list , int batchSize = 500, int commitSize = 1000)
+        public int BatchAddData(string tableName, List<Dictionary<string, object>> list , int batchSize = 500, int commitSize = 1000)
         {
             List<string> sqls = new List<string>();
             if (list != null && list.Count != 0)
@@ -165,7 +165,7 @@ namespace AlleRel.Database
                         if ((i + 1) % batchSize == 0 || i == list.Count - 1)//如果是最后一行或者是预设的条数，就生成插入字符
                         {
                             string tempSql = "insert into {0}({1}) values{2}";
-                            tempSql = string.Format(tempSql, datebaseName, columnNames.TrimEnd(new char[] { ',' }), insertString.TrimEnd(new char[] { ',' }));
+                            tempSql = string.Format(tempSql, tableName, columnNames.TrimEnd(new char[] { ',' }), insertString.TrimEnd(new char[] { ',' }));
                             sqls.Add(tempSql);
                             insertString = "";
                         }
@@ -184,9 +184,9 @@ namespace AlleRel.Database
         /// <param name="condition">条件列</param>
         /// <param name="value">条件值</param>
         /// <returns></returns>
-        public int UpdateData(string databaseName, Dictionary<string, object> maps, string condition, string value)
+        public int UpdateData(string tableName, Dictionary<string, object> maps, string condition, string value)
         {
-            string sql = "update " + databaseName + " set";
+            string sql = "update " + tableName + " set";
             Dictionary<string, object> values = new Dictionary<string, object>();
             if (maps != null && maps.Count != 0)
             {
@@ -216,9 +216,9 @@ namespace AlleRel.Database
         /// <param name="condition"></param>
         /// <param name="value"></param>
         /// <returns></returns>
-        public int DeleteData(string databaseName, string condition, string value)
+        public int DeleteData(string tableName, string condition, string value)
         {
-            string sql = "delete from " + databaseName;
+            string sql = "delete from " + tableName;
             Dictionary<string, object> values = new Dictionary<string, object>();
             if (condition != null && !condition.Equals(""))
             {
@@ -234,30 +234,30 @@ namespace AlleRel.Database
         /// 清空表
         /// </summary>
         /// <returns></returns>
-        public int TruncateTable(string databaseName)
+        public int TruncateTable(string tableName)
         {
-            string sql = "truncate " + databaseName;
+            string sql = "truncate " + tableName;
             return ExecuteUpdate(sql);
         }
 
         /// <summary>
         /// 查询条目总数
         /// </summary>
-        /// <param name="databaseName"></param>
+        /// <param name="tableName"></param>
         /// <param name="maps"></param>
-        /// <param name="dateColunm"></param>
+        /// <param name="dateColumn"></param>
         /// <param name="beginTime"></param>
         /// <param name="endTime"></param>
         /// <returns></returns>
-        public int GetCount(string databaseName, Dictionary<string, object> maps, string dateColunm, string beginTime, string endTime)
+        public int GetCount(string tableName, Dictionary<string, object> maps, string dateColumn, string beginTime, string endTime)
         {
             int count = 0;
             try
             {
-                string sql = "select count(*) from " + databaseName;
+                string sql = "select count(*) from " + tableName;
                 Dictionary<string, object> values = new Dictionary<string, object>();
 
-                sql += CreateConditionString(maps, dateColunm, beginTime, endTime, values);
+                sql += CreateConditionString(maps, dateColumn, beginTime, endTime, values);
 
                 using (DbOperator dbOperator = pool.CreateDbOperator())
                 {
@@ -278,12 +278,12 @@ namespace AlleRel.Database
         /// 按照传入的条件构建查询字符串
         /// </summary>
         /// <param name="maps">列名连同比较符（如 "barcode="）与其值</param>
-        /// <param name="dateColunm"></param>
+        /// <param name="dateColumn"></param>
         /// <param name="beginTime"></param>
         /// <param name="endTime"></param>
         /// <param name="values">收集条件值的参数名称与参数值</param>
         /// <returns></returns>
-        private string CreateConditionString(Dictionary<string, object> maps, string dateColunm, string beginTime, string endTime, Dictionary<string, object> values)
+        private string CreateConditionString(Dictionary<string, object> maps, string dateColumn, string beginTime, string endTime, Dictionary<string, object> values)
         {
             string sql = " where";
 
@@ -299,31 +299,31 @@ namespace AlleRel.Database
                         values.Add(paramName, maps[key]);
                     }
                 }
-                if (dateColunm == null || "".Equals(dateColunm))
+                if (dateColumn == null || "".Equals(dateColumn))
                 {
-                    sql = sql.TrimEnd(new char[0]).TrimEnd("and".ToCharArray());
+                    sql = sql.TrimEnd().TrimEnd("and".ToCharArray());
                 }
 
             }
 
-            if (dateColunm != null && !"".Equals(dateColunm))
+            if (dateColumn != null && !"".Equals(dateColumn))
             {
                 if (beginTime != null && !"".Equals(beginTime))
                 {
-                    sql += " " + dateColunm + ">='" + EscapeValue(beginTime) + "' and";
+                    sql += " " + dateColumn + ">='" + EscapeValue(beginTime) + "' and";
                 }
                 if (endTime != null && !"".Equals(endTime))
                 {
-                    sql += " " + dateColunm + "<='" + EscapeValue(endTime) + "' and";
+                    sql += " " + dateColumn + "<='" + EscapeValue(endTime) + "' and";
                 }
-                sql = sql.TrimEnd(new char[0]).TrimEnd("and".ToCharArray()).TrimEnd("where".ToCharArray());
+                sql = sql.TrimEnd().TrimEnd("and".ToCharArray()).TrimEnd("where".ToCharArray());
             }
 
             if (maps == null || maps.Count == 0)
             {
-                if (dateColunm == null || "".Equals(dateColunm))
+                if (dateColumn == null || "".Equals(dateColumn))
                 {
-                    sql = sql.TrimEnd(new char[0]).TrimEnd("where".ToCharArray());
+                    sql = sql.TrimEnd().TrimEnd("where".ToCharArray());
                 }
 
             }
