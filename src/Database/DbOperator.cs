@@ -432,10 +432,7 @@ namespace AlleRel.Database
         /// <returns></returns>
         private DbParameter DoCreateDbParameter()
         {
-            DbParameter p = factory.DbProviderFactory.CreateParameter();
-
-            return p;
-
+            return factory.DbProviderFactory.CreateParameter();
         }
         #endregion
     }

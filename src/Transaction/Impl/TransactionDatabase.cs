@@ -101,9 +101,8 @@ namespace AlleRel.Transaction.Impl
             {
                 try
                 {
-                    string strSQLAddItems = strInsertValues;
                     // Failures are only logged, and the caller gets no indication of them.
-                    mDbOper.ExecuteUpdate(strSQLAddItems);
+                    mDbOper.ExecuteUpdate(strInsertValues);
                 }
                 catch (Exception e)
                 {
@@ -136,12 +135,12 @@ namespace AlleRel.Transaction.Impl
                     }
                     // Flag 1 marks rows uploaded and resets retries; flag 2 counts one more failed
                     // attempt; any other flag changes nothing. Neither raises the update event.
-                    if (flag == 1)
+                    if (flag == COLUMN_UPLOADINFO)
                     {
                         string strSQLAddItems = "update tb_packet_info set uploadInfo=1,retryCount=0 where uuid in(" + strInClause + ")";
                         mDbOper.ExecuteUpdate(strSQLAddItems, pList);
                     }
-                    if (flag == 2)
+                    if (flag == COLUMN_RETRYCOUNT)
                     {
                         // GetUploadPackInfo only takes rows with retryCount below 3, so the third
                         // counted failure stops further retries of that row.
