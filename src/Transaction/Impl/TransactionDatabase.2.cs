@@ -278,32 +278,32 @@ namespace AlleRel.Transaction.Impl
                      areaParameterList.Add(DbOperator.CreateDbParameter("?area", strArea, DbType.String, 120));
                      string queryString_area = "select city,area,slot from tb_sort_plan where area =?area";
                      DbOperator.ExecuteQuery(queryString_area, areaParameterList);//执行查询
-                     DbDataReader arearReader = DbOperator.Reader;
+                     DbDataReader areaReader = DbOperator.Reader;
 
-                     if (!(arearReader.HasRows))
+                     if (!(areaReader.HasRows))
                      {
                          bFindTarget = false;
-                         arearReader.Close();
+                         areaReader.Close();
                      }
                      else
                      {
-                         while (arearReader.Read())
+                         while (areaReader.Read())
                          {
                              arearows++;
 
-                             string strplancity = (string)arearReader[0].ToString();
+                             string strplancity = areaReader[0].ToString();
                              // An empty strCity is contained in every string, so the first area
                              // row would match.
                              if (strplancity.Contains(strCity) || (strCity.Contains(strplancity)))
                              {
-                                      nSlotTarget = Convert.ToInt32(arearReader[2].ToString());
+                                      nSlotTarget = Convert.ToInt32(areaReader[2].ToString());
                                       bFindTarget = true;
                                       break;
                              }                                
                             
                          }
                          
-                        arearReader.Close();
+                        areaReader.Close();
 
                      }
 
@@ -314,30 +314,30 @@ namespace AlleRel.Transaction.Impl
                         // The city's plan row without an area gives the fallback slot.
                         queryString_area = "select province,city,area,slot from tb_sort_plan where city =?city";
                         DbOperator.ExecuteQuery(queryString_area, cityParameterList);//执行查询
-                        arearReader = DbOperator.Reader;
+                        areaReader = DbOperator.Reader;
 
-                        if (!(arearReader.HasRows))
+                        if (!(areaReader.HasRows))
                         {
                             bFindTarget = false;
-                            arearReader.Close();
+                            areaReader.Close();
                         }
                         else
                         {
 
-                            while (arearReader.Read())
+                            while (areaReader.Read())
                             {
-                                String strprovincePlan = (String)arearReader[0].ToString();
-                                String strareaPlan = (String)arearReader[2].ToString();
+                                String strprovincePlan = areaReader[0].ToString();
+                                String strareaPlan = areaReader[2].ToString();
 
                                 if (strprovincePlan.StartsWith(strProvince) && (strareaPlan == string.Empty || strareaPlan == ""))
                                 {
-                                    nSlotTarget = Convert.ToInt32(arearReader[3].ToString());
+                                    nSlotTarget = Convert.ToInt32(areaReader[3].ToString());
                                     bFindTarget = true;
                                     break;
                                 }
 
                             }
-                            arearReader.Close();
+                            areaReader.Close();
 
                         }
                         
@@ -497,7 +497,7 @@ namespace AlleRel.Transaction.Impl
             {
                 try
                 {
-                    string insertUserLogSql = string.Format("insert into  {0} ({1},{2},{3},{4},{5})  values ({6}{1}, {6}{2}, {6}{3},{6}{4},{6}{5})", new object[] { "tb_user_info", "userid", "username", "userpwd", "status", "clientprogramrole", "?" });
+                    string insertUserLogSql = string.Format("insert into  {0} ({1},{2},{3},{4},{5})  values ({6}{1}, {6}{2}, {6}{3},{6}{4},{6}{5})", "tb_user_info", "userid", "username", "userpwd", "status", "clientprogramrole", "?");
                     DbParameter parameter;
                     parameter = DbOperator.CreateDbParameter("?userid", userInfo.userid, DbType.String, 40);
                     parameterList.Add(parameter);
@@ -538,7 +538,7 @@ namespace AlleRel.Transaction.Impl
                     // Dashes replace the date slashes that DateTime.ToString gives under some
                     // cultures.
                     recordDate = recordDate.Replace("/", "-");
-                    string insertUserLogSql = string.Format("insert into  {0} ({1},{2},{3},{4},{5},{6},{7},{8})  values ({9}{1}, {9}{2}, {9}{3},{9}{4}, {9}{5}, {9}{6}, {9}{7}, {9}{8})", new object[] { "tb_packet_info", "barcode", "weight", "picPath", "recordDate", "uploadInfo", "uuid", "retryCount", "nextStaCode", "?" });
+                    string insertUserLogSql = string.Format("insert into  {0} ({1},{2},{3},{4},{5},{6},{7},{8})  values ({9}{1}, {9}{2}, {9}{3},{9}{4}, {9}{5}, {9}{6}, {9}{7}, {9}{8})", "tb_packet_info", "barcode", "weight", "picPath", "recordDate", "uploadInfo", "uuid", "retryCount", "nextStaCode", "?");
                     DbParameter parameter;
                     parameter = DbOperator.CreateDbParameter("?barcode", packetInfo.barcode, DbType.String, 40);
                     parameterList.Add(parameter);
@@ -578,7 +578,7 @@ namespace AlleRel.Transaction.Impl
                 try
                 {
                     // Empties the whole packet table and raises no update event.
-                    string truncatePacketInfoTable = string.Format("truncate  {0} ", new object[] { "tb_packet_info" });
+                    string truncatePacketInfoTable = string.Format("truncate  {0} ", "tb_packet_info");
                     result = DbOperator.ExecuteUpdate(truncatePacketInfoTable, null);
                    
                 }
