@@ -68,7 +68,7 @@ namespace AlleRel
 
         private DelPBoxShow delPBoxShow = null;
         private DelSafeHandleControl delReceiveSortCodeSuccessVoice = null;
-        private DelSafeHandleControl delReceiveSortCodeSFailedVoice = null;
+        private DelSafeHandleControl delReceiveSortCodeFailedVoice = null;
         private DelSafeHandleControl delReceiveSortCodeTongHangVoice = null;
         private DelSafeHandleControl delReceiveSortCodeLockVoice = null;
         private DelSafeHandleControl delReceiveSortCodeUnbindVoice = null;
@@ -223,7 +223,7 @@ namespace AlleRel
                 delUpdateTextBoxContent = new DelUpdateTextBoxContent(UpdateTextBoxContent);
                 delUpdateImageContent = new DelUpdateImageContent(UpdateImageContent);
                 delReceiveSortCodeSuccessVoice = new DelSafeHandleControl(PlayReceiveSuccessVoice);
-                delReceiveSortCodeSFailedVoice = new DelSafeHandleControl(PlayReceiveErrorVoice);
+                delReceiveSortCodeFailedVoice = new DelSafeHandleControl(PlayReceiveErrorVoice);
                 delReceiveSortCodeTongHangVoice = new DelSafeHandleControl(PlayTonghangErrorVoice);
                 delReceiveSortCodeLockVoice = new DelSafeHandleControl(PlayLockErrorVoice);
                 delReceiveSortCodeUnbindVoice = new DelSafeHandleControl(PlayUnbindErrorVoice);
@@ -326,7 +326,7 @@ namespace AlleRel
             {
                 if (!(this.CheckAccess()))
                 {
-                    this.Dispatcher.Invoke(delReceiveSortCodeSFailedVoice);
+                    this.Dispatcher.Invoke(delReceiveSortCodeFailedVoice);
                 }
                 else
                 {
@@ -487,7 +487,7 @@ namespace AlleRel
                 else
                 {
                     txb.Text = value;
-                    if (txb.Name.Equals("TxtSolt"))
+                    if (txb.Name.Equals("TxtSlot"))
                     {
                         // An empty slot puts focus on the slot box.
                         if (value.Trim() == "")
@@ -1377,7 +1377,7 @@ namespace AlleRel
             }
             catch (Exception ex)
             {
-                writrLog("processSlotMsg exception " + ex.ToString());
+                writeLog("processSlotMsg exception " + ex.ToString());
             }
         }
 
@@ -1480,7 +1480,7 @@ namespace AlleRel
             }
         }
 
-        private void writrLog(string logMsg)
+        private void writeLog(string logMsg)
         {
             FileRecordInfo recordInfo = new FileRecordInfo();
             recordInfo.Key = "Debug";
@@ -1530,7 +1530,7 @@ namespace AlleRel
 
             UpdateTextBoxContent(TxtWeight, "");
             UpdateTextBoxContent(TxtStatus, "");
-            UpdateTextBoxContent(TxtSolt, "");
+            UpdateTextBoxContent(TxtSlot, "");
         }
 
         private string getRightFormatWeight(string strWeight)
@@ -1760,7 +1760,7 @@ namespace AlleRel
 
         
 
-        public void ImageRotate(int angel)
+        public void ImageRotate(int angle)
         {
             try
             {
@@ -1777,7 +1777,7 @@ namespace AlleRel
                 TransformedBitmap tbn = new TransformedBitmap();
                 tbn.BeginInit();
                 tbn.Source = sbitmap;
-                RotateTransform transform = new RotateTransform(angel);
+                RotateTransform transform = new RotateTransform(angle);
                 tbn.Transform = transform;
                 tbn.EndInit();
 

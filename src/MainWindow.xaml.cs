@@ -62,7 +62,7 @@ namespace AlleRel
 
         private DelSafeHandleControl delReceiveSortCodeSuccessVoice;
 
-        private DelSafeHandleControl delReceiveSortCodeSFailedVoice;
+        private DelSafeHandleControl delReceiveSortCodeFailedVoice;
 
         private DelSafeHandleControl delReceiveSortCodeTongHangVoice;
 
@@ -219,7 +219,7 @@ namespace AlleRel
         /// <summary>
         /// Counts the zero-weight reads seen for each joined code list.
         /// </summary>
-        private Hashtable htBacodeZeroWeight = new Hashtable();
+        private Hashtable htBarcodeZeroWeight = new Hashtable();
         #endregion
 
         public MainWindow()
@@ -276,7 +276,7 @@ namespace AlleRel
                 delUpdateTextBoxContent = new DelUpdateTextBoxContent(UpdateTextBoxContent);
                 delUpdateImageContent = new DelUpdateImageContent(UpdateImageContent);
                 delReceiveSortCodeSuccessVoice = new DelSafeHandleControl(PlayReceiveSuccessVoice);
-                delReceiveSortCodeSFailedVoice = new DelSafeHandleControl(PlayReceiveErrorVoice);
+                delReceiveSortCodeFailedVoice = new DelSafeHandleControl(PlayReceiveErrorVoice);
                 delReceiveSortCodeTongHangVoice = new DelSafeHandleControl(PlayTonghangErrorVoice);
                 delReceiveSortCodeLockVoice = new DelSafeHandleControl(PlayLockErrorVoice);
                 delReceiveSortCodeUnbindVoice = new DelSafeHandleControl(PlayUnbindErrorVoice);
@@ -338,13 +338,13 @@ namespace AlleRel
                     // Either a non-empty chute list or checkResult counts as success.
                     if (sortInfo.chuteList != "" || sortInfo.checkResult)
                     {
-                        UpdateTextBoxContent(TxtSolt, sortInfo.chuteList.ToString());
+                        UpdateTextBoxContent(TxtSlot, sortInfo.chuteList.ToString());
                         PlayReceiveSuccessVoice();
                         UpdateTextBoxContent(TxtStatus, "成功");
                         // PlatID must parse as an integer here. Otherwise the outer catch swallows
                         // the exception after the success voice and status have already been
                         // shown.
-                        PacketInfo.Instance.handleHKTrigerToMonitor(sortInfo.barcodeList, 1, Convert.ToInt32(RenbeviaParams.Instance.PlatID));
+                        PacketInfo.Instance.handleHKTriggerToMonitor(sortInfo.barcodeList, 1, Convert.ToInt32(RenbeviaParams.Instance.PlatID));
                         String strCurMinutes = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
 
                         // htEffi has one key per minute in the form "yyyy-MM-dd HH:mm".
@@ -974,9 +974,9 @@ namespace AlleRel
                             var strCodeList = string.Join("_", info.CodeList);
                             // The raw weight is divided by 1000, so 2350 becomes 2.35. A value up
                             // to 0.01 (raw 10 or less) counts as no weight.
-                            double dwight = Convert.ToDouble(info.Weight);
-                            dwight = dwight / 1000;
-                            Logger.LogDebug("dwight ", dwight.ToString());
+                            double dWeight = Convert.ToDouble(info.Weight);
+                            dWeight = dWeight / 1000;
+                            Logger.LogDebug("dWeight ", dWeight.ToString());
 
 
                             // A parcel with no weight is ignored the first two times the same
@@ -984,46 +984,46 @@ namespace AlleRel
                             // weight from PacketInfo.Instance.getRandomWeight(). Counts are keyed
                             // by the "_"-joined code list, so the same codes read in a different
                             // order make a new key.
-                            if (dwight <= 0.01)
+                            if (dWeight <= 0.01)
                             {
                                 String strCheckKey = strCodeList;
-                                if (!htBacodeZeroWeight.ContainsKey(strCheckKey))
+                                if (!htBarcodeZeroWeight.ContainsKey(strCheckKey))
                                 {
-                                    htBacodeZeroWeight[strCheckKey] = 1;
+                                    htBarcodeZeroWeight[strCheckKey] = 1;
                                 }
                                 else
                                 {
-                                    htBacodeZeroWeight[strCheckKey] = Convert.ToInt32(htBacodeZeroWeight[strCheckKey].ToString()) + 1;
+                                    htBarcodeZeroWeight[strCheckKey] = Convert.ToInt32(htBarcodeZeroWeight[strCheckKey].ToString()) + 1;
                                 }
 
-                                if (Convert.ToInt32(htBacodeZeroWeight[strCheckKey].ToString()) < 3)
+                                if (Convert.ToInt32(htBarcodeZeroWeight[strCheckKey].ToString()) < 3)
                                 {
                                     continue;
                                 }
                                 else
                                 {
-                                    dwight = Convert.ToDouble(PacketInfo.Instance.getRandomWeight());
+                                    dWeight = Convert.ToDouble(PacketInfo.Instance.getRandomWeight());
 
                                     // Clearing the whole table past 3000 keys bounds its size, but
                                     // it also resets the counts of parcels still being retried.
-                                    if (htBacodeZeroWeight.Count > 3000)
+                                    if (htBarcodeZeroWeight.Count > 3000)
                                     {
-                                        htBacodeZeroWeight.Clear();
+                                        htBarcodeZeroWeight.Clear();
                                     }
-                                    Logger.LogDebug("dwight<0.1", dwight.ToString());
+                                    Logger.LogDebug("dWeight<0.1", dWeight.ToString());
                                 }
 
                             }
                             // The weight that is sent and displayed includes
-                            // RenbeviaParams.Instance.reandomWeight as an offset: 2.5 plus 0.5
+                            // RenbeviaParams.Instance.randomWeight as an offset: 2.5 plus 0.5
                             // gives "3". The overweight test below uses the value without the
                             // offset.
-                            var strWright = (dwight + RenbeviaParams.Instance.reandomWeight).ToString();
+                            var strWeight = (dWeight + RenbeviaParams.Instance.randomWeight).ToString();
 
                             // This check applies only when IsDepWeightCare is set. It clears the
                             // barcode, weight, status and slot boxes before showing the warning,
                             // and nothing is sent.
-                            if (dwight > RenbeviaParams.Instance.DepOverWeight && RenbeviaParams.Instance.IsDepWeightCare)
+                            if (dWeight > RenbeviaParams.Instance.DepOverWeight && RenbeviaParams.Instance.IsDepWeightCare)
                             {
                                 clearAllInfo();
                                 Logger.LogDebug("读取到超重重量 ", info.Weight.ToString());
@@ -1096,8 +1096,8 @@ namespace AlleRel
                             // lastTime moves only when a barcode is sent, so any parcel within 500
                             // ms of the previous send is dropped, not delayed. It starts one
                             // second back so the first parcel passes.
-                            TimeSpan elspseTime = DateTime.Now - lastTime;
-                            if (elspseTime.TotalMilliseconds < 500)
+                            TimeSpan elapsedTime = DateTime.Now - lastTime;
+                            if (elapsedTime.TotalMilliseconds < 500)
                             {
                                 Logger.LogDebug("totalMillseconds<500", " totalMillseconds<500");
                                 continue;
@@ -1110,7 +1110,7 @@ namespace AlleRel
                                 this.Barcode = strBarCode;
                                 num++;
                                 strSendedBarCode = Barcode;
-                                PacketInfo.Instance.sendBarCode(this.Barcode, strWright);
+                                PacketInfo.Instance.sendBarCode(this.Barcode, strWeight);
 
                                 PacketInfo.Instance.dtLastScan = DateTime.Now;
 
@@ -1119,7 +1119,7 @@ namespace AlleRel
                                 lastTime = DateTime.Now;
 
                                 UpdateTextBoxContent(this.TxtStatics, num.ToString());
-                                UpdateTextBoxContent(this.TxtWeight, strWright.ToString());
+                                UpdateTextBoxContent(this.TxtWeight, strWeight.ToString());
                                 UpdateBarSlot(lastcode);
 
                                 Logger.LogDebug("处理包裹信息[条码重量体积]： {0}", string.Join("_", info.CodeList));
@@ -1310,7 +1310,7 @@ namespace AlleRel
             }
             catch (Exception ex)
             {
-                writrLog("processSlotMsg exception " + ex.ToString());
+                writeLog("processSlotMsg exception " + ex.ToString());
             }
         }
 
@@ -1320,7 +1320,7 @@ namespace AlleRel
             // sf and other replies always count the package, whatever the result.
             RenbeviaParams.Instance.isStoDepMode = false;
             UpdateTextBoxContent(TxtBarcode, strBarCode);
-            UpdateTextBoxContent(TxtSolt, strSlot);
+            UpdateTextBoxContent(TxtSlot, strSlot);
             UpdateTextBoxContent(TxtWeight, strWeight);
             sortCount++;
             UpdateTextBoxContent(TxtStatics, sortCount.ToString());
@@ -1344,7 +1344,7 @@ namespace AlleRel
         {
             RenbeviaParams.Instance.isStoDepMode = false;
             UpdateTextBoxContent(TxtBarcode, strBarCode);
-            UpdateTextBoxContent(TxtSolt, strSlot);
+            UpdateTextBoxContent(TxtSlot, strSlot);
             UpdateTextBoxContent(TxtWeight, strWeight);
             sortCount++;
             UpdateTextBoxContent(TxtStatics, sortCount.ToString());
@@ -1392,7 +1392,7 @@ namespace AlleRel
                 UpdateTextBoxContent(TxtWeight, strWeight);
                 UpdateTextBoxContent(TxtStatus, fmsg);
 
-                UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                UpdateTextBoxContent(TxtSlot, strSlot.ToString());
                 sortCount++;
                 UpdateTextBoxContent(TxtStatics, sortCount.ToString());
                 // The keyword checks are independent and run in this order, so a message matching
@@ -1456,10 +1456,10 @@ namespace AlleRel
             //处理称重校验
             if (strBarCode == RenbeviaParams.Instance.stoStandWayBill)
             {
-                double dWeigth = Convert.ToDouble(strWeight);
-                if (dWeigth > 0)
+                double dWeight = Convert.ToDouble(strWeight);
+                if (dWeight > 0)
                 {
-                    if (AlleRel.Bussiness.PacketInfo.Instance.isDiffWeightOVer((float)dWeigth))
+                    if (AlleRel.Bussiness.PacketInfo.Instance.isDiffWeightOver((float)dWeight))
                     {
                         PlayReceiveErrorVoice();
                         UpdateTextBoxContent(TxtStatus, "校验失败");
@@ -1481,13 +1481,13 @@ namespace AlleRel
                 }
                 PlayUnbindErrorVoice();
                 UpdateTextBoxContent(TxtStatus, "格口未绑定，严重错误");
-                UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                UpdateTextBoxContent(TxtSlot, strSlot.ToString());
 
                 // The logs use Barcode, the last code this station read, which may differ from the
                 // strBarCode the server answered for.
                 if (Barcode.Length > 10)
                 {
-                    writrLog("格口 " + strSlot.ToString() + " 未绑定 条码为 " + Barcode);
+                    writeLog("格口 " + strSlot.ToString() + " 未绑定 条码为 " + Barcode);
                 }
             }
             else if (strModel == "sto-arrival")
@@ -1497,11 +1497,11 @@ namespace AlleRel
                 {
                     PlayCopyBarcodeErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "重复面单，请拦截");
-                    UpdateTextBoxContent(TxtSolt, "");
+                    UpdateTextBoxContent(TxtSlot, "");
 
                     if (Barcode.Length > 10)
                     {
-                        writrLog("格口 " + strSlot.ToString() + " 重复面单，拦截 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot.ToString() + " 重复面单，拦截 条码为 " + Barcode);
                     }
                 }
                 
@@ -1510,17 +1510,17 @@ namespace AlleRel
                     if (strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                     {
                         UpdateTextBoxContent(TxtStatus, "成功");
-                        UpdateTextBoxContent(TxtSolt, strSlot);
+                        UpdateTextBoxContent(TxtSlot, strSlot);
                     }
 
                     UpdateTextBoxContent(TxtBarcode, strBarCode);
 
                     if (strBarCode == RenbeviaParams.Instance.stoStandWayBill)
                     {
-                        double dWeigth = Convert.ToDouble(strWeight);
-                        if (dWeigth > 0)
+                        double dWeight = Convert.ToDouble(strWeight);
+                        if (dWeight > 0)
                         {
-                            if (AlleRel.Bussiness.PacketInfo.Instance.isDiffWeightOVer((float)dWeigth))
+                            if (AlleRel.Bussiness.PacketInfo.Instance.isDiffWeightOver((float)dWeight))
                             {
                                 UpdateTextBoxContent(TxtStatus, "校验失败");
                                 System.Windows.MessageBox.Show("设备误差较大，请重新标定!");
@@ -1550,54 +1550,54 @@ namespace AlleRel
                 {
                     PlayCopyBarcodeErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "格口未绑定");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
 
                     if (Barcode.Length > 10)
                     {
-                        writrLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 条码为 " + Barcode);
                     }
                 }
                 else if (fmsg.ToString().Trim() == "unbind" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {
                     PlayCopyBarcodeErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "格口未绑定");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
 
                     if (Barcode.Length > 10)
                     {
-                        writrLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 " + Barcode);
                     }
                 }
                 else if (fmsg.ToString().Trim() == "lock" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {
                     PlayLockErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "格口锁定，请换件");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
 
                     if (Barcode.Length > 10)
                     {
-                        writrLog("格口 " + strSlot.ToString() + " 格口锁定，请换件 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot.ToString() + " 格口锁定，请换件 条码为 " + Barcode);
                     }
                 }
                 else if (fmsg.ToString().Trim() == "trashSlot" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {   
                     PlayReceiveErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "异常格口，请人工处理");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
                 }
                 else
                 {
 
                     PlayReceiveSuccessVoice();
                     UpdateTextBoxContent(TxtStatus, "成功");
-                    UpdateTextBoxContent(TxtSolt, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
                     sortCount++;
 
                     UpdateTextBoxContent(TxtStatics, sortCount.ToString());
 
                     if (Barcode.Length > 10)
                     {
-                        writrLog("格口 " + strSlot.ToString() + " 请求成功 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot.ToString() + " 请求成功 条码为 " + Barcode);
                     }
                 }
             }
@@ -1634,7 +1634,7 @@ namespace AlleRel
             }
             catch (Exception ex)
             {
-                writrLog("processSlotMsg exception " + ex.ToString());
+                writeLog("processSlotMsg exception " + ex.ToString());
             }
         }
         private void processWeightControl(String msg)
@@ -1749,7 +1749,7 @@ namespace AlleRel
                 Logger.LogError("PlayLockErrorVoice", "Catch an exception:" + ex.Message);
             }
         }
-        private void writrLog(String logMsg)
+        private void writeLog(String logMsg)
         {
             FileRecordTask.OfferFileRecord(new FileRecordInfo { Key = "Debug", Msg = DateTime.Now.ToString() + " " + logMsg + "\r\n" });
         }
@@ -1840,7 +1840,7 @@ namespace AlleRel
             {
                 if (!this.CheckAccess())
                 {
-                    this.Dispatcher.Invoke(delReceiveSortCodeSFailedVoice);
+                    this.Dispatcher.Invoke(delReceiveSortCodeFailedVoice);
                     return;
                 }
                 else
@@ -1970,7 +1970,7 @@ namespace AlleRel
 
             txb.Text = value;
             // An empty slot moves keyboard focus to the slot box.
-            if (txb.Name.Equals("TxtSolt"))
+            if (txb.Name.Equals("TxtSlot"))
             {
                 if (value.Trim() == "")
                     txb.Focus();
@@ -2195,7 +2195,7 @@ namespace AlleRel
             }
         }
 
-        public void ImageRotate(int angel)
+        public void ImageRotate(int angle)
         {
             try
             {
@@ -2211,7 +2211,7 @@ namespace AlleRel
                 TransformedBitmap tb = new TransformedBitmap();
                 tb.BeginInit();
                 tb.Source = oldtb;
-                RotateTransform rt = new RotateTransform(angel);
+                RotateTransform rt = new RotateTransform(angle);
                 tb.Transform = rt;
                 tb.EndInit();
 
@@ -2628,10 +2628,10 @@ namespace AlleRel
         {
             try
             {
-                string strSecetKey = RenbeviaParams.Instance.secretKey.ToString().Trim();
+                string strSecretKey = RenbeviaParams.Instance.secretKey.ToString().Trim();
                 // The digest is taken over content followed by the secret key, and the server
                 // checks it against the same content parameter sent below.
-                string strMd5 = content + strSecetKey;
+                string strMd5 = content + strSecretKey;
                 string from_appkey = RenbeviaParams.Instance.fromAppkey.Trim();
                 string from_code = RenbeviaParams.Instance.fromAppcode.Trim();
                 string to_appkey = RenbeviaParams.Instance.toAppKey.Trim();
@@ -2710,7 +2710,7 @@ namespace AlleRel
             UpdateBarSlot("");
             UpdateTextBoxContent(TxtWeight, "");
             UpdateTextBoxContent(TxtStatus, "");
-            UpdateTextBoxContent(TxtSolt, "");
+            UpdateTextBoxContent(TxtSlot, "");
         }
 
         private String getRightFormatWeight(String strWeight)
@@ -2780,7 +2780,7 @@ namespace AlleRel
             }
         }
 
-        private SortInfo getSorInfo(string barcode, string weight)
+        private SortInfo getSortInfo(string barcode, string weight)
         {
             SortInfo sortInfo = new SortInfo();
             sortInfo.barcodeList = barcode;
@@ -2803,7 +2803,7 @@ namespace AlleRel
                 {
                     return;
                 }
-                SortInfo sortInfo = getSorInfo(TxtBarcode.Text.ToString(), TxtWeight.Text.ToString());
+                SortInfo sortInfo = getSortInfo(TxtBarcode.Text.ToString(), TxtWeight.Text.ToString());
                 PacketInfo.Instance.sendBarCode(sortInfo.barcodeList, sortInfo.weight);
             }
             catch (Exception ex)

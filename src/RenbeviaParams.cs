@@ -291,7 +291,7 @@ namespace AlleRel
         /// </summary>
         public string jtPattern { get; set; }
 
-        public double reandomWeight { get; set; }
+        public double randomWeight { get; set; }
 
         /// <summary>
         /// 人工调秤标志

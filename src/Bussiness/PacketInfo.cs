@@ -106,16 +106,16 @@ namespace AlleRel.Bussiness
         /// Returns the database slot only when province, city and area are all non-blank and not
         /// the text "null". Otherwise, or on any exception including null input, it returns 0.
         /// </summary>
-        private int getFactSlot(string strProince, string strCity, string strArea) 
+        private int getFactSlot(string strProvince, string strCity, string strArea) 
         {
             try
             {
                 int index = 0;
-                if (strProince.Trim()!="" && strProince.Trim()!="null" 
+                if (strProvince.Trim()!="" && strProvince.Trim()!="null" 
                 &&  strCity.Trim()!="" && strCity.Trim()!="null"
                 && strArea.Trim()!="" && strArea.Trim()!="null")
                 {
-                    index = TransactionDatabase.Instance.getFactSlotAddr(strProince, strCity, strArea);
+                    index = TransactionDatabase.Instance.getFactSlotAddr(strProvince, strCity, strArea);
                 }
                 string flag = "1";
                 if (index != 0)
@@ -250,7 +250,7 @@ namespace AlleRel.Bussiness
                 // same weight back.
                 htbarcodeMap[sortInfo.barcodeList] = sortInfo.weight;
                 string strContent = PacketInfo.Instance.getHexString(packet);
-                PacketInfo.Instance.writrLog(strContent);
+                PacketInfo.Instance.writeLog(strContent);
                 AlleRel.Common.Log.Logger.LogDebug("", "send barcode to plc: " + strContent);
                 MessageHKProClient.Instance.SendContent(packet);
             }
@@ -284,7 +284,7 @@ namespace AlleRel.Bussiness
             }
         }
 
-        public void writrLog(string logMsg)
+        public void writeLog(string logMsg)
         {
             FileRecordTask.OfferFileRecord(new FileRecordInfo () {Key="Debug",Msg=System.DateTime.Now .ToString ()+" "+ logMsg + "\r\n" });
         }
@@ -361,24 +361,24 @@ namespace AlleRel.Bussiness
         /// </summary>
         private string GetCleanStr(string strWeight)
         {
-            string strReuslt = strWeight;
+            string strResult = strWeight;
             try
             {
-                if (strReuslt.Contains('\r') && strReuslt.IndexOf('\r') < strReuslt.Length - 2)
+                if (strResult.Contains('\r') && strResult.IndexOf('\r') < strResult.Length - 2)
                 {
-                    int i = strReuslt.IndexOf('\r');
-                    strReuslt = strReuslt.Substring(i + 1);
+                    int i = strResult.IndexOf('\r');
+                    strResult = strResult.Substring(i + 1);
                 }
-                strReuslt = strReuslt.Replace('\r', '\0');
-                strReuslt = strReuslt.Replace('\n', '\0');
-                if (strReuslt.Contains("."))
+                strResult = strResult.Replace('\r', '\0');
+                strResult = strResult.Replace('\n', '\0');
+                if (strResult.Contains("."))
                 {
-                    string strJinzhi = Convert.ToInt32(strReuslt.Substring(0, strReuslt.IndexOf('.'))).ToString();
-                    strReuslt = strJinzhi + strReuslt.Substring(strReuslt.IndexOf('.'));
+                    string strJinzhi = Convert.ToInt32(strResult.Substring(0, strResult.IndexOf('.'))).ToString();
+                    strResult = strJinzhi + strResult.Substring(strResult.IndexOf('.'));
                 }
-                strReuslt = strReuslt.Trim('\0');
-                strReuslt = strReuslt.Replace("\0", "");
-                return strReuslt;
+                strResult = strResult.Trim('\0');
+                strResult = strResult.Replace("\0", "");
+                return strResult;
             }
             catch (Exception ex)
             {
@@ -538,7 +538,7 @@ namespace AlleRel.Bussiness
         /// True when the weight is further than stoStandDiff from stoStandWeight. A difference
         /// exactly at the limit is not over.
         /// </summary>
-        public bool isDiffWeightOVer(float curWeight)
+        public bool isDiffWeightOver(float curWeight)
         {
             bool bResult = false;
             try
@@ -599,7 +599,7 @@ namespace AlleRel.Bussiness
                 strHexData = getHexString(content);
                 if (iPlatId != Convert.ToInt32(RenbeviaParams.Instance.PlatID))
                 {
-                    writrLog("供件台ID" + RenbeviaParams.Instance.PlatID + " 不等于ID：" + iPlatId.ToString() + " content:" + strHexData);
+                    writeLog("供件台ID" + RenbeviaParams.Instance.PlatID + " 不等于ID：" + iPlatId.ToString() + " content:" + strHexData);
                     return;
                 }
                 strHexData = getHexString(content);
@@ -613,7 +613,7 @@ namespace AlleRel.Bussiness
                 i++;
                 string strBarcode = Encoding.UTF8.GetString(content, i,iCodeLen);
                 Logger.LogDebug("recv packoff:", "barcode:" + strBarcode +" carID:"+iCarId.ToString()+" slot:"+iSlot.ToString());
-                writrLog("收到落格数据:" + strHexData);
+                writeLog("收到落格数据:" + strHexData);
                 sortInfo.platID = iPlatId.ToString();
                 sortInfo.carID = iCarId.ToString();
                 sortInfo.barcodeList = strBarcode;
@@ -638,7 +638,7 @@ namespace AlleRel.Bussiness
                 string strHexTmp = getHexString(content);
                 if (iPlatID != Convert.ToInt32(RenbeviaParams.Instance.PlatID))
                 {
-                    writrLog("供件台ID" + RenbeviaParams.Instance.PlatID + " 不等于ID：" + iPlatID.ToString() + " content:" + strHexTmp);
+                    writeLog("供件台ID" + RenbeviaParams.Instance.PlatID + " 不等于ID：" + iPlatID.ToString() + " content:" + strHexTmp);
                     return;
                 }
                
@@ -659,7 +659,7 @@ namespace AlleRel.Bussiness
                 // Set even when byte 4 is zero. In that case checkResult and barcodeList are left
                 // as they were.
                 sortInfo.messageKey = "barcodeCheck";
-                writrLog("收到检验数据:" + strHexTmp);
+                writeLog("收到检验数据:" + strHexTmp);
             }
             catch (Exception )
             {
@@ -692,7 +692,7 @@ namespace AlleRel.Bussiness
                 Array.Copy(enderByte, 0, packet, copyedLen, enderByte.Length);
                 string strContent = PacketInfo.Instance.getHexString(packet);
 
-                PacketInfo.Instance.writrLog(strContent);
+                PacketInfo.Instance.writeLog(strContent);
                 AlleRel.Common.Log.Logger.LogDebug("", "send pack on to plc: " + strContent);
                 MessageHKProClient.Instance.SendContent(packet);
             }
@@ -728,7 +728,7 @@ namespace AlleRel.Bussiness
         /// and CR LF. Size is 17 plus both code lengths. Codes of 3 and 2 bytes give 22 bytes with
         /// [1] = 20.
         /// </summary>
-        public void handleHKTrigerToMonitor(string barcode, int weight, int platID)
+        public void handleHKTriggerToMonitor(string barcode, int weight, int platID)
         {
             try
             {
@@ -768,7 +768,7 @@ namespace AlleRel.Bussiness
                 htSerialBarcode[barcode] = seriaNum;
                 seriaNum += 1;
                 string strContent = PacketInfo.Instance.getHexString(packet);
-                PacketInfo.Instance.writrLog(strContent);
+                PacketInfo.Instance.writeLog(strContent);
                 Logger.LogDebug("", "send triger to duan: " + strContent);
                 Thread t = new Thread(new ParameterizedThreadStart(sendHkCommand));
                 t.Start(packet);
@@ -811,7 +811,7 @@ namespace AlleRel.Bussiness
                 byte[] byPlatId = ToBytes((UInt32)Convert.ToInt32(RenbeviaParams.Instance.PlatID), 2);
                 Array.Copy(byPlatId, 0, packet, copyedLen, byPlatId.Length);
                 copyedLen += byPlatId.Length;
-                // Nothing is sent unless handleHKTrigerToMonitor recorded a serial for this
+                // Nothing is sent unless handleHKTriggerToMonitor recorded a serial for this
                 // barcode.
                 if (!htSerialBarcode.ContainsKey(barcode))
                 {
@@ -839,7 +839,7 @@ namespace AlleRel.Bussiness
                 byte[] byEndFlag = { 0x0d, 0x0a };
                 Array.Copy(byEndFlag, 0, packet, copyedLen, byEndFlag.Length);
                 string strContent = PacketInfo.Instance.getHexString(packet);
-                PacketInfo.Instance.writrLog(strContent);
+                PacketInfo.Instance.writeLog(strContent);
                 Logger.LogDebug("", "send packoff to duan: " + strContent);
                 Thread t = new Thread(new ParameterizedThreadStart(sendHkCommand));
                 t.Start(packet);
@@ -853,7 +853,7 @@ namespace AlleRel.Bussiness
         /// Fixed 26-byte packet: 8 fixed header bytes, 00 1A, a 2-byte serial, 00 01 00 0C 00 01,
         /// platform, layer, a 4-byte serial and a 2-byte weight. There is no CR LF.
         /// </summary>
-        public void handleHKTriger(string barcode, int weight, int platID,int layer)
+        public void handleHKTrigger(string barcode, int weight, int platID,int layer)
         {
             try
             {
@@ -904,7 +904,7 @@ namespace AlleRel.Bussiness
                 htHKPrefixMap[strPreFileFix] = barcode;
 
                 string strContent = Instance.getHexString(packet);
-                Instance.writrLog(strContent);
+                Instance.writeLog(strContent);
                 Logger.LogDebug("", "send triger to hk: " + strContent);
                 Thread t = new Thread(new ParameterizedThreadStart(sendHkCommand));
                 t.Start(packet);

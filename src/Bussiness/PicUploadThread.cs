@@ -23,7 +23,7 @@ namespace AlleRel.Bussiness
     public class PicUploadThread
     {
 
-        public Thread uploadThead;
+        public Thread uploadThread;
         private static PicUploadThread instance;
         public static PicUploadThread Instance
         {
@@ -45,18 +45,18 @@ namespace AlleRel.Bussiness
         {
             // The thread is not marked as background, so it keeps the process alive until
             // shutdownThread aborts it. Each call starts another thread.
-            uploadThead = new Thread(new ThreadStart(handlePic));
-            uploadThead.Start();
+            uploadThread = new Thread(new ThreadStart(handlePic));
+            uploadThread.Start();
 
         }
         public void shutdownThread() {
             try
             {
-                uploadThead.Abort();
+                uploadThread.Abort();
 
                 // Polls every 100 ms until the thread has ended, by the abort or before it. Any
                 // exception, such as the thread never having been created, ends the wait silently.
-                while (uploadThead.IsAlive)
+                while (uploadThread.IsAlive)
                 {
                     Thread.Sleep(100);
                 }

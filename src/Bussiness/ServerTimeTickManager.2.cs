@@ -41,7 +41,7 @@ namespace AlleRel.Bussiness
         private Hashtable maptryCount = new Hashtable();
         private int timeTickTimes = 0;
         private int removeCount = 0;
-        public object mute = new object();
+        public object mutex = new object();
         private bool deletedLog = false;
 
         private static Timer mainTimer = null;
@@ -166,7 +166,7 @@ namespace AlleRel.Bussiness
         /// </summary>
         private void removePic(string strDir, int deleteCount, int saveMinutes)
         {
-            lock (this.mute)
+            lock (this.mutex)
             {
                 try
                 {

@@ -53,7 +53,7 @@ namespace AlleRel.Bussiness
         private int timeTickTimes = 0;        //tick 的tick 次数过滤
         private int removeCount = 0;
         private bool deletedLog = false;
-        public object mute = new object();
+        public object mutex = new object();
         private static ServerTimeTickManager instance;
         public static ServerTimeTickManager Instance
         {
@@ -190,8 +190,8 @@ namespace AlleRel.Bussiness
         //删除指定目录下的指定文件
         private void removePic(string strDir, int deleteCount, int saveMinutes)
         {
-            // The lock on mute makes concurrent deletion runs take turns.
-            lock (mute)
+            // The lock on mutex makes concurrent deletion runs take turns.
+            lock (mutex)
             {
                 try
                 {
@@ -465,9 +465,9 @@ namespace AlleRel.Bussiness
                 string pdaTerminalCode = sectionOpOrg.OpOrg.OpOrgCode;
 
                 DateTime dtNow = DateTime.Now;
-                string verfifyDate = dtNow.ToLocalTime().ToString();
+                string verifyDate = dtNow.ToLocalTime().ToString();
                 string body = "000367{\"tid\":\"" + opOrgCode + "\",\"trace\":\"\",\"mty\":\"0851\",\"opOrgCode\":\"" + pdaTerminalCode +
-                   "\",\"deviceType\":\"PDA\",\"opTerminal\":\"" + opOrgCode + "\",\"empCode\":\"" + empCode + "\",\"pdaPassword\":\"" + pdaPassword + "\",\"verifyDate\":\"" + verfifyDate + "\"" +
+                   "\",\"deviceType\":\"PDA\",\"opTerminal\":\"" + opOrgCode + "\",\"empCode\":\"" + empCode + "\",\"pdaPassword\":\"" + pdaPassword + "\",\"verifyDate\":\"" + verifyDate + "\"" +
                    ",\"connectionType\":\"2\",\"os\":\"01\",\"osVersion\":\"0.0.0.0\",\"softVersion\":\"0.0.0.0\",\"pdaType\":\"70W\"}";
 
                 AlleRel.HttpClient.HttpUtil httputil = new AlleRel.HttpClient.HttpUtil();

@@ -81,7 +81,7 @@ namespace AlleRel.FileUpload
                 worker = new BackgroundWorker();
                 dialog = new Views.Dialog.ProgressDialog();
                 dialog.Closing += Dialog_Closing;
-                worker.DoWork += workerBackgroudHandler;
+                worker.DoWork += workerBackgroundHandler;
                 worker.RunWorkerCompleted += workerRunWorkerCompleted;
                 worker.ProgressChanged += workerProgressChanged;
                 worker.WorkerReportsProgress = true;
@@ -176,7 +176,7 @@ namespace AlleRel.FileUpload
         /// Uploads every file in the directory over FTP with no count limit. A file that fails to
         /// upload is kept on disk and reports no progress.
         /// </summary>
-        private void workerDownLoadBackgroudHandler(object sender, DoWorkEventArgs e)
+        private void workerDownLoadBackgroundHandler(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -206,7 +206,7 @@ namespace AlleRel.FileUpload
             }
             catch (Exception ex)
             {
-                Logger.LogError("workerBackgroudHandler", "workerBackgroudHandler Catch Exception : " + ex.Message);
+                Logger.LogError("workerBackgroundHandler", "workerBackgroundHandler Catch Exception : " + ex.Message);
             }
         }
 
@@ -243,7 +243,7 @@ namespace AlleRel.FileUpload
         /// Runs one upload pass on the worker thread, stopping early if the dialog is closed or the
         /// system is reported busy.
         /// </summary>
-        private  void workerBackgroudHandler(object sender, DoWorkEventArgs e)
+        private  void workerBackgroundHandler(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -346,7 +346,7 @@ namespace AlleRel.FileUpload
             catch (Exception ex)
             {
                 uploading = false;
-                Logger.LogError("workerBackgroudHandler", "workerBackgroudHandler Catch Exception : " + ex.Message);
+                Logger.LogError("workerBackgroundHandler", "workerBackgroundHandler Catch Exception : " + ex.Message);
             }
             
         }

@@ -138,7 +138,7 @@ namespace AlleRel.Tests
             try
             {
                 // The pass DoFileUpload hands its BackgroundWorker (the dialog around it is WPF).
-                typeof(FtpUploadProcess).GetMethod("workerBackgroudHandler", BindingFlags.NonPublic | BindingFlags.Instance)
+                typeof(FtpUploadProcess).GetMethod("workerBackgroundHandler", BindingFlags.NonPublic | BindingFlags.Instance)
                     .Invoke(pass, new object[] { null, new DoWorkEventArgs(null) });
             }
             finally

@@ -143,7 +143,7 @@ namespace AlleRel.Tests
 
             RenbeviaParams.Instance.stoStandWeight = 1f;
             RenbeviaParams.Instance.stoStandDiff = 0.5f;
-            Assert.Equal(new[] { true, false, true }, new[] { p.isDiffWeightOVer(1.75f), p.isDiffWeightOVer(1.5f), p.isDiffWeightOVer(0.25f) });
+            Assert.Equal(new[] { true, false, true }, new[] { p.isDiffWeightOver(1.75f), p.isDiffWeightOver(1.5f), p.isDiffWeightOver(0.25f) });
         }
 
         [Fact]

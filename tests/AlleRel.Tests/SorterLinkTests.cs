@@ -76,7 +76,7 @@ namespace AlleRel.Tests
 
                 // Monitor packets, as MainWindow sends them: codes H01 and L1 from App.config.
                 byte[] codes = { 0x03, (byte)'H', (byte)'0', (byte)'1', 0x02, (byte)'L', (byte)'1', 0x00, 0x01 };
-                PacketInfo.Instance.handleHKTrigerToMonitor(Known, 1, 1);
+                PacketInfo.Instance.handleHKTriggerToMonitor(Known, 1, 1);
                 byte[] trigger = SortServerLinkTests.ReadExactly(fromController, 17 + 5);
                 Assert.Equal(new byte[] { 0x00, 22 - 2, 0x01, 0x03, 0x01 }.Concat(codes), trigger.Take(14));
                 Assert.Equal(new byte[] { 0x00, 0x01, 0x0D, 0x0A }, trigger.Skip(18));
@@ -86,7 +86,7 @@ namespace AlleRel.Tests
                     .Concat(trigger.Skip(14).Take(4)).Concat(new byte[] { 0x00, 0x00, 0x02, 0x03, 0x01, 0x02, 12 })
                     .Concat(Encoding.ASCII.GetBytes(Known)).Concat(new byte[] { 0x0D, 0x0A }), forwarded);
                 // The next barcode's trigger carries the next serial.
-                PacketInfo.Instance.handleHKTrigerToMonitor(Unknown, 1, 1);
+                PacketInfo.Instance.handleHKTriggerToMonitor(Unknown, 1, 1);
                 Assert.NotEqual(trigger.Skip(14).Take(4), SortServerLinkTests.ReadExactly(fromController, 17 + 5).Skip(14).Take(4));
                 // The binary frames go to the controller only, never onto the sorting server's JSON link.
                 Assert.Equal(0, server.Available);

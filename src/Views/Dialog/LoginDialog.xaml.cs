@@ -155,7 +155,7 @@ namespace AlleRel.Views.Dialog
                         RenbeviaParams.Instance.ArrivalOverWeight = Convert.ToDouble(arrivalWeightLimit);
                     JToken randomWeight = jObject["randomWeight"];
                     if (randomWeight != null)
-                        RenbeviaParams.Instance.reandomWeight = Convert.ToDouble(randomWeight);
+                        RenbeviaParams.Instance.randomWeight = Convert.ToDouble(randomWeight);
                     this.initFtp();
                     RenbeviaParams.Instance.isLoginedIn = true;
                     JToken weight = jObject["weight"];
@@ -334,8 +334,8 @@ namespace AlleRel.Views.Dialog
 
             try
             {
-                string strSecetKey = RenbeviaParams.Instance.secretKey.ToString().Trim().Replace("\r", "");
-                string sContent = content + strSecetKey;
+                string strSecretKey = RenbeviaParams.Instance.secretKey.ToString().Trim().Replace("\r", "");
+                string sContent = content + strSecretKey;
 
                 string from_appkey = RenbeviaParams.Instance.fromAppkey.Trim().Replace("\r", "");
                 string from_code = RenbeviaParams.Instance.fromAppcode.Trim().Replace("\r", "");
