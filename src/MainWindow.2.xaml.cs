@@ -124,7 +124,7 @@ namespace AlleRel
 
 
         private static string lastcode = string.Empty;
-        private static int num = 0;
+        private static int sentCount = 0;
 
         public static int pictureTotal = 0;
 
@@ -1072,7 +1072,7 @@ namespace AlleRel
                                 }
 
                                 lastcode = strBarCode;
-                                num++;
+                                sentCount++;
                                 strSendedBarCode = Barcode;
 
                                 // The sent weight is stored per barcode so getPicName can put it
@@ -1081,7 +1081,7 @@ namespace AlleRel
                                 AlleRel.Bussiness.PacketInfo.Instance.sendBarCode(Barcode, strWeight);
                                 dtLastSent = DateTime.Now;
 
-                                UpdateTextBoxContent(TxtStatics, num.ToString());
+                                UpdateTextBoxContent(TxtStatics, sentCount.ToString());
                                 UpdateTextBoxContent(TxtWeight, strWeight.ToString());
                                 UpdateBarSlot(lastcode);
 
@@ -1314,8 +1314,8 @@ namespace AlleRel
             {
                 Logger.LogDebug("processSlotMsg", msg);
                 JObject o = (JObject)JsonConvert.DeserializeObject(msg);
-                JToken serviceName = o["factualSlot"];
-                JToken slot = o["msg"];
+                JToken jtFactSlot = o["factualSlot"];
+                JToken jtFMsg = o["msg"];
                 JToken weight = o["weight"];
                 JToken barcode = o["barcode"];
                 JToken packageCode = o["packageCode"];
@@ -1324,9 +1324,9 @@ namespace AlleRel
                 JToken jl = o["layer"];
 
                 string fmsg = "";
-                if (null != slot)
+                if (null != jtFMsg)
                 {
-                    fmsg = slot.ToString();
+                    fmsg = jtFMsg.ToString();
                 }
 
                 string strModel = "";
@@ -1348,15 +1348,15 @@ namespace AlleRel
                 // ToString calls throw and the message is only logged.
                 if (null != sortModel && sortModel.ToString().Contains("sto"))
                 {
-                    handleStoMsg(barcode.ToString(), serviceName.ToString(), weight.ToString(), fmsg, sortModel.ToString(), curPackageCode.ToString());
+                    handleStoMsg(barcode.ToString(), jtFactSlot.ToString(), weight.ToString(), fmsg, sortModel.ToString(), curPackageCode.ToString());
                 }
                else if (null != sortModel && sortModel.ToString().Contains("sf"))
                 {
-                    handleSfMsg(barcode.ToString(), serviceName.ToString(), weight.ToString(), fmsg, strModel);
+                    handleSfMsg(barcode.ToString(), jtFactSlot.ToString(), weight.ToString(), fmsg, strModel);
                 }
                 else
                 {
-                    handleBaishiMsg(barcode.ToString(), serviceName.ToString(), weight.ToString(), fmsg, strModel);
+                    handleBaishiMsg(barcode.ToString(), jtFactSlot.ToString(), weight.ToString(), fmsg, strModel);
                 }
 
                 if (null != isNeedVideo && isNeedVideo.ToString() != "0" && RenbeviaParams.Instance.IsUseVC > 0)

@@ -184,7 +184,7 @@ namespace AlleRel
         /// ProcessPackage fills this queue and ProcessImage drains it.
         /// </summary>
         private ConcurrentQueue<RawImage> imageCacheQueue = new ConcurrentQueue<RawImage>();
-        private static int num = 0;
+        private static int sentCount = 0;
 
         string m_strMode = "arrive";
 
@@ -1108,7 +1108,7 @@ namespace AlleRel
                                 // ProcessImage names the saved file after this.Barcode.
                                 lastcode = strBarCode;
                                 this.Barcode = strBarCode;
-                                num++;
+                                sentCount++;
                                 strSendedBarCode = Barcode;
                                 PacketInfo.Instance.sendBarCode(this.Barcode, strWeight);
 
@@ -1118,7 +1118,7 @@ namespace AlleRel
 
                                 lastTime = DateTime.Now;
 
-                                UpdateTextBoxContent(this.TxtStatics, num.ToString());
+                                UpdateTextBoxContent(this.TxtStatics, sentCount.ToString());
                                 UpdateTextBoxContent(this.TxtWeight, strWeight.ToString());
                                 UpdateBarSlot(lastcode);
 
@@ -1613,17 +1613,17 @@ namespace AlleRel
             {
                 Logger.LogDebug("processCurMode", msg);
                 JObject o = (JObject)JsonConvert.DeserializeObject(msg);
-                JToken serviceName = o["Mode"];
+                JToken mode = o["Mode"];
                 JToken curType = o["currentType"];
                 JToken pattern = o["pattern"];
 
-                if (null != serviceName)
+                if (null != mode)
                 {
-                    RenbeviaParams.Instance.currentMode = serviceName.ToString();
+                    RenbeviaParams.Instance.currentMode = mode.ToString();
                     // curType must be present whenever Mode is; if it is missing the ToUpper
                     // throws after currentMode has already changed, and pattern is then not
                     // updated.
-                    UpdateTextBoxContent(TxtMode, serviceName.ToString().ToUpper() + "-" + curType.ToString().ToUpper());
+                    UpdateTextBoxContent(TxtMode, mode.ToString().ToUpper() + "-" + curType.ToString().ToUpper());
                 }
 
                 string curPackageCode = "";
@@ -2470,26 +2470,26 @@ namespace AlleRel
         /// </summary>
         private bool CheckNumberSTO(string strPreTen, string flagBit)
         {
-            int intNum = 0;
+            int checkNumber = 0;
             try
             {
                 char[] charPreTen = strPreTen.ToCharArray();
-                int a = Convert.ToInt32(charPreTen[0].ToString()) * 7 + Convert.ToInt32(charPreTen[1].ToString()) * 9 + Convert.ToInt32(charPreTen[2].ToString()) * 5 + Convert.ToInt32(charPreTen[3].ToString()) * 3 + Convert.ToInt32(charPreTen[4].ToString()) * 2 + Convert.ToInt32(charPreTen[5].ToString()) * 4 + Convert.ToInt32(charPreTen[6].ToString()) * 6 + Convert.ToInt32(charPreTen[7].ToString()) * 8 + Convert.ToInt32(charPreTen[8].ToString()) * 9;
-                int remainder = a % 11;
-                intNum = remainder;
+                int sum = Convert.ToInt32(charPreTen[0].ToString()) * 7 + Convert.ToInt32(charPreTen[1].ToString()) * 9 + Convert.ToInt32(charPreTen[2].ToString()) * 5 + Convert.ToInt32(charPreTen[3].ToString()) * 3 + Convert.ToInt32(charPreTen[4].ToString()) * 2 + Convert.ToInt32(charPreTen[5].ToString()) * 4 + Convert.ToInt32(charPreTen[6].ToString()) * 6 + Convert.ToInt32(charPreTen[7].ToString()) * 8 + Convert.ToInt32(charPreTen[8].ToString()) * 9;
+                int remainder = sum % 11;
+                checkNumber = remainder;
                 if (remainder == 0)
                 {
-                    intNum = 5;
+                    checkNumber = 5;
                 }
                 else if (remainder == 1)
                 {
-                    intNum = 0;
+                    checkNumber = 0;
                 }
                 else
                 {
-                    intNum = 11 - remainder;
+                    checkNumber = 11 - remainder;
                 }
-                if (intNum.ToString() == flagBit)
+                if (checkNumber.ToString() == flagBit)
                 {
                     return true;
                 }

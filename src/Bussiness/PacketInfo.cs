@@ -341,7 +341,7 @@ namespace AlleRel.Bussiness
         }
 
         /// <summary>
-        /// Returns the low size bytes of num, most significant first, on a little-endian host.
+        /// Returns the low size bytes of sentCount, most significant first, on a little-endian host.
         /// Example: ToBytes(0x12345678, 2) gives 56 78, and size 4 gives 12 34 56 78.
         /// </summary>
         public byte[] ToBytes(UInt32 num, int size)
@@ -755,9 +755,9 @@ namespace AlleRel.Bussiness
                 byte[] byPlatId = ToBytes((UInt32)platID, 2);
                 Array.Copy(byPlatId, 0, packet, copyedLen, byPlatId.Length);
                 copyedLen += byPlatId.Length;
-                byte[] bybarCodeLen = ToBytes((UInt32)seriaNum, 4);
-                Array.Copy(bybarCodeLen, 0, packet, copyedLen, bybarCodeLen.Length);
-                copyedLen += bybarCodeLen.Length ;
+                byte[] bySeriaNum = ToBytes((UInt32)seriaNum, 4);
+                Array.Copy(bySeriaNum, 0, packet, copyedLen, bySeriaNum.Length);
+                copyedLen += bySeriaNum.Length ;
                 byte[] byWeight = ToBytes((UInt32)weight, 2);
                 Array.Copy(byWeight, 0, packet, copyedLen, byWeight.Length);
                 copyedLen += byWeight.Length;
@@ -818,9 +818,9 @@ namespace AlleRel.Bussiness
                     return;
                 }
                 int intSeria = Convert.ToInt32(htSerialBarcode[barcode].ToString());
-                byte[] byBarCMD = ToBytes((UInt32)intSeria, 4);
-                Array.Copy(byBarCMD, 0, packet, copyedLen, byBarCMD.Length);
-                copyedLen += byBarCMD.Length;
+                byte[] bySeria = ToBytes((UInt32)intSeria, 4);
+                Array.Copy(bySeria, 0, packet, copyedLen, bySeria.Length);
+                copyedLen += bySeria.Length;
                 int iInO = 0;
                 byte[] byIO = ToBytes((UInt32)iInO, 2);
                 Array.Copy(byIO, 0, packet, copyedLen, byIO.Length);
@@ -879,13 +879,13 @@ namespace AlleRel.Bussiness
                 packet[copyLen++] = 0x01;
                 packet[copyLen++] = (byte)platID;
                 packet[copyLen++] = (byte)layer;
-                byte[] bybarCodeLen = ToBytes((UInt32)seriaNum, 4);
-                Array.Copy(bybarCodeLen, 0, packet, copyLen, bybarCodeLen.Length);
+                byte[] bySeriaNum = ToBytes((UInt32)seriaNum, 4);
+                Array.Copy(bySeriaNum, 0, packet, copyLen, bySeriaNum.Length);
                 // The packet carries the serial from before this increment, while the file prefix
                 // and sortInfo.seriaNum use the value after it. Example: serial 5 with platform 3
                 // and layer 1 sends 5 but records "03_01_6" and "00000006".
                 seriaNum += 1;
-                copyLen += bybarCodeLen.Length;
+                copyLen += bySeriaNum.Length;
                 byte[] byWeight = ToBytes((UInt32)weight, 2);
                 Array.Copy(byWeight, 0, packet, copyLen, byWeight.Length);
 

@@ -138,12 +138,12 @@ namespace AlleRel.FileUpload
             bool canDelete = false;
             try
             {
-                string strHeavy = strFileName.Replace(".jpg", ".txt");
-                string newfileName = strHeavy;
+                string strTxtName = strFileName.Replace(".jpg", ".txt");
+                string newfileName = strTxtName;
 
                 if (ftphelper.Upload(RenbeviaParams.Instance.FtpUser, RenbeviaParams.Instance.FtpPwd, strFileName, RenbeviaParams.Instance.FtpPath))
                 {
-                    strHeavy = strHeavy.Substring((strHeavy.LastIndexOf('\\') + 1));
+                    strTxtName = strTxtName.Substring((strTxtName.LastIndexOf('\\') + 1));
                     Logger.LogError("uploadNoInfoImg", "uploadNoInfoImg " + strFileName + " success");
                     canDelete = true;
                     File.Delete(strFileName);
@@ -211,7 +211,7 @@ namespace AlleRel.FileUpload
         }
 
         /// <summary>
-        /// Takes the low size bytes of num and puts them in big-endian order. For example,
+        /// Takes the low size bytes of sentCount and puts them in big-endian order. For example,
         /// ToBytes(0x1A, 4) gives 00 00 00 1A. size must be at most 4.
         /// </summary>
         public  byte[] ToBytes(UInt32 num, Int32 size)
@@ -231,11 +231,11 @@ namespace AlleRel.FileUpload
              // This is a character count, which equals the UTF-8 byte count only because the
              // packet is pure ASCII.
              int strlength = packet.Length;
-             byte[] strleng = ToBytes(Convert.ToUInt32(strlength), sizeof(int));
-             byte[] strpack = Encoding.UTF8.GetBytes(packet);
-             byte[] sendpack = strleng.Concat(strpack).ToArray();
+             byte[] packLen = ToBytes(Convert.ToUInt32(strlength), sizeof(int));
+             byte[] packContent = Encoding.UTF8.GetBytes(packet);
+             byte[] messageBytes = packLen.Concat(packContent).ToArray();
 
-             MessageProClient.Instance.SendContent(sendpack);
+             MessageProClient.Instance.SendContent(messageBytes);
 
         }
 
