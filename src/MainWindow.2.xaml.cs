@@ -273,7 +273,6 @@ namespace AlleRel
             // AppMainWindow is set even when the block above failed, so other code can still reach
             // this window.
             RenbeviaParams.Instance.AppMainWindow = this;
-            RenbeviaParams.Instance.AppMainWindow = this;
 
             // The camera is started after the handlers are wired, so the first package already
             // sees the sound players and delegates.
@@ -643,7 +642,7 @@ namespace AlleRel
         {
             // Returns 0 when no drive matches, e.g. name "D" is compared with "D:\"; a zero total
             // makes the free percentage infinite or NaN.
-            long totalSize = new long();
+            long totalSize = 0;
             str_HardDiskName = str_HardDiskName + ":\\";
             System.IO.DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
             foreach (System.IO.DriveInfo drive in drives)
@@ -658,7 +657,7 @@ namespace AlleRel
 
         private static float GetHardDiskFreeSpace(string str_HardDiskName)
         {
-            long totalSize = new long();
+            long totalSize = 0;
             str_HardDiskName = str_HardDiskName + ":\\";
             System.IO.DriveInfo[] drives = System.IO.DriveInfo.GetDrives();
             foreach (System.IO.DriveInfo drive in drives)
@@ -1054,7 +1053,7 @@ namespace AlleRel
                                     // getRandomWeight and every other mode skips the package; a
                                     // weight that fails to parse is only logged and then sent as
                                     // it stands.
-                                    if (System.Convert.ToDecimal(strWeight) <= new decimal(5, 0, 0, false, 3))
+                                    if (System.Convert.ToDecimal(strWeight) <= 0.005m)
                                     {
                                         if (m_strMode.Contains("arr"))
                                         {
@@ -1082,7 +1081,7 @@ namespace AlleRel
                                 dtLastSent = DateTime.Now;
 
                                 UpdateTextBoxContent(TxtStatics, sentCount.ToString());
-                                UpdateTextBoxContent(TxtWeight, strWeight.ToString());
+                                UpdateTextBoxContent(TxtWeight, strWeight);
                                 UpdateBarSlot(lastcode);
 
 
@@ -1423,7 +1422,7 @@ namespace AlleRel
         void HandleUploadImgThread(string strPic)
         {
             Thread thread = new Thread(new ParameterizedThreadStart(HandleUploadImg));
-            thread.Start((object)strPic);
+            thread.Start(strPic);
         }
         void HandleUploadImg(object strpic)
         {
@@ -2062,7 +2061,7 @@ namespace AlleRel
                     + Convert.ToInt32(arrPreTen[7].ToString()) * 8
                     + Convert.ToInt32(arrPreTen[8].ToString()) * 9;
 
-                int mod = (int)(sum % 11);
+                int mod = sum % 11;
                 checkNumber = mod;
                 if (mod == 0)
                 {
@@ -2142,12 +2141,12 @@ namespace AlleRel
             {
                 // A manual send is used only when the typed code is 10 characters or longer; the
                 // text box is cleared afterwards either way, even when the send throws.
-                Barcode = TxtBarcode.Text.ToString();
+                Barcode = TxtBarcode.Text;
                 if (Barcode.Length < 10)
                 {
                     return;
                 }
-                AlleRel.Bussiness.PacketInfo.Instance.sendBarCode(Barcode, TxtWeight.Text.ToString());
+                AlleRel.Bussiness.PacketInfo.Instance.sendBarCode(Barcode, TxtWeight.Text);
             }
             catch (Exception exX)
             {

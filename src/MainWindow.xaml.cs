@@ -33,7 +33,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using static AlleRel.MainWindow;
 
 namespace AlleRel
 {
@@ -239,12 +238,10 @@ namespace AlleRel
                 this.Close();
                 return;
             }
-            Guid guid = Guid.NewGuid();
-            String strGuid = guid.ToString();
             AlleRel.Views.Dialog.LoginDialog loginDialog = new AlleRel.Views.Dialog.LoginDialog();
             loginDialog.ShowDialog();
             // Any result other than true, including closing the dialog, closes the window.
-            if (loginDialog.DialogResult != Convert.ToBoolean(1))
+            if (loginDialog.DialogResult != true)
             {
                 this.Close();
             }
@@ -315,7 +312,6 @@ namespace AlleRel
                 Logger.LogError("MainWindowLoaded", "Catch an exception:" + ex.Message);
             }
             RenbeviaParams.Instance.AppMainWindow = this;
-            RenbeviaParams.Instance.AppMainWindow = this;
             initCameraNoSoftDog();
 
             UpdateTextBoxContent(this.PlatId, RenbeviaParams.Instance.PlatID);
@@ -338,7 +334,7 @@ namespace AlleRel
                     // Either a non-empty chute list or checkResult counts as success.
                     if (sortInfo.chuteList != "" || sortInfo.checkResult)
                     {
-                        UpdateTextBoxContent(TxtSlot, sortInfo.chuteList.ToString());
+                        UpdateTextBoxContent(TxtSlot, sortInfo.chuteList);
                         PlayReceiveSuccessVoice();
                         UpdateTextBoxContent(TxtStatus, "成功");
                         // PlatID must parse as an integer here. Otherwise the outer catch swallows
@@ -967,7 +963,7 @@ namespace AlleRel
                         PackageInfo info = this.packageItems.Take();
                         // Only results with OutputResult equal to 1 are handled. Every other value
                         // is taken off the queue and discarded.
-                        if (info.OutputResult != 0 && info.OutputResult == 1)
+                        if (info.OutputResult == 1)
                         {
                             Logger.LogDebug("OutputResult==1 ", "OutputResult==1");
 
@@ -1119,7 +1115,7 @@ namespace AlleRel
                                 lastTime = DateTime.Now;
 
                                 UpdateTextBoxContent(this.TxtStatics, sentCount.ToString());
-                                UpdateTextBoxContent(this.TxtWeight, strWeight.ToString());
+                                UpdateTextBoxContent(this.TxtWeight, strWeight);
                                 UpdateBarSlot(lastcode);
 
                                 Logger.LogDebug("处理包裹信息[条码重量体积]： {0}", string.Join("_", info.CodeList));
@@ -1325,9 +1321,7 @@ namespace AlleRel
             sortCount++;
             UpdateTextBoxContent(TxtStatics, sortCount.ToString());
 
-            string strCurModel = strModel;
-
-            UpdateTextBoxContent(TxtMode, strCurModel);
+            UpdateTextBoxContent(TxtMode, strModel);
 
             if (strMsg.Contains("success") || strMsg == "")
             {
@@ -1392,7 +1386,7 @@ namespace AlleRel
                 UpdateTextBoxContent(TxtWeight, strWeight);
                 UpdateTextBoxContent(TxtStatus, fmsg);
 
-                UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                UpdateTextBoxContent(TxtSlot, strSlot);
                 sortCount++;
                 UpdateTextBoxContent(TxtStatics, sortCount.ToString());
                 // The keyword checks are independent and run in this order, so a message matching
@@ -1473,7 +1467,7 @@ namespace AlleRel
                     }
                 }
             }
-            else if (fmsg.ToString().Trim() == "unbind")
+            else if (fmsg.Trim() == "unbind")
             {
                 if (m_htBarCodes.ContainsKey(strBarCode))
                 {
@@ -1481,19 +1475,19 @@ namespace AlleRel
                 }
                 PlayUnbindErrorVoice();
                 UpdateTextBoxContent(TxtStatus, "格口未绑定，严重错误");
-                UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                UpdateTextBoxContent(TxtSlot, strSlot);
 
                 // The logs use Barcode, the last code this station read, which may differ from the
                 // strBarCode the server answered for.
                 if (Barcode.Length > 10)
                 {
-                    writeLog("格口 " + strSlot.ToString() + " 未绑定 条码为 " + Barcode);
+                    writeLog("格口 " + strSlot + " 未绑定 条码为 " + Barcode);
                 }
             }
             else if (strModel == "sto-arrival")
             {
                 RenbeviaParams.Instance.isStoDepMode = false;
-                if (fmsg.ToString().Trim() == "copy" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
+                if (fmsg.Trim() == "copy" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {
                     PlayCopyBarcodeErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "重复面单，请拦截");
@@ -1501,7 +1495,7 @@ namespace AlleRel
 
                     if (Barcode.Length > 10)
                     {
-                        writeLog("格口 " + strSlot.ToString() + " 重复面单，拦截 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot + " 重复面单，拦截 条码为 " + Barcode);
                     }
                 }
                 
@@ -1546,58 +1540,58 @@ namespace AlleRel
                 RenbeviaParams.Instance.isStoDepMode = true;
                 // In departure mode a "copy" reply shows "格口未绑定" with the copy voice, the same
                 // text as an "unbind" reply.
-                if (fmsg.ToString().Trim() == "copy" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
+                if (fmsg.Trim() == "copy" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {
                     PlayCopyBarcodeErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "格口未绑定");
-                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot);
 
                     if (Barcode.Length > 10)
                     {
-                        writeLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot + " 格口未绑定 条码为 条码为 " + Barcode);
                     }
                 }
-                else if (fmsg.ToString().Trim() == "unbind" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
+                else if (fmsg.Trim() == "unbind" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {
                     PlayCopyBarcodeErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "格口未绑定");
-                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot);
 
                     if (Barcode.Length > 10)
                     {
-                        writeLog("格口 " + strSlot.ToString() + " 格口未绑定 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot + " 格口未绑定 条码为 " + Barcode);
                     }
                 }
-                else if (fmsg.ToString().Trim() == "lock" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
+                else if (fmsg.Trim() == "lock" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {
                     PlayLockErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "格口锁定，请换件");
-                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot);
 
                     if (Barcode.Length > 10)
                     {
-                        writeLog("格口 " + strSlot.ToString() + " 格口锁定，请换件 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot + " 格口锁定，请换件 条码为 " + Barcode);
                     }
                 }
-                else if (fmsg.ToString().Trim() == "trashSlot" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
+                else if (fmsg.Trim() == "trashSlot" && strBarCode != RenbeviaParams.Instance.stoStandWayBill)
                 {   
                     PlayReceiveErrorVoice();
                     UpdateTextBoxContent(TxtStatus, "异常格口，请人工处理");
-                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot);
                 }
                 else
                 {
 
                     PlayReceiveSuccessVoice();
                     UpdateTextBoxContent(TxtStatus, "成功");
-                    UpdateTextBoxContent(TxtSlot, strSlot.ToString());
+                    UpdateTextBoxContent(TxtSlot, strSlot);
                     sortCount++;
 
                     UpdateTextBoxContent(TxtStatics, sortCount.ToString());
 
                     if (Barcode.Length > 10)
                     {
-                        writeLog("格口 " + strSlot.ToString() + " 请求成功 条码为 " + Barcode);
+                        writeLog("格口 " + strSlot + " 请求成功 条码为 " + Barcode);
                     }
                 }
             }
@@ -1760,9 +1754,7 @@ namespace AlleRel
         /// </summary>
         private string GetWeight(string strWeight)
         {
-            string retStr = "0";
-
-            retStr = GetCleanStr(strWeight);
+            string retStr = GetCleanStr(strWeight);
             try
             {
                 if (Convert.ToDecimal(retStr) > 12)
@@ -2628,7 +2620,7 @@ namespace AlleRel
         {
             try
             {
-                string strSecretKey = RenbeviaParams.Instance.secretKey.ToString().Trim();
+                string strSecretKey = RenbeviaParams.Instance.secretKey.Trim();
                 // The digest is taken over content followed by the secret key, and the server
                 // checks it against the same content parameter sent below.
                 string strMd5 = content + strSecretKey;
@@ -2715,8 +2707,7 @@ namespace AlleRel
 
         private String getRightFormatWeight(String strWeight)
         {
-            String strRetWeight = strWeight;
-            return strRetWeight;
+            return strWeight;
         }
 
         /// <summary>
@@ -2798,12 +2789,12 @@ namespace AlleRel
 
                 // The typed text replaces this.Barcode, which ProcessImage uses to name the next
                 // saved photo.
-                this.Barcode = this.TxtBarcode.Text.ToString();
+                this.Barcode = this.TxtBarcode.Text;
                 if (this.Barcode.Length < 10)
                 {
                     return;
                 }
-                SortInfo sortInfo = getSortInfo(TxtBarcode.Text.ToString(), TxtWeight.Text.ToString());
+                SortInfo sortInfo = getSortInfo(TxtBarcode.Text, TxtWeight.Text);
                 PacketInfo.Instance.sendBarCode(sortInfo.barcodeList, sortInfo.weight);
             }
             catch (Exception ex)
@@ -3019,7 +3010,7 @@ namespace AlleRel
                 int newWidth = 0;
                 int newHeight = 0;
 
-                if (Math.Round(((double)bmp.Width / (double)bmp.Height), 2) > ratio)
+                if (Math.Round((double)bmp.Width / bmp.Height, 2) > ratio)
                 {
                     newHeight = bmp.Height;
                     newWidth = (int)(newHeight * ratio);
@@ -3027,7 +3018,7 @@ namespace AlleRel
                 else
                 {
                     newWidth = bmp.Width;
-                    newHeight = (int)Math.Round((double)(newWidth / ratio), 0);
+                    newHeight = (int)Math.Round(newWidth / ratio, 0);
                 }
                 // These values replace the size computed above, so every saved photo is 1024×682
                 // whatever the source proportions. DrawImage stretches the whole source into that

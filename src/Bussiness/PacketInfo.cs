@@ -236,7 +236,7 @@ namespace AlleRel.Bussiness
                 packet[4] = 0x02;
                 string platID = RenbeviaParams.Instance.PlatID;
                 packet[5] = (byte)(Convert.ToInt32(platID));
-                packet[6] = (byte)(Convert.ToInt32(strBarCode.Length));
+                packet[6] = (byte)strBarCode.Length;
                 
                 byte[] bBarcode = Encoding.Default.GetBytes(strBarCode);
                 Array.Copy(bBarcode, 0, packet, 7, bBarcode.Length);

@@ -514,17 +514,17 @@ namespace AlleRel.Bussiness
                 // session id may already be stored by then.
                 if (orgType.ToString() == "0")
                 {
-                    RenbeviaParams.Instance.ClientProgramRole = 0;
+                    RenbeviaParams.Instance.ClientProgramRole = (int)ProgramRole.BAS;
                 }
 
                 if (orgType.ToString() == "1" && orgAirType.ToString() == "0")
                 {
-                    RenbeviaParams.Instance.ClientProgramRole = 1;
+                    RenbeviaParams.Instance.ClientProgramRole = (int)ProgramRole.L0;
                 }
 
                 if (orgType.ToString() == "1" && orgAirType.ToString() == "1")
                 {
-                    RenbeviaParams.Instance.ClientProgramRole = 2;
+                    RenbeviaParams.Instance.ClientProgramRole = (int)ProgramRole.L1;
                 }
             }
             catch (Exception ex)

@@ -93,7 +93,7 @@ namespace AlleRel.FileUpload
             }
             catch (Exception exp)
             {
-                Logger.LogError("Catch an exception in DoFtpUpLoad():", exp.Message.ToString());
+                Logger.LogError("Catch an exception in DoFtpUpLoad():", exp.Message);
             }
         }
 
@@ -110,7 +110,7 @@ namespace AlleRel.FileUpload
             }
             catch (Exception exp)
             {
-                Logger.LogError("Catch an exception in FileUpload():", exp.Message.ToString());
+                Logger.LogError("Catch an exception in FileUpload():", exp.Message);
             }
         }
 
