@@ -1029,8 +1029,6 @@ namespace AlleRel
                             }
 
                             string strBarCode = "";
-                            var listBarCodeOne = new ArrayList();
-                            listBarCodeOne.Clear();
                             int validCnt = 0;
                             string multiBarCode = "";
                             // A code counts only when it is longer than 10 characters and matches
@@ -1247,7 +1245,6 @@ namespace AlleRel
         {
             try
             {
-                String strKey = e.MessageKey;
                 String strMessage = e.Message;
 
                 // A message without ServiceName, or text that is not a JSON object, throws and is
@@ -1620,7 +1617,6 @@ namespace AlleRel
                     UpdateTextBoxContent(TxtMode, mode.ToString().ToUpper() + "-" + curType.ToString().ToUpper());
                 }
 
-                string curPackageCode = "";
                 if (null != pattern)
                 {
                     RenbeviaParams.Instance.Pattern = pattern.ToString();
