@@ -1,4 +1,4 @@
-// Stand-in for the DWS camera SDK (LogisticsBaseCSharp), a device that cannot be had here.
+// Stand-in for the DWS camera SDK (LogisticsBaseCSharp); on a station the vendor's SDK replaces it.
 // It holds only the members AlleRel's MainWindow calls, in the shapes it calls them. Initialization
 // checks the configuration file, Start and StopApp switch the camera state, and no parcel is
 // raised by the stand-in itself: CodeHandle fires only when a real device (or a test) raises it.
