@@ -466,10 +466,10 @@ namespace AlleRel.Bussiness
                               "\",\"pdaType\":\"" + @"70W" + "\"}";
 
                 AlleRel.HttpClient.HttpUtil httpClient = new HttpClient.HttpUtil();
-                string interManser = httpClient.SendPost(url, body);
+                string strPost = httpClient.SendPost(url, body);
                 // Drops the same 6-character prefix from the reply before parsing it as JSON.
-                string jsonManser = interManser.Substring(6);
-                Newtonsoft.Json.Linq.JObject loginReply = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(jsonManser);
+                string strJson = strPost.Substring(6);
+                Newtonsoft.Json.Linq.JObject loginReply = (Newtonsoft.Json.Linq.JObject)JsonConvert.DeserializeObject(strJson);
                 if (loginReply == null)
                 {
                     return;
