@@ -21,7 +21,7 @@ namespace AlleRel
         /// <summary>
         /// In milliseconds: 20000 means a check every 20 s.
         /// </summary>
-        public const double SYSTEM_TIMER_ELASPED_INTERVAL = 20000;  //系统定时器，每20s检测一次
+        public const double SYSTEM_TIMER_ELAPSED_INTERVAL = 20000;  //系统定时器，每20s检测一次
         public const int SCAN_RECEIVE = 1;
         public const int SCAN_ARRIEVE = 0;
         private byte[] scaleCommandContent;

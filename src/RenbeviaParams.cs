@@ -18,7 +18,7 @@ namespace AlleRel
         public static string FALSE_DEFINE = "False";
         public static string TRUE_DEFINE = "True";
         public const int MAXLINES = 100;  //每次取100行
-        public const double SYSTEM_TIMER_ELASPED_INTERVAL = 20000; //20 seconds
+        public const double SYSTEM_TIMER_ELAPSED_INTERVAL = 20000; //20 seconds
         public const int SCAN_RECEIVE = 1; //收件标识
         public const int SCAN_ARRIEVE = 0; //到件标识
 

@@ -76,7 +76,7 @@ namespace AlleRel.Bussiness
                 mainTimer = new Timer();
                 mainTimer.Elapsed += new ElapsedEventHandler(TimerElapsedEventHandler);
                 // Placeholder interval; StartTimer always overwrites it before the first start.
-                mainTimer.Interval = 20000;
+                mainTimer.Interval = RenbeviaParams.SYSTEM_TIMER_ELAPSED_INTERVAL;
                 mainTimer.AutoReset = true;
                 // Created stopped so that StartTimer's Enabled check passes the first time.
                 mainTimer.Enabled = false;

@@ -85,7 +85,7 @@ namespace AlleRel.Bussiness
             {
                 mainTimer = new System.Timers.Timer();
                 mainTimer.Elapsed += new ElapsedEventHandler(TimerElapsedEventHandler);
-                mainTimer.Interval = 20000;
+                mainTimer.Interval = RenbeviaParams.SYSTEM_TIMER_ELAPSED_INTERVAL;
                 mainTimer.AutoReset = true;
                 // Created stopped. StartTimer sets the real interval and starts it, so the 20000
                 // ms above is only a placeholder.
