@@ -84,19 +84,19 @@ namespace AlleRel.HttpClient
 					+ "\",\"trace\":\"012345\",\"mty\":\"0857\",\"opOrgCode\":\"" + opOrgCode + "\",\"deviceType\":\"PDA\",\"opTerminal\":\"" + opOrgID + "\""
 					+ ",\"downType\":\"" + "NEXT_STOP" + "\",\"version\":0}";
 
-				JObject UserInfo = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
+				JObject jsonResponse = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
 
-				if ( UserInfo == null )
+				if ( jsonResponse == null )
 				{
 					Logger.LogError( "获取用户基础信息出错:", "请检查网络状态" );
 					return;
 				}
 
-				JToken respCode = UserInfo["respCode"];
+				JToken respCode = jsonResponse["respCode"];
 				if ( respCode != null && respCode.ToString().StartsWith( "000" ) )
 				{
 					TransactionDatabase.Instance.deleteUserInfo();
-					JArray downParam = (JArray)UserInfo["downParam"];
+					JArray downParam = (JArray)jsonResponse["downParam"];
 					foreach ( JToken userInfo in downParam )
 					{
 						BeanUserInfo beanUserInfo = new BeanUserInfo();
@@ -136,22 +136,22 @@ namespace AlleRel.HttpClient
 
 				// The reply is expected to carry six characters ahead of the JSON. Substring(6)
 				// throws on a shorter reply.
-				JObject UserInfo = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
+				JObject jsonResponse = (JObject)JsonConvert.DeserializeObject( HttpUtil.Instance.SendPost( strServerAddr + strMethodUserInfo, JsonMsg ).Substring( 6 ) );
 
-				if ( UserInfo == null )
+				if ( jsonResponse == null )
 				{
 					Logger.LogError( "获取用户基础信息出错:", "请检查网络状态" );
 					return;
 				}
 
-				JToken respCode = UserInfo["respCode"];
+				JToken respCode = jsonResponse["respCode"];
 				if ( respCode != null && respCode.ToString().StartsWith( "000" ) )
 				{
 					// The table is cleared before any row is inserted. If an entry lacks id, key,
 					// value or status, ToString on the missing token throws, the rows written so
 					// far stay, and the rest are not written.
 					TransactionDatabase.Instance.deleteUserInfo();
-					JArray downParam = (JArray)UserInfo["downParam"];
+					JArray downParam = (JArray)jsonResponse["downParam"];
 					foreach ( JToken userInfo in downParam )
 					{
 						BeanUserInfo beanUserInfo = new BeanUserInfo();
@@ -203,13 +203,13 @@ namespace AlleRel.HttpClient
 				// own six leading characters are cut off before parsing.
 				sendMsgHead = "000557" + "{\"interfaceVersion\":\"1.0\"," + "\"opRecord\":[";
 
-				List<string> respPdaUuidList = new List<string>();
-				respPdaUuidList.Clear();
+				List<string> sentUuidList = new List<string>();
+				sentUuidList.Clear();
 				foreach ( BeanPacketInfo packageInfo in packageInfoList )
 				{
 					// Keeps the sent uuids so the reply's rejected list can be matched against
 					// them.
-					respPdaUuidList.Add( packageInfo.guid );
+					sentUuidList.Add( packageInfo.guid );
 					// Each record starts with a comma, and the Trim below drops the one before the
 					// first record.
 					sendMsg += ","
@@ -250,37 +250,37 @@ namespace AlleRel.HttpClient
 					// errorRecord lists the uuids the server rejected. If it is absent, the loop
 					// throws into the catch and no flags change.
 					JArray errorRecord = (JArray)JsonPackageResponse["errorRecord"];
-					List<string> respPdaUuidList1 = new List<string>();
-					respPdaUuidList1.Clear();
-					foreach ( JToken packageInfo in errorRecord )
+					List<string> errorUuidList = new List<string>();
+					errorUuidList.Clear();
+					foreach ( JToken record in errorRecord )
 					{
-						respPdaUuidList1.Add( packageInfo["respPdaUuid"].ToString() );
+						errorUuidList.Add( record["respPdaUuid"].ToString() );
 					}
 					// Builds a quoted, comma-separated list with embedded quotes doubled; for
 					// example, a1 and b'2 give 'a1','b''2'.
-					string failUUIDs = string.Empty;
-					foreach ( string respPdaUuid in respPdaUuidList )
+					string uuids = string.Empty;
+					foreach ( string uuid in sentUuidList )
 					{
-						if ( !respPdaUuidList1.Contains( respPdaUuid ) )
+						if ( !errorUuidList.Contains( uuid ) )
 						{
-							failUUIDs += "'" + respPdaUuid.Replace( "'", "''" ) + "',";
+							uuids += "'" + uuid.Replace( "'", "''" ) + "',";
 						}
 					}
-					failUUIDs = failUUIDs.Trim( ',' );
+					uuids = uuids.Trim( ',' );
 					// Uuids the server did not reject are passed to deletePackFlag.
-					TransactionDatabase.Instance.deletePackFlag( failUUIDs );
+					TransactionDatabase.Instance.deletePackFlag( uuids );
 
-					failUUIDs = string.Empty;
-					foreach ( string respPdaUuid in respPdaUuidList1 )
+					uuids = string.Empty;
+					foreach ( string uuid in errorUuidList )
 					{
-						failUUIDs += "'" + respPdaUuid.Replace( "'", "''" ) + "',";
+						uuids += "'" + uuid.Replace( "'", "''" ) + "',";
 					}
-					failUUIDs = failUUIDs.Trim( ',' );
+					uuids = uuids.Trim( ',' );
 					// An empty rejected list has length 0 and skips the update. Rejected records
 					// get flag 2.
-					if ( failUUIDs.Length > 5 )
+					if ( uuids.Length > 5 )
 					{
-						TransactionDatabase.Instance.updatePackFlag( failUUIDs, 2 );
+						TransactionDatabase.Instance.updatePackFlag( uuids, 2 );
 					}
 
 				}
@@ -321,11 +321,11 @@ namespace AlleRel.HttpClient
 
 				sendMsgHead = "000514" + "{\"interfaceVersion\":\"1.0\"," + "\"opRecord\":[";
 
-				List<string> respPdaUuidList = new List<string>();
-				respPdaUuidList.Clear();
+				List<string> sentUuidList = new List<string>();
+				sentUuidList.Clear();
 				foreach ( BeanPacketInfo packageInfo in packageInfoList )
 				{
-					respPdaUuidList.Add( packageInfo.guid );
+					sentUuidList.Add( packageInfo.guid );
 					sendMsg += ","
 						+ "{\"auxOpCode\":\"NEW\",\"backGateSealNo\":\"\",\"clientProgramRole\":\"" + RenbeviaParams.Instance.ClientProgramRole.ToString() + "\",\"containerNo\":\"\",\"desAreaCode\":\"\"," + "\"deviceType\":\"PDA\",\"effectiveType\":\"\",\"empCode\":\"" + opUserCode + "\"," + "\"expType\":\"10\",\"goodsType\":\"1\",\"issueImg\":\"110000\",\"lastOrgCode\":\"\"," + "\"nextOrgCode\":\"\",\"opCode\":\"120\",\"opOrgCode\":\"" + strOpCode + "\"," + "\"opTerminal\":\"" + strOpOrgId + "\",\"opTime\":\"" + datetime + "\",\"opUserCode\":\"" + opUserCode + "\"," + "\"pdaUuid\":\"" + packageInfo.guid + "\",\"receiveMobilePhone\":\"\",\"routeCode\":\"\"," + "\"sendMobilePhone\":\"\",\"vehicleId\":\"\",\"waybillNo\":\"" + packageInfo.barcode + "\"," + "\"weight\":\"" + packageInfo.weight + "\"}";
 					nCount++;
@@ -350,32 +350,32 @@ namespace AlleRel.HttpClient
 				if ( respCode != null && respCode.ToString().StartsWith( "000" ) )
 				{
 					JArray errorRecord = (JArray)JsonPackageResponse["errorRecord"];
-					List<string> respPdaUuidList1 = new List<string>();
-					respPdaUuidList1.Clear();
-					foreach (JToken packageInfo in errorRecord)
+					List<string> errorUuidList = new List<string>();
+					errorUuidList.Clear();
+					foreach (JToken record in errorRecord)
 					{
-						respPdaUuidList1.Add( packageInfo["respPdaUuid"].ToString() );
+						errorUuidList.Add( record["respPdaUuid"].ToString() );
 					}
-					string failUUIDs = string.Empty;
-					foreach ( string respPdaUuid in respPdaUuidList )
+					string uuids = string.Empty;
+					foreach ( string uuid in sentUuidList )
 					{
-						if ( !respPdaUuidList1.Contains( respPdaUuid ) )
+						if ( !errorUuidList.Contains( uuid ) )
 						{
-							failUUIDs += "'" + respPdaUuid.Replace( "'", "''" ) + "',";
+							uuids += "'" + uuid.Replace( "'", "''" ) + "',";
 						}
 					}
-					failUUIDs = failUUIDs.Trim( ',' );
-					TransactionDatabase.Instance.deletePackFlag( failUUIDs );
+					uuids = uuids.Trim( ',' );
+					TransactionDatabase.Instance.deletePackFlag( uuids );
 
-					failUUIDs = string.Empty;
-					foreach ( string respPdaUuid in respPdaUuidList1 )
+					uuids = string.Empty;
+					foreach ( string uuid in errorUuidList )
 					{
-						failUUIDs += "'" + respPdaUuid.Replace( "'", "''" ) + "',";
+						uuids += "'" + uuid.Replace( "'", "''" ) + "',";
 					}
-					failUUIDs = failUUIDs.Trim( ',' );
-					if ( failUUIDs.Length > 5 )
+					uuids = uuids.Trim( ',' );
+					if ( uuids.Length > 5 )
 					{
-						TransactionDatabase.Instance.updatePackFlag( failUUIDs, 2 );					
+						TransactionDatabase.Instance.updatePackFlag( uuids, 2 );					
 					}
 
 
@@ -420,11 +420,11 @@ namespace AlleRel.HttpClient
 				// debug record of the reply.
 				sendMsgHead = "000482" + "{\"interfaceVersion\":\"1.0\"," + "\"opRecord\":[";
 
-				List<string> respPdaUuidList = new List<string>();
-				respPdaUuidList.Clear();
+				List<string> sentUuidList = new List<string>();
+				sentUuidList.Clear();
 				foreach ( BeanPacketInfo packageInfo in packageInfoList )
 				{
-					respPdaUuidList.Add( packageInfo.guid );
+					sentUuidList.Add( packageInfo.guid );
 					sendMsg += ","
 						+ "{\"auxOpCode\":\"NEW\",\"backGateSealNo\":\"\",\"clientProgramRole\":\"" + RenbeviaParams.Instance.ClientProgramRole.ToString() + "\",\"containerNo\":\"\",\"desAreaCode\":\"\"," + "\"deviceType\":\"PDA\",\"effectiveType\":\"\",\"empCode\":\"" + opUserCode + "\"," + "\"expType\":\"10\",\"goodsType\":\"1\",\"issueImg\":\"\",\"lastOrgCode\":\"\"," + "\"nextOrgCode\":\"\",\"opCode\":\"520\",\"opOrgCode\":\"" + strOpCode + "\"," + "\"opTerminal\":\"" + strOpOrgId + "\",\"opTime\":\"" + datetime + "\",\"opUserCode\":\"" + opUserCode + "\"," + "\"pdaUuid\":\"" + packageInfo.guid + "\",\"receiveMobilePhone\":\"\",\"routeCode\":\"\"," + "\"sendMobilePhone\":\"\",\"vehicleId\":\"\",\"waybillNo\":\"" + packageInfo.barcode + "\"," + "\"weight\":\"" + packageInfo.weight + "\"}";
 					nCount++;
@@ -447,33 +447,33 @@ namespace AlleRel.HttpClient
 				if ( respCode != null && respCode.ToString().StartsWith( "000" ) )
 				{
 					JArray errorRecord = (JArray)JsonPackageResponse["errorRecord"];
-					List<string> respPdaUuidList1 = new List<string>();
-					respPdaUuidList1.Clear();
-					foreach ( JToken packageInfo in errorRecord )
+					List<string> errorUuidList = new List<string>();
+					errorUuidList.Clear();
+					foreach ( JToken record in errorRecord )
 					{
-						respPdaUuidList1.Add( packageInfo["respPdaUuid"].ToString() );
+						errorUuidList.Add( record["respPdaUuid"].ToString() );
 					}
-					string failUUIDs = string.Empty;
-					foreach ( string respPdaUuid in respPdaUuidList )
+					string uuids = string.Empty;
+					foreach ( string uuid in sentUuidList )
 					{
-						if ( !respPdaUuidList1.Contains( respPdaUuid ) )
+						if ( !errorUuidList.Contains( uuid ) )
 						{
-							failUUIDs += "'" + respPdaUuid.Replace( "'", "''" ) + "',";
+							uuids += "'" + uuid.Replace( "'", "''" ) + "',";
 						}
 					}
-					failUUIDs = failUUIDs.Trim( ',' );
+					uuids = uuids.Trim( ',' );
 					// Here accepted uuids are flagged 1 rather than passed to deletePackFlag.
-					TransactionDatabase.Instance.updatePackFlag( failUUIDs, 1 );
+					TransactionDatabase.Instance.updatePackFlag( uuids, 1 );
 
-					failUUIDs = string.Empty;
-					foreach ( string respPdaUuid in respPdaUuidList1 )
+					uuids = string.Empty;
+					foreach ( string uuid in errorUuidList )
 					{
-						failUUIDs += "'" + respPdaUuid.Replace( "'", "''" ) + "',";
+						uuids += "'" + uuid.Replace( "'", "''" ) + "',";
 					}
-					failUUIDs = failUUIDs.Trim( ',' );
-					if ( failUUIDs.Length > 5 )
+					uuids = uuids.Trim( ',' );
+					if ( uuids.Length > 5 )
 					{
-						TransactionDatabase.Instance.updatePackFlag( failUUIDs, 2 );
+						TransactionDatabase.Instance.updatePackFlag( uuids, 2 );
 					}
 
 
