@@ -203,10 +203,10 @@ namespace AlleRel.MessageClient
             SortInfo sortMsg = new SortInfo();
 
             // The hex form is used only for the log line.
-            string test= PacketInfo.Instance.getHexString(content);
+            string hexContent = PacketInfo.Instance.getHexString(content);
 
             PacketInfo.Instance.getSortMessage(content,sortMsg);
-            Logger.LogInfo("rec plc info:", test);
+            Logger.LogInfo("rec plc info:", hexContent);
             EargsSortMessageReceived args = new EargsSortMessageReceived(sortMsg.messageKey,sortMsg);
             TriggerSortMessageReceivedEvent(this, args);
         }

@@ -156,14 +156,14 @@ namespace AlleRel.MessageClient
 
                 // Read may return fewer than 12 bytes, so it reads on until the whole reading is
                 // in and no position is left as a NUL character in the weight text.
-                byte[]  recStr = new byte[SERIAL_BUFFER_SIZE];
+                byte[]  buffer = new byte[SERIAL_BUFFER_SIZE];
                 int count = 0;
                 while (count < SERIAL_BUFFER_SIZE)
                 {
-                    count += serialPort.Read(recStr, count, SERIAL_BUFFER_SIZE - count);
+                    count += serialPort.Read(buffer, count, SERIAL_BUFFER_SIZE - count);
                 }
                 // ASCII decoding turns any byte above 127 into '?'.
-                string weight = new ASCIIEncoding().GetString(recStr);
+                string weight = new ASCIIEncoding().GetString(buffer);
                 EargsMessageReceives args = new EargsMessageReceives(MESSAGE_KEY,weight);
                 TriggerMessageReceivedEvent(this, args);
             }

@@ -145,12 +145,12 @@ namespace AlleRel.MessageClient
                 {
                     // An exact-size copy, so the handler never sees the unused tail of the
                     // 10240-byte buffer.
-                    byte[]  recStr = new byte[frameLength];
-                    Array.Copy(contentBuffer, 0, recStr, 0, frameLength);
+                    byte[]  realContent = new byte[frameLength];
+                    Array.Copy(contentBuffer, 0, realContent, 0, frameLength);
 
 
                     //这里调用的方法是已经确认解包之后的实际数据域的对象信息，然后事件触发分发
-                    MessageProClient.Instance.ReceiveEntireMessage(recStr);
+                    MessageProClient.Instance.ReceiveEntireMessage(realContent);
 
                 }
 
