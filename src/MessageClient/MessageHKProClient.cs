@@ -162,12 +162,12 @@ namespace AlleRel.MessageClient
 
         public void ShutDown()
         {
-            // The task is found by name, so this string must match the receive task's name. After
-            // SetTaskName changes that name, the task is no longer found here.
-            if (ServiceManager.Instance.IsTaskRunning("HKClientReceiveTask"))
+            // The task is found by name. After SetTaskName changes that name, the task is no longer
+            // found here.
+            if (ServiceManager.Instance.IsTaskRunning(MessageHKReceiveTask.TASK_NAME))
             {
                 //ReceiveTask关闭的时候，清理ReceiveTask。
-                IServiceTask taskToShutDown = ServiceManager.Instance.CurrentExecutor.GetTaskByName("HKClientReceiveTask");
+                IServiceTask taskToShutDown = ServiceManager.Instance.CurrentExecutor.GetTaskByName(MessageHKReceiveTask.TASK_NAME);
                 if (taskToShutDown != null)
                 {
                     taskToShutDown.CancelTask();

@@ -23,7 +23,7 @@ namespace AlleRel.MessageClient
 
         private MessageHKProClient myStation;
 
-        private String taskName = "HKClientReceiveTask";
+        private String taskName = TASK_NAME;
 
         public MessageHKReceiveTask(MessageHKProClient _station)
         {

@@ -178,12 +178,11 @@ namespace AlleRel.MessageClient
 
         public void ShutDown()
         {
-            // Must match the receive task's name. A task renamed with SetTaskName is not found and
-            // keeps running.
-            if (ServiceManager.Instance.IsTaskRunning("ClientReceiveTask"))
+            // A task renamed with SetTaskName is not found and keeps running.
+            if (ServiceManager.Instance.IsTaskRunning(MessageReceiveTask.TASK_NAME))
             {
                 //ReceiveTask关闭的时候，清理ReceiveTask。
-                IServiceTask taskToShutDown = ServiceManager.Instance.CurrentExecutor.GetTaskByName("ClientReceiveTask");
+                IServiceTask taskToShutDown = ServiceManager.Instance.CurrentExecutor.GetTaskByName(MessageReceiveTask.TASK_NAME);
                 if (taskToShutDown != null)
                 {
                     taskToShutDown.CancelTask();

@@ -24,7 +24,7 @@ namespace AlleRel.MessageClient
 
         private MessageProClient myStation;
 
-        private String taskName = "ClientReceiveTask";
+        private String taskName = TASK_NAME;
 
         public MessageReceiveTask(MessageProClient _station)
         {
@@ -66,7 +66,7 @@ namespace AlleRel.MessageClient
                 //远程ip地址
                 String remoteIpAddress = clientSocket.RemoteEndPoint.ToString();
 
-                byte[] contentLengthBuffer = new byte[4];//长度域本身占用字节数
+                byte[] contentLengthBuffer = new byte[MessageProClient.FRAME_LENGTH];//长度域本身占用字节数
                 byte[] contentBuffer = new byte[MessageProClient.MAX_FRAME_LENGTH];//数据域用来存储客户端发送过来的数据的定长度数组
                 bool endWhile = false;
                 int frameLength = 0;
@@ -77,11 +77,11 @@ namespace AlleRel.MessageClient
                 while (!endWhile)
                 {
                     // A return of 0 means the peer closed the connection.
-                    int recv = clientSocket.Receive(contentLengthBuffer, 4, SocketFlags.None);
+                    int recv = clientSocket.Receive(contentLengthBuffer, MessageProClient.FRAME_LENGTH, SocketFlags.None);
                     // A header split across segments is read on until its 4 bytes are in.
-                    while (recv > 0 && recv < 4)
+                    while (recv > 0 && recv < MessageProClient.FRAME_LENGTH)
                     {
-                        int more = clientSocket.Receive(contentLengthBuffer, recv, 4 - recv, SocketFlags.None);
+                        int more = clientSocket.Receive(contentLengthBuffer, recv, MessageProClient.FRAME_LENGTH - recv, SocketFlags.None);
                         recv = more < 1 ? 0 : recv + more;
                     }
                     //SCK断开时进入下列处理过程：
@@ -96,7 +96,7 @@ namespace AlleRel.MessageClient
                         return;
                     }
                     //用4个字节表示一个整数
-                    if (recv == 4)
+                    if (recv == MessageProClient.FRAME_LENGTH)
                     {
                         // Big-endian length: bytes 00 00 00 0A give 10.
                         frameLength = IPAddress.NetworkToHostOrder(BitConverter.ToInt32(contentLengthBuffer, 0));
