@@ -1,4 +1,4 @@
-// Stand-in for the sorting server, which commands the sorter and cannot be had here. It listens on
+// Stand-in for the sorting server, which commands the sorter. It listens on
 // loopback and speaks the frames AlleRel's MessageProClient reads and writes: a 4-byte big-endian
 // length, then that many bytes of UTF-8 JSON. It answers
 //   Login       -> AckLogin   (Result "success" for the user and password it was started with, else "failed")
