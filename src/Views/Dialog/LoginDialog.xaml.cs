@@ -42,11 +42,11 @@ namespace AlleRel.Views.Dialog
         {
             if (!this.CheckAccess())
             {
-                this.Dispatcher.Invoke((Delegate)this.delCloseFrm);
+                this.Dispatcher.Invoke(this.delCloseFrm);
             }
             else
             {
-                this.DialogResult = new bool?(true);
+                this.DialogResult = true;
                 this.Hide();
             }
         }
@@ -60,7 +60,6 @@ namespace AlleRel.Views.Dialog
         {
             try
             {
-                string messageKey = e.MessageKey;
                 string Message = e.Message;
                 JObject jObject = (JObject)JsonConvert.DeserializeObject(Message);
                 switch (jObject["ServiceName"].ToString())
@@ -91,7 +90,7 @@ namespace AlleRel.Views.Dialog
                 else
                     FtpUploadProcess.Instance.SHUTDOWN_PC = false;
             }
-            if (!(msg == "busy"))
+            if (msg != "busy")
             {
                 FtpUploadProcess.Instance.SYSTEM_BUSY_STATUS = false;
                 Application.Current.Dispatcher.Invoke(() =>
@@ -228,9 +227,9 @@ namespace AlleRel.Views.Dialog
                 if (lbl.Name == "cbUserName")
                 {
                     this.cbUserName = lbl as ComboBox;
-                    foreach (String str1 in htUser.Keys)
+                    foreach (String empName in htUser.Keys)
                     {
-                        this.cbUserName.Items.Add(str1);
+                        this.cbUserName.Items.Add(empName);
                     }
                 }
 
@@ -258,29 +257,27 @@ namespace AlleRel.Views.Dialog
 
         private bool unitLogin(string userCode, string pwd, string type)
         {
-            bool log = false;
+            bool loggedIn = false;
             string strContent = "{ \"employeeCode\":\"" + userCode.Trim() + "\", \"deviceType\":\"GJT\", \"pdaPassword\":\"" + pwd.Trim() + "\", \"loginType\":\"0\", \"deviceCode\":\"" + RenbeviaParams.Instance.deviceCode + "-" +
                 RenbeviaParams.Instance.layer.ToString() + "-" + RenbeviaParams.Instance.PlatID.ToString() + "\", \"deviceName\":\"" + RenbeviaParams.Instance.deviceCode + "\", \"empType\":\"" + type + "\"}";
 
-            string sys_Man = postDataLink(strContent, "WIRESSAPP_UNIFY_LOGIN");
+            string response = postDataLink(strContent, "WIRESSAPP_UNIFY_LOGIN");
 
 
-            if (sys_Man.Contains("data"))
+            if (response.Contains("data"))
             {
-                JObject jo = ((JObject)JsonConvert.DeserializeObject(sys_Man));
+                JObject jo = (JObject)JsonConvert.DeserializeObject(response);
                 JObject data = (JObject)jo["data"];
-                JToken jt = data["id"];
-
-                RenbeviaParams.Instance.LoginID = jt.ToString();
+                RenbeviaParams.Instance.LoginID = data["id"].ToString();
                 RenbeviaParams.Instance.RealName = data["realName"].ToString();
-                log = true;
+                loggedIn = true;
 
             }
             else
             {
-                MessageBox.Show(sys_Man);
+                MessageBox.Show(response);
             }
-            return log;
+            return loggedIn;
         }
 
         //通过ID号登录
@@ -288,17 +285,17 @@ namespace AlleRel.Views.Dialog
         {
 
 
-            bool log = false;
+            bool loggedIn = false;
             string strContent = "{ \"idCard\":\"" + userCode.Trim()+ "\"}";
 
-            string sys_Man = postDataLink(strContent, "WIRESSAPP_QUERY_EMPINFO_BY_IDCARD");
+            string response = postDataLink(strContent, "WIRESSAPP_QUERY_EMPINFO_BY_IDCARD");
 
 
-            if (sys_Man.Contains("data"))
+            if (response.Contains("data"))
             {
                 UpdateBtnEnable(this.btnLogin);
 
-                JObject jo = ((JObject)JsonConvert.DeserializeObject(sys_Man));
+                JObject jo = (JObject)JsonConvert.DeserializeObject(response);
                 JArray jaData = (JArray)jo["data"];
                 if (jaData.Count==0)
                 {
@@ -309,13 +306,12 @@ namespace AlleRel.Views.Dialog
                 for (int i = 0; i < jaData.Count; i++)
                 {
                     JObject jd = (JObject)jaData[i];
-                    UserInfo user = new UserInfo();
                     JToken jt = jd["code"];
                     JToken empName = jd["empName"];
                     if (jt != null && jt.ToString().StartsWith("LW"))
                     {
                         htUser[empName.ToString()] =  jt.ToString();
-                        log = true;
+                        loggedIn = true;
                     }
                 }
 
@@ -324,9 +320,9 @@ namespace AlleRel.Views.Dialog
             }
             else
             {
-                MessageBox.Show(sys_Man);
+                MessageBox.Show(response);
             }
-            return log;
+            return loggedIn;
         }
         public string postDataLink(string content, string apiName)
         {
@@ -334,7 +330,7 @@ namespace AlleRel.Views.Dialog
 
             try
             {
-                string strSecretKey = RenbeviaParams.Instance.secretKey.ToString().Trim().Replace("\r", "");
+                string strSecretKey = RenbeviaParams.Instance.secretKey.Trim().Replace("\r", "");
                 string sContent = content + strSecretKey;
 
                 string from_appkey = RenbeviaParams.Instance.fromAppkey.Trim().Replace("\r", "");
@@ -473,7 +469,7 @@ namespace AlleRel.Views.Dialog
         {
             if (e.Key != Key.Return)
                 return;
-            this.Button_Login_Click((object)this, (RoutedEventArgs)null);
+            this.Button_Login_Click(this, null);
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

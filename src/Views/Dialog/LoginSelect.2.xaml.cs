@@ -26,7 +26,7 @@ namespace AlleRel.Views.Dialog
                 MessageBox.Show("请选择扫码类型");
                 return;
             }
-            DialogResult = Convert.ToBoolean(1);
+            DialogResult = true;
             this.Close();
         }
         private void Button_Cancel_Click(object sender, RoutedEventArgs e)

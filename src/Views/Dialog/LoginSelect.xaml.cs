@@ -20,7 +20,7 @@ namespace AlleRel.Views.Dialog
                 return;
             }
 
-            this.DialogResult = Convert.ToBoolean(1);
+            this.DialogResult = true;
             this.Close();
         }
 
