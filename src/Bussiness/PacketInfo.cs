@@ -487,7 +487,7 @@ namespace AlleRel.Bussiness
             }
         }
 
-        protected bool isNumberic(string message)
+        protected bool isNumeric(string message)
         {
             Regex reg = new Regex(@"^\d+$");
             if (reg.IsMatch(message))

@@ -56,12 +56,12 @@ namespace AlleRel.Views.Dialog
             try
             {
                 DateTime dtNowLogin = DateTime.Now;
-                if ((dtNowLogin - this.dtLastLoginClik).TotalSeconds > 3)
+                if ((dtNowLogin - this.dtLastLoginClick).TotalSeconds > 3)
                 {
                     if (htUser.Count ==0)
                     {
                         LoginSto();
-                        this.dtLastLoginClik = dtNowLogin;
+                        this.dtLastLoginClick = dtNowLogin;
                     }
                     else
                     {
@@ -91,7 +91,7 @@ namespace AlleRel.Views.Dialog
 
                                 string empCode = htUser[cbUserName.SelectedValue.ToString()] as string;
                                 RenbeviaParams.Instance.LoginEmpCode = empCode;
-                                if (unitLogin(empCode, userPwd, "1"))
+                                if (unifyLogin(empCode, userPwd, "1"))
                                 {
                                     RenbeviaParams.Instance.isLoginedIn = true;
                                     this.closeLoginFrm();
@@ -235,7 +235,7 @@ namespace AlleRel.Views.Dialog
                     {
 
                         htUser.Clear();
-                        if (unitLoginByID(userName, userPwd))
+                        if (unifyLoginByID(userName, userPwd))
                         {
                             updateCbUser();
                         }
@@ -244,7 +244,7 @@ namespace AlleRel.Views.Dialog
                     else
                     {
                        
-                        if (unitLogin(userName, userPwd, "0"))
+                        if (unifyLogin(userName, userPwd, "0"))
                         {
                             RenbeviaParams.Instance.isLoginedIn = true;
                             this.closeLoginFrm();
@@ -367,7 +367,7 @@ namespace AlleRel.Views.Dialog
             //初始化工号输入
             this.cbLoginWay.Items.Add("工号");
             this.cbLoginWay.Items.Add("身份证号");
-            delUpdateLabelVisibilty = new DelUpdateLabelVisibilty(UpdateLabelVisibilty);
+            delUpdateLabelVisibility = new DelUpdateLabelVisibility(UpdateLabelVisibility);
             delUpdateBtnEnable = new DelUpdateBtnEnable(UpdateBtnEnable);
         }
 

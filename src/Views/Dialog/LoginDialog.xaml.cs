@@ -24,7 +24,7 @@ namespace AlleRel.Views.Dialog
         private string userName = string.Empty;
         private string userPwd = string.Empty;
         private string strModel = "";
-        private DateTime dtLastLoginClik = DateTime.Now.AddSeconds(-100);//上次登录点击时间
+        private DateTime dtLastLoginClick = DateTime.Now.AddSeconds(-100);//上次登录点击时间
         private Hashtable htUser = new Hashtable();
         //增加身份证验证方式
         private bool isSelectID = false;
@@ -214,12 +214,12 @@ namespace AlleRel.Views.Dialog
         /// <summary>
         /// cbuser下拉框,重新加载
         /// </summary>
-        private void UpdateLabelVisibilty(Control lbl)
+        private void UpdateLabelVisibility(Control lbl)
         {
             if (lbl == null) return;
             if (!this.CheckAccess())
             {
-                this.Dispatcher.Invoke(delUpdateLabelVisibilty, lbl);
+                this.Dispatcher.Invoke(delUpdateLabelVisibility, lbl);
             }
             else
             {
@@ -244,8 +244,8 @@ namespace AlleRel.Views.Dialog
             {
                 if (htUser.Count > 0)
                 {
-                    UpdateLabelVisibilty(this.lbUser);
-                    UpdateLabelVisibilty(this.cbUserName);
+                    UpdateLabelVisibility(this.lbUser);
+                    UpdateLabelVisibility(this.cbUserName);
 
                 }
             }
@@ -255,7 +255,7 @@ namespace AlleRel.Views.Dialog
             
         }
 
-        private bool unitLogin(string userCode, string pwd, string type)
+        private bool unifyLogin(string userCode, string pwd, string type)
         {
             bool loggedIn = false;
             string strContent = "{ \"employeeCode\":\"" + userCode.Trim() + "\", \"deviceType\":\"GJT\", \"pdaPassword\":\"" + pwd.Trim() + "\", \"loginType\":\"0\", \"deviceCode\":\"" + RenbeviaParams.Instance.deviceCode + "-" +
@@ -281,7 +281,7 @@ namespace AlleRel.Views.Dialog
         }
 
         //通过ID号登录
-        private bool unitLoginByID(string userCode, string pwd)
+        private bool unifyLoginByID(string userCode, string pwd)
         {
 
 
@@ -481,14 +481,14 @@ namespace AlleRel.Views.Dialog
         /// <summary>
         /// 下拉列表更新委托
         /// </summary>
-        private DelUpdateLabelVisibilty delUpdateLabelVisibilty;
+        private DelUpdateLabelVisibility delUpdateLabelVisibility;
         private DelUpdateBtnEnable delUpdateBtnEnable;
 
         /// <summary>
         /// user按钮使能项委托
         /// </summary>
         private delegate void DelUpdateBtnEnable(Control txb);
-        private delegate void DelUpdateLabelVisibilty(Control txb);
+        private delegate void DelUpdateLabelVisibility(Control txb);
 
 
         private void UpdateBtnEnable(Control txb)

@@ -126,7 +126,7 @@ namespace AlleRel.Views.Dialog
                 }
 
                 //纯数字
-                if (!isNumberic(barCode))
+                if (!isNumeric(barCode))
                 {
                     return false;
                 }
@@ -249,7 +249,7 @@ namespace AlleRel.Views.Dialog
         /// </summary>
         /// <param name="message"></param>
         /// <returns></returns>
-        protected bool isNumberic(string message)
+        protected bool isNumeric(string message)
         {
             // The pattern requires at least one digit, so an empty string is not numeric.
             System.Text.RegularExpressions.Regex rex =

@@ -171,7 +171,7 @@ namespace AlleRel.Views.Dialog
                 {
                     return false;
                 }
-                if (!isNumberic(barCode))
+                if (!isNumeric(barCode))
                 {
                     return false;
                 }
@@ -270,7 +270,7 @@ namespace AlleRel.Views.Dialog
             }
         }
 
-        protected bool isNumberic(string message)
+        protected bool isNumeric(string message)
         {
             // \d also matches non-ASCII decimal digits. On the 13-digit path these make the digit
             // parsing in CheckNumberSTO throw, so such a code is rejected there.

@@ -93,11 +93,11 @@ namespace AlleRel.Views.Panels
             pagedata = DaoPacketInfo.GetPacketInfoByPage(pageSize, currentPage, maps);
             if (pagedata != null && pagedata.QueryDataTable != null)
             {
-                PacketInfoInfoDataGrid.ItemsSource = pagedata.QueryDataTable.DefaultView;
+                PacketInfoDataGrid.ItemsSource = pagedata.QueryDataTable.DefaultView;
             }
             else
             {
-                PacketInfoInfoDataGrid.ItemsSource = null;
+                PacketInfoDataGrid.ItemsSource = null;
             } 
             // Runs even when the query returns null.
             SetPageInfo();
@@ -154,7 +154,7 @@ namespace AlleRel.Views.Panels
             {
                 // Throws when nothing is selected, because the null cast leaves Row unreachable;
                 // the catch below logs it.
-                DataRowView selectedItem = (DataRowView)PacketInfoInfoDataGrid.SelectedItem;
+                DataRowView selectedItem = (DataRowView)PacketInfoDataGrid.SelectedItem;
                 string id = selectedItem.Row["id"].ToString();
                 string barcode = selectedItem.Row["barcode"].ToString();
              
@@ -213,7 +213,7 @@ namespace AlleRel.Views.Panels
         {
             try
             {
-                DataRowView selectedItem = (DataRowView)PacketInfoInfoDataGrid.SelectedItem;
+                DataRowView selectedItem = (DataRowView)PacketInfoDataGrid.SelectedItem;
                 string id = selectedItem.Row["id"].ToString();
                 string barcode = selectedItem.Row["barcode"].ToString();
                 string weight =selectedItem.Row["weight"].ToString();
@@ -240,7 +240,7 @@ namespace AlleRel.Views.Panels
 
         }
 
-        private string CheckAndGetItemValue(DataRowView selectedItem, string colunmName)
+        private string CheckAndGetItemValue(DataRowView selectedItem, string columnName)
         {
             // "NONE" is the sentinel for no selection or a missing column, so callers cannot tell
             // it apart from a cell that holds "NONE".
@@ -254,7 +254,7 @@ namespace AlleRel.Views.Panels
             DataRow DataRow = selectedItem.Row;
             try
             {
-                result = DataRow[colunmName].ToString();
+                result = DataRow[columnName].ToString();
             }
             catch (Exception e)
             {

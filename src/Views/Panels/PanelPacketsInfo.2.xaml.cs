@@ -84,11 +84,11 @@ namespace AlleRel.Views.Panels
 
             if (pagedata != null && pagedata.QueryDataTable != null)
             {
-                PacketInfoInfoDataGrid.ItemsSource = pagedata.QueryDataTable.DefaultView;
+                PacketInfoDataGrid.ItemsSource = pagedata.QueryDataTable.DefaultView;
             }
             else
             {
-                PacketInfoInfoDataGrid.ItemsSource = null;
+                PacketInfoDataGrid.ItemsSource = null;
             }
 
             // SetPageInfo shows 0 pages when the query returns null.
@@ -160,7 +160,7 @@ namespace AlleRel.Views.Panels
             {
                 // Throws when nothing is selected; the catch below logs it and the table stays
                 // unchanged.
-                System.Data.DataRowView selectedItem = (System.Data.DataRowView)PacketInfoInfoDataGrid.SelectedItem;
+                System.Data.DataRowView selectedItem = (System.Data.DataRowView)PacketInfoDataGrid.SelectedItem;
                 String tableId = selectedItem.Row["id"].ToString();
                 String barcode = selectedItem.Row["barcode"].ToString();
 
@@ -231,7 +231,7 @@ namespace AlleRel.Views.Panels
         {
             try
             {
-                System.Data.DataRowView selectedItem = (System.Data.DataRowView)PacketInfoInfoDataGrid.SelectedItem;
+                System.Data.DataRowView selectedItem = (System.Data.DataRowView)PacketInfoDataGrid.SelectedItem;
                 String id = selectedItem.Row["id"].ToString();
                 String barcode = selectedItem.Row["barcode"].ToString();
                 String weight = selectedItem.Row["weight"].ToString();
@@ -265,7 +265,7 @@ namespace AlleRel.Views.Panels
         /**
          * 检查值
          */
-        private System.String CheckAndGetItemValue(System.Data.DataRowView selectedItem, String colunmName)
+        private System.String CheckAndGetItemValue(System.Data.DataRowView selectedItem, String columnName)
         {
             // "NONE" is returned both for a missing row and for an unknown column, so callers
             // cannot tell the two apart.
@@ -280,7 +280,7 @@ namespace AlleRel.Views.Panels
                 System.Data.DataRow selectItemRow = selectedItem.Row;
                 try
                 {
-                    value = selectItemRow[colunmName].ToString();
+                    value = selectItemRow[columnName].ToString();
                 }
                 catch (Exception e)
                 {

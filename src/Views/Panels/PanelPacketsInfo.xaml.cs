@@ -65,11 +65,11 @@ namespace AlleRel.Views.Panels
             pagedata = DaoPacketInfo.GetPacketInfoByPage(pageSize, currentPage, maps);
             if (pagedata != null && pagedata.QueryDataTable != null)
             {
-                PacketInfoInfoDataGrid.ItemsSource = pagedata.QueryDataTable.DefaultView;
+                PacketInfoDataGrid.ItemsSource = pagedata.QueryDataTable.DefaultView;
             }
             else
             {
-                PacketInfoInfoDataGrid.ItemsSource = null;
+                PacketInfoDataGrid.ItemsSource = null;
             }
             SetPageInfo();
         }
@@ -115,7 +115,7 @@ namespace AlleRel.Views.Panels
         {
             try
             {           
-                DataRowView selectedItem = (DataRowView)PacketInfoInfoDataGrid.SelectedItem;
+                DataRowView selectedItem = (DataRowView)PacketInfoDataGrid.SelectedItem;
                 string id = selectedItem.Row["id"].ToString();
                 if (DaoPacketInfo.DeletePacketInfoById(id) == 1)
                 {
@@ -168,7 +168,7 @@ namespace AlleRel.Views.Panels
         {
             try
             {
-                DataRowView selectedItem = (DataRowView)PacketInfoInfoDataGrid.SelectedItem;
+                DataRowView selectedItem = (DataRowView)PacketInfoDataGrid.SelectedItem;
                 string bId = selectedItem.Row["id"].ToString();
                 //旧快递信息
                 string bBarcode = selectedItem.Row["barcode"].ToString();
@@ -191,7 +191,7 @@ namespace AlleRel.Views.Panels
             RefreshAll();
         }
 
-        private string CheckAndGetItemValue(DataRowView selectedItem, string colunmName)
+        private string CheckAndGetItemValue(DataRowView selectedItem, string columnName)
         {
             string strRst = "NONE";
             if (selectedItem == null || selectedItem.Row == null)
@@ -201,7 +201,7 @@ namespace AlleRel.Views.Panels
             DataRow row = selectedItem.Row;
             try
             {
-                strRst = row[colunmName].ToString();
+                strRst = row[columnName].ToString();
             }
             catch (Exception ex)
             {
