@@ -271,14 +271,14 @@ namespace AlleRel.Views.Dialog
         //修改文件名称
         private void ModifyFileName(string strBarCode)
         {
-            string oldFileName = RenbeviaParams.Instance.strPicDir + strBarCode + ".jpg";
-            string newFileName = RenbeviaParams.Instance.strPicDir + "noread.jpg";
+            string newFileName = RenbeviaParams.Instance.strPicDir + strBarCode + ".jpg";
+            string oldFileName = RenbeviaParams.Instance.strPicDir + "noread.jpg";
             try
             {
-                // The file is moved from noread.jpg to <barcode>.jpg, despite the variable names.
+                // The file is moved from noread.jpg to <barcode>.jpg.
                 // If the target already exists or the source is missing, the exception is
                 // swallowed and nothing changes.
-                System.IO.File.Move(newFileName, oldFileName);
+                System.IO.File.Move(oldFileName, newFileName);
             }
             catch (Exception e)
             {

@@ -120,7 +120,7 @@ namespace AlleRel.Views.Dialog
                     return false;
                 }
                 string strPre = barCode.Substring(0, 3);
-                if (!(this.ArListBarRule.Contains(strPre)))
+                if (!this.ArListBarRule.Contains(strPre))
                 {
                     return false;
                 }
@@ -143,7 +143,7 @@ namespace AlleRel.Views.Dialog
             {
                 //单号格式 长度：12位数
                
-                if (!(barCode.Length == 12))
+                if (barCode.Length != 12)
                 {
                     return false;
                 }

@@ -59,7 +59,7 @@ namespace AlleRel.Views.Panels
             delUpdateUI = new DelUpdateUI(UpdateUI);
         }
 
-        private void PanelPacketsInfo_Loaded(object sender, RoutedEventArgs e)
+        private void ImageUploadLogger_Loaded(object sender, RoutedEventArgs e)
         {
           
         }
@@ -251,10 +251,10 @@ namespace AlleRel.Views.Panels
                 return result;
             }
 
-            DataRow DataRow = selectedItem.Row;
+            DataRow row = selectedItem.Row;
             try
             {
-                result = DataRow[columnName].ToString();
+                result = row[columnName].ToString();
             }
             catch (Exception e)
             {

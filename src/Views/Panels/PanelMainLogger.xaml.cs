@@ -154,10 +154,6 @@ namespace AlleRel.Views.Panels
 
         private void AppendTextColorful(string text, SolidColorBrush brush, bool addNewLine = true)
         {
-            if (addNewLine)
-            {
-
-            };
             // Each message is its own bold paragraph, so a line break comes from the paragraph and
             // addNewLine has no effect.
             Run run = new Run(text) { Foreground = brush, FontSize = LOG_FONT_SIZE, FontWeight = FontWeights.Bold };
