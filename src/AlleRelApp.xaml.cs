@@ -8,7 +8,7 @@ using AlleRel.MessageClient;
 namespace AlleRel
 {
     /// <summary>
-    /// Interaction logic for App.xaml
+    /// Interaction logic for AlleRelApp.xaml
     /// </summary>
     public partial class AlleRelApp : System.Windows.Application
     {
