@@ -130,9 +130,9 @@ namespace AlleRel
 
                     // Duration() makes the age positive, so a creation time in the future also
                     // counts toward the 30 days.
-                    TimeSpan ts3 = nowTime.Subtract(creationTime).Duration();
+                    TimeSpan age = nowTime.Subtract(creationTime).Duration();
 
-                    if (ts3.Days > 30 && !del.Contains(file.FullName))
+                    if (age.Days > 30 && !del.Contains(file.FullName))
                     {
                         del.Add(file.FullName);
                     }

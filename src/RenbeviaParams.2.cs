@@ -23,7 +23,7 @@ namespace AlleRel
         /// </summary>
         public const double SYSTEM_TIMER_ELAPSED_INTERVAL = 20000;  //系统定时器，每20s检测一次
         public const int SCAN_RECEIVE = 1;
-        public const int SCAN_ARRIEVE = 0;
+        public const int SCAN_ARRIVE = 0;
         private byte[] scaleCommandContent;
         #endregion
 
@@ -44,7 +44,7 @@ namespace AlleRel
         /// <summary>
         /// Must be set before ReadConfiguration, which turns it into the bytes sent to the scale.
         /// </summary>
-        public string scaleCommad = "E";//查询仪表的地磅代码
+        public string scaleCommand = "E";//查询仪表的地磅代码
         #endregion
 
         #region   定义类字段
@@ -146,7 +146,7 @@ namespace AlleRel
                     LogLevel = ConfigHelper.GetConfigInt("LogLevel");
 
                     // With "E" this produces the single byte 0x45.
-                    scaleCommandContent = Encoding.UTF8.GetBytes(scaleCommad);
+                    scaleCommandContent = Encoding.UTF8.GetBytes(scaleCommand);
                     SuccessVoiceFileName = ConfigHelper.GetConfigString("SuccessVoiceFileName");
                     FailedVoiceFileName = ConfigHelper.GetConfigString("FailedVoiceFileName");
                     TonghangVoiceFileName = ConfigHelper.GetConfigString("TonghangVoiceName");

@@ -20,14 +20,14 @@ namespace AlleRel
         public const int MAXLINES = 100;  //每次取100行
         public const double SYSTEM_TIMER_ELAPSED_INTERVAL = 20000; //20 seconds
         public const int SCAN_RECEIVE = 1; //收件标识
-        public const int SCAN_ARRIEVE = 0; //到件标识
+        public const int SCAN_ARRIVE = 0; //到件标识
 
         /// <summary>
-        /// Filled from scaleCommad in ReadConfiguration and null before that. Changing scaleCommad
+        /// Filled from scaleCommand in ReadConfiguration and null before that. Changing scaleCommand
         /// later does not update it.
         /// </summary>
         private byte[] scaleCommandContent;
-        public string scaleCommad = "E";
+        public string scaleCommand = "E";
         public ArrayList m_arListInsertFailData = new ArrayList();
         /// <summary>
         /// Replaced by the "TimeTick" setting once ReadConfiguration runs.
@@ -391,7 +391,7 @@ namespace AlleRel
                 LogLevel = ConfigHelper.GetConfigInt("LogLevel");
 
                 //准备好扫描分拣条码时的下发的协议定义内容，提供给SEL读取AD之后使用的。 
-                this.scaleCommandContent = System.Text.Encoding.UTF8.GetBytes(scaleCommad);
+                this.scaleCommandContent = System.Text.Encoding.UTF8.GetBytes(scaleCommand);
                 this.SuccessVoiceFileName = ConfigHelper.GetConfigString("SuccessVoiceFileName");
                 this.FailedVoiceFileName = ConfigHelper.GetConfigString("FailedVoiceFileName");
                 // Some configuration keys differ from the property names: TonghangVoiceName,

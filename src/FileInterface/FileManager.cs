@@ -160,7 +160,7 @@ namespace AlleRel.FileInterface
                     DoWriteDebugMessage(msg);
                     break;
                 case "Warn":
-                    DOWriteWarnMessage(msg);
+                    DoWriteWarnMessage(msg);
                     break;
                 case "Error":
                     DoWriteErrorMessage(msg);
@@ -172,7 +172,7 @@ namespace AlleRel.FileInterface
                 
         }
 
-        private void DOWriteWarnMessage(string msg)
+        private void DoWriteWarnMessage(string msg)
         {
             if (debugStream != null) {
                 debugStream.WriteLine(msg);

@@ -23,7 +23,7 @@ namespace AlleRel.Transaction.Impl
         private const int COLUMN_UPLOADINFO = 1;
         private const int COLUMN_RETRYCOUNT = 2;
 
-        public event EventHandler<EarsDatabaseUpdate> OnDatabaseUpdate;
+        public event EventHandler<EargsDatabaseUpdate> OnDatabaseUpdate;
 
         // 单例模式
         private static TransactionDatabase instance;
@@ -596,7 +596,7 @@ namespace AlleRel.Transaction.Impl
         {
             if (OnDatabaseUpdate != null)
             {
-                EventHandlerTrigger.TriggerEvent<EarsDatabaseUpdate>(OnDatabaseUpdate, this, new EarsDatabaseUpdate());
+                EventHandlerTrigger.TriggerEvent<EargsDatabaseUpdate>(OnDatabaseUpdate, this, new EargsDatabaseUpdate());
             }
         }
     }

@@ -21,7 +21,7 @@ namespace AlleRel.Transaction.Impl
     public class TransactionDatabase : ITransaction
     {
         //数据库中数据表“packetinfo”的
-        public event EventHandler<EarsDatabaseUpdate> OnDatabaseUpdate = null;
+        public event EventHandler<EargsDatabaseUpdate> OnDatabaseUpdate = null;
 
         private static TransactionDatabase instance = null;
 
@@ -687,7 +687,7 @@ namespace AlleRel.Transaction.Impl
             // With no subscribers the event is null, and nothing is raised.
             if (OnDatabaseUpdate != null)
             {
-                EventHandlerTrigger.TriggerEvent<EarsDatabaseUpdate>(OnDatabaseUpdate, this, new EarsDatabaseUpdate());
+                EventHandlerTrigger.TriggerEvent<EargsDatabaseUpdate>(OnDatabaseUpdate, this, new EargsDatabaseUpdate());
             }
         }
     }

@@ -64,7 +64,7 @@ namespace AlleRel.Views.Panels
           
         }
 
-        private void UpdateDataGrid(object sender, EarsDatabaseUpdate e)
+        private void UpdateDataGrid(object sender, EargsDatabaseUpdate e)
         {
             UpdateUI();
         }

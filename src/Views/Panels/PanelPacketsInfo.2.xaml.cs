@@ -51,7 +51,7 @@ namespace AlleRel.Views.Panels
         /**
        * 更新表单数据
        */
-        private void UpdateDataGrid(object sender, Common.Eargs.EarsDatabaseUpdate e)
+        private void UpdateDataGrid(object sender, Common.Eargs.EargsDatabaseUpdate e)
         {
             UpdateUI();
         }

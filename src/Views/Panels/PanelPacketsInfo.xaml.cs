@@ -42,7 +42,7 @@ namespace AlleRel.Views.Panels
         private delegate void DelUpdateUI();
         DelUpdateUI delUpdateUI;
         // 响应数据库变更
-        private void UpdateDataGrid(object sender, EarsDatabaseUpdate e)
+        private void UpdateDataGrid(object sender, EargsDatabaseUpdate e)
         {
             UpdateUI();
         }

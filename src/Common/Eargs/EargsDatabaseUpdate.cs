@@ -5,7 +5,7 @@ namespace AlleRel.Common.Eargs
     /// <summary>
     /// 数据库更新事件
     /// </summary>
-    public class EarsDatabaseUpdate : EventArgs
+    public class EargsDatabaseUpdate : EventArgs
     {
     }
 }
