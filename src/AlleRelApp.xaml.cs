@@ -40,8 +40,7 @@ namespace AlleRel
             }
             catch (Exception e)
             {
-                string msg = e.ToString();
-                MessageBox.Show(msg);
+                MessageBox.Show(e.ToString());
             }
         }
     }

@@ -205,10 +205,10 @@ namespace AlleRel
         private void ShutDownServiceTasks()
         {
             // Only a running task is fetched and cancelled; a missing one is also tolerated.
-            if (ServiceManager.Instance.IsTaskRunning("CurrentTaskPrinterTask"))
+            if (ServiceManager.Instance.IsTaskRunning(RunningServicePrintTask.TASK_NAME))
             {
                 IServiceTask currentTask =
-                    ServiceManager.Instance.CurrentExecutor.GetTaskByName("CurrentTaskPrinterTask");
+                    ServiceManager.Instance.CurrentExecutor.GetTaskByName(RunningServicePrintTask.TASK_NAME);
                 if (currentTask != null)
                 {
                     currentTask.CancelTask();

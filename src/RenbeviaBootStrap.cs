@@ -106,7 +106,7 @@ namespace AlleRel
             if (ServiceManager.Instance.CurrentExecutor.Execute(new RunningServicePrintTask()) == 0)
             {
                 AddInitList("打印线程任务开启成功", true);
-            };
+            }
         }
 
         /// <summary>
@@ -213,11 +213,9 @@ namespace AlleRel
         //关闭所有的服务线程
         private void ShutDownServiceTasks()
         {
-            // This name must match the name the print task is registered under, or the task is
-            // never cancelled.
-            if (ServiceManager.Instance.IsTaskRunning("CurrentTaskPrinterTask"))
+            if (ServiceManager.Instance.IsTaskRunning(RunningServicePrintTask.TASK_NAME))
             {
-                IServiceTask task = ServiceManager.Instance.CurrentExecutor.GetTaskByName("CurrentTaskPrinterTask");
+                IServiceTask task = ServiceManager.Instance.CurrentExecutor.GetTaskByName(RunningServicePrintTask.TASK_NAME);
                 if (task != null)
                 {
                     task.CancelTask(); 

@@ -18,9 +18,7 @@ namespace AlleRel.Common
                 bBuffer[i] = Convert.ToByte(strPart, 16);
             }
 
-            string str = encode.GetString(bBuffer);
-
-            return str;
+            return encode.GetString(bBuffer);
         }
 
         public static byte[] StrToHexByte(string hexString)

@@ -22,7 +22,7 @@ namespace AlleRel.FileInterface
     /// </summary>
     public class FileRecordTask : ServiceTaskAdapter
     {
-        private string taskName = "FileRecordTask";
+        private string taskName = TASK_NAME;
         public const string TASK_NAME = "FileRecordTask";
 
         /// <summary>
@@ -118,9 +118,7 @@ namespace AlleRel.FileInterface
         }
         private static FileRecordInfo TakeFileRecord()
         {
-            FileRecordInfo ret = null;
-            ret = fileRecordList.Take();
-            return ret;
+            return fileRecordList.Take();
         }
     }
 }

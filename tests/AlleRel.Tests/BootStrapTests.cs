@@ -23,7 +23,7 @@ namespace AlleRel.Tests
             try
             {
                 RenbeviaBootStrap.Instance.Init();
-                Assert.True(ServiceManager.Instance.IsTaskRunning("CurrentTaskPrinterTask"));
+                Assert.True(ServiceManager.Instance.IsTaskRunning(RunningServicePrintTask.TASK_NAME));
 
                 string marker = "bootstrap-test-" + Guid.NewGuid();
                 Logger.LogError("BootStrapTests", marker);
@@ -38,7 +38,7 @@ namespace AlleRel.Tests
                 Logger.Instance.OnLogMessageEvent -= handler;
                 Logger.Instance.Init();
             }
-            Assert.False(ServiceManager.Instance.IsTaskRunning("CurrentTaskPrinterTask"));
+            Assert.False(ServiceManager.Instance.IsTaskRunning(RunningServicePrintTask.TASK_NAME));
         }
 
         [Fact]
