@@ -341,7 +341,7 @@ namespace AlleRel.Bussiness
         }
 
         /// <summary>
-        /// Returns the low size bytes of sentCount, most significant first, on a little-endian host.
+        /// Returns the low size bytes of num, most significant first, on a little-endian host.
         /// Example: ToBytes(0x12345678, 2) gives 56 78, and size 4 gives 12 34 56 78.
         /// </summary>
         public byte[] ToBytes(UInt32 num, int size)

@@ -211,7 +211,7 @@ namespace AlleRel.FileUpload
         }
 
         /// <summary>
-        /// Takes the low size bytes of sentCount and puts them in big-endian order. For example,
+        /// Takes the low size bytes of num and puts them in big-endian order. For example,
         /// ToBytes(0x1A, 4) gives 00 00 00 1A. size must be at most 4.
         /// </summary>
         public  byte[] ToBytes(UInt32 num, Int32 size)
