@@ -55,8 +55,8 @@ namespace AlleRel.Tests
                 FileManager.Instance.Init();
 
                 string marker = "rolled-log-test-" + Guid.NewGuid();
-                FileManager.Instance.WriteLogMessage("Error", marker);
-                Assert.Contains(marker, ReadShared(errorLog));
+                Logger.LogError("BootStrapTests", marker);
+                Assert.True(TestWait.Until(() => ReadShared(errorLog).Contains(marker)));
             }
             finally
             {
